@@ -1,0 +1,66 @@
+using System;
+using System.Collections;
+
+namespace Assets.Scripts.Coroutine
+{
+	public class RadicalRoutine {
+		private bool cancel;
+		public IEnumerator enumerator;
+
+		public event Action Cancelled;
+		public event Action Finished;
+
+		public bool IsFinished { get; private set; }
+
+		public void Cancel() {
+			cancel = true;
+		}
+
+		public static IEnumerator Run(IEnumerator extendedCoRoutine) {
+			// Every Run call shares one static instance, and with it one cancel flag.
+			return own.Execute(extendedCoRoutine);
+		}
+
+		public static RadicalRoutine Create(IEnumerator extendedCoRoutine) {
+			RadicalRoutine concurrent = new RadicalRoutine();
+			concurrent.enumerator = concurrent.Execute(extendedCoRoutine);
+			return concurrent;
+		}
+
+		private IEnumerator Execute(IEnumerator extendedCoRoutine) {
+			// A null routine ends at once but still raises Finished.
+			while (!cancel && extendedCoRoutine != null && extendedCoRoutine.MoveNext()) {
+				object current = extendedCoRoutine.Current;
+				if (current is CoroutineReturn cr) {
+					if (cr.cancel) {
+						cancel = true;
+						break;
+					}
+					while (!cr.finished) {
+						if (cr.cancel) {
+							cancel = true;
+							break;
+						}
+
+						// Yielding 0 waits one frame, so finished is polled once per frame.
+						yield return 0;
+					}
+				} else {
+					yield return current;
+				}
+			}
+
+			// Cancelled fires before Finished. Finished fires on cancel too, and IsFinished is set
+			// last.
+			if (cancel) {
+				Cancelled?.Invoke();
+			}
+
+			Finished?.Invoke();
+
+			IsFinished = true;
+		}
+
+		private static RadicalRoutine own = new();
+	}
+}

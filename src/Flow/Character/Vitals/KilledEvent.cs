@@ -1,0 +1,39 @@
+using Assets.Scripts.GameCharacter.Vitals;
+using FlowCanvas;
+using FlowCanvas.Nodes;
+using ParadoxNotion.Design;
+using UnityEngine;
+
+namespace Assets.Scripts.Flow.Character.Vitals
+{
+  using Character = Assets.Scripts.GameCharacter.Vitals.Character;
+
+  /// <summary>
+  /// Fires when the target character is killed and outputs what caused the strike.
+  /// </summary>
+  [Category("Character/Vitals")]
+  public class KilledEvent : EventNode<Character>
+  {
+    private FlowOutput o;
+    private GameObject strikeCause;
+    
+    protected override void RegisterPorts()
+    {
+      o = AddFlowOutput("Out");
+      AddValueOutput("Cause", () => strikeCause);
+    }
+
+    public override void OnGraphStarted()
+    {
+      base.OnGraphStarted();
+      // The listener is added each time the graph starts and is never removed.
+      target.value.events.killedEvents.AddListener(Damaged);
+    }
+
+    void Damaged(StrikeInfo strike)
+    {
+      strikeCause = strike.Cause;
+      o.Call(new FlowCanvas.Flow(1));
+    }
+  }
+}

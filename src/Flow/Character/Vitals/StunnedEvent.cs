@@ -1,0 +1,33 @@
+using Assets.Scripts.GameCharacter;
+using FlowCanvas;
+using FlowCanvas.Nodes;
+using ParadoxNotion.Design;
+
+namespace Assets.Scripts.Flow.Character.Vitals
+{
+  /// <summary>
+  /// Fires when the target Stunning component raises OnStun.
+  /// </summary>
+  [Category("Character/Vitals")]
+  public class StunnedEvent : EventNode<Stunning>
+  {
+    private FlowOutput o;
+    
+    protected override void RegisterPorts()
+    {
+      o = AddFlowOutput("Out");
+    }
+
+    public override void OnGraphStarted()
+    {
+      base.OnGraphStarted();
+      // The listener is never removed, so restarting the graph adds another one.
+      target.value.OnStun.AddListener(Stunned);
+    }
+
+    void Stunned()
+    {
+      o.Call(new FlowCanvas.Flow(1));
+    }
+  }
+}

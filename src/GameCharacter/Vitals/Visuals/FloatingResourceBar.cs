@@ -1,0 +1,62 @@
+using Assets.Scripts.GameCharacter.Consumable;
+using Assets.Scripts.HorseLibs;
+using DG.Tweening;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Assets.Scripts.GameCharacter.Vitals.Visuals
+{
+    public class FloatingResourceBar : HorseBehaviour
+    {
+        [SerializeField] ConsumableResourceManager resources = null;
+        [SerializeField] Image bar = null;
+        [SerializeField] ConsumableResource resourceID = null;
+        [SerializeField] CanvasGroup group = null;
+
+        ResourceSlot resource;
+        bool showing = false;
+
+        /// <summary>
+        /// The bar starts hidden and shows only once the resource drops below full.
+        /// </summary>
+        void Start()
+        {
+            resource = resources.GetSlot(resourceID);
+            resource.OnChange += OnChange;
+            group.alpha = 0;
+            showing = false;
+        }
+
+        /// <summary>
+        /// Reports a value of 1 as the current amount. This hides the bar only when MaxAmount is
+        /// about 1 or less.
+        /// </summary>
+        void OnDisable()
+        {
+            OnChange(1f);
+        }
+
+        void OnChange(float current)
+        {
+            if (resource == null)
+                return;
+
+            // Fraction of the maximum, e.g. 45 of 60 gives 0.75.
+            float percentage = current / resource.MaxAmount;
+            bar.fillAmount = percentage;
+
+            // Fades in only on the first drop below 99%, so no new tween starts every change.
+            if (percentage < 0.99f && !showing)
+            {
+                group.DOFade(1, duration: 0.5f);
+                showing = true;
+            }
+            // Hides at once with no fade. A value of exactly 0.99 changes neither state.
+            if (percentage > 0.99 && showing)
+            {
+                showing = false;
+                group.alpha = 0;
+            }
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using Assets.Scripts.Application.Event;
+
+namespace Assets.Scripts.GameTime.Events
+{
+  /// <summary>
+  /// Payload-free marker raised by Pause.ResumeGame.
+  /// </summary>
+  public class GameResumed : GameEvent
+  {
+  }
+}

@@ -1,0 +1,71 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using JetBrains.Annotations;
+using UnityEngine;
+
+namespace Assets.Scripts.HorseLibs
+{
+  public class HorseBehaviour : MonoBehaviour
+  {
+    /// <summary>
+    /// Checks and acquires the components referenced by CompRef fields
+    /// </summary>
+    protected virtual void Awake()
+    {
+      // Runs before any Start, so subclasses may use CompRef fields in Start; subclasses that
+      // override Awake must call base.Awake.
+      foreach (FieldInfo field in GetComponentRefFields())
+      {
+        object result = GetComponent(field.FieldType);
+
+        // A missing component is logged but still assigned as null, so later use throws.
+        if (result == null)
+        {
+          Debug.LogError(this + "Requires a " + field.FieldType.Name + " component but this doesn't have one!");
+        }
+
+        field.SetValue(this, result);
+      }
+    }
+
+    /// <summary>
+    /// Runs in the editor, flagging missing dependencies before play.
+    /// </summary>
+    protected virtual void OnValidate()
+    {
+      foreach (FieldInfo field in GetComponentRefFields())
+      {
+        if (GetComponent(field.FieldType) == null)
+        {
+          Debug.LogError(this + "Requires a " + field.FieldType.Name + " component but this doesn't have one!");
+        }
+      }
+    }
+
+    private IEnumerable<FieldInfo> GetComponentRefFields()
+    {
+      // Reflection is done per call and includes private fields; GetFields on the runtime type
+      // omits private fields declared on base classes.
+      return GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
+        .Where(field => field.IsDefined(typeof(CompRef), true));
+    }
+
+    protected void LogInfo(object info, GameObject obj = null)
+    {
+      // Uses this object as the log context when none is given, so clicking the log entry selects
+      // it.
+      Debug.Log(info, obj ?? gameObject);
+    }
+
+    protected void LogWarning(object info, GameObject obj = null)
+    {
+      Debug.LogWarning(info, obj ?? gameObject);
+    }
+
+    protected void LogError(object info, GameObject obj = null)
+    {
+      Debug.LogError(info, obj ?? gameObject);
+    }
+  }
+}
