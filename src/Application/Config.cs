@@ -100,7 +100,7 @@ namespace Assets.Scripts.Application {
 
             // Only the first matching node is read, and any further matches are ignored.
             nodes.MoveNext();
-            if (nodes.Current == null || nodes.Current.Value == null){
+            if (nodes.CurrentPosition == 0 || nodes.Current == null || nodes.Current.Value == null){
                 Debug.LogError("Invalid xPath to XML config file: '" + xPath + "'");
                 return null;
             }

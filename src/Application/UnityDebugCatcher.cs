@@ -14,6 +14,11 @@ namespace Assets.Scripts.Application {
 
         protected override void Awake(){
             this.logger = LoggerSingleton.GetInstance();
+            UnityEngine.Application.logMessageReceived += Callback;
+        }
+
+        private void OnDestroy(){
+            UnityEngine.Application.logMessageReceived -= Callback;
         }
 
 

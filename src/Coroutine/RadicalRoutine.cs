@@ -17,8 +17,8 @@ namespace Assets.Scripts.Coroutine
 		}
 
 		public static IEnumerator Run(IEnumerator extendedCoRoutine) {
-			// Every Run call shares one static instance, and with it one cancel flag.
-			return own.Execute(extendedCoRoutine);
+			// Each Run gets its own instance, so cancelling one routine cannot end the others.
+			return Create(extendedCoRoutine).enumerator;
 		}
 
 		public static RadicalRoutine Create(IEnumerator extendedCoRoutine) {

@@ -1,6 +1,8 @@
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using Assets.Scripts.Coroutine;
 using JetBrains.Annotations;
 using UnityEngine;
 
@@ -49,6 +51,17 @@ namespace Assets.Scripts.HorseLibs
       // omits private fields declared on base classes.
       return GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
         .Where(field => field.IsDefined(typeof(CompRef), true));
+    }
+
+    /// <summary>
+    /// Runs the routine through a RadicalRoutine, so that yielded CoroutineReturns (WaitForTrue,
+    /// WaitForAnimation...) hold it until they finish.
+    /// </summary>
+    public RadicalRoutine StartCustomCoroutine(IEnumerator routine)
+    {
+      RadicalRoutine radical = RadicalRoutine.Create(routine);
+      StartCoroutine(radical.enumerator);
+      return radical;
     }
 
     protected void LogInfo(object info, GameObject obj = null)

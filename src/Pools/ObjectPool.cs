@@ -107,8 +107,7 @@ namespace Assets.Scripts.Pools
         /// </summary>
         private void OnDestroy()
         {
-            // Throws if SetupPool never ran, since pool is still null.
-            pool.Destroy();
+            pool?.Destroy();
         }
 
         /// <summary>

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using Assets.Scripts.Inspector;
 using System.Linq;
-using Assets.Scripts.InventoryManagement;
 
 namespace Assets.Scripts.StatLoading
 {

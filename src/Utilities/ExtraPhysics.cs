@@ -70,7 +70,7 @@ namespace Assets.Scripts.Utilities
 		/// <param name="mask"></param>
 		/// <param name="size"></param>
 		/// <returns></returns>
-		public static Collider[] OverlapCollider(Collider collider, Vector3 offset, LayerMask mask, float size)
+		public static Collider[] OverlapCollider(this Collider collider, Vector3 offset, LayerMask mask, float size)
 		{
 			var boxCollider = collider as BoxCollider;
 			if (boxCollider != null)

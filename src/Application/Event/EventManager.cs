@@ -148,14 +148,17 @@ namespace Assets.Scripts.Application.Event
         }
 
         /// <summary>
-        /// The listener map is created here and not at declaration, so calling any static member
-        /// before Awake throws NullReferenceException. A second EventManager clears every
-        /// registration and becomes the instance.
+        /// The listener map exists from the start, so listeners may register before this wakes.
+        /// It is cleared when the manager is destroyed, e.g. with its scene.
         /// </summary>
         protected override void Awake()
         {
-            eventListenerByType = new Dictionary<Type, List<Listener>>();
             instance = this;
+        }
+
+        private void OnDestroy()
+        {
+            eventListenerByType.Clear();
         }
 
         /// <summary>
@@ -254,15 +257,14 @@ namespace Assets.Scripts.Application.Event
         }
 
         /// <summary>
-        /// The indexer throws KeyNotFoundException when this event type was never registered or
-        /// triggered, so the null check below does not cover that case. All contexts of the subject
-        /// are removed together.
+        /// An event type that was never registered or triggered has nothing to remove. All contexts
+        /// of the subject are removed together.
         /// </summary>
         public static void UnregisterListener<T>(EventListener<T> subject) where T : GameEvent
         {
             DebugMessage("Removing listener: " + subject);
 
-            List<Listener> listeners = eventListenerByType[typeof(T)];
+            eventListenerByType.TryGetValue(typeof(T), out List<Listener> listeners);
             if(listeners == null)
             {
                 return;
@@ -290,8 +292,8 @@ namespace Assets.Scripts.Application.Event
 
         private static void DebugMessage(string message)
         {
-            // instance is set in Awake; this throws when no EventManager has woken yet.
-            if ( instance.debug )
+            // instance is set in Awake; before that nothing is printed.
+            if ( instance != null && instance.debug )
             {
                 Logger.Info("Event Manager: " + message);
             }
@@ -301,7 +303,7 @@ namespace Assets.Scripts.Application.Event
 
         #region Instance
 
-        private static Dictionary<Type, List<Listener>> eventListenerByType;
+        private static Dictionary<Type, List<Listener>> eventListenerByType = new Dictionary<Type, List<Listener>>();
         private static EventManager instance;
 
         public bool debug = false;

@@ -1,4 +1,3 @@
-using Assets.Scripts.HorseLibs.HorseExtensions;
 using UnityEngine;
 
 namespace Assets.Scripts.Application.Event

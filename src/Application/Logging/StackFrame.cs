@@ -102,6 +102,10 @@ namespace Assets.Scripts.Application.Logging
 
         private static string RegexGet(string s, string regex)
         {
+            if ( s == null )
+            {
+                return null;
+            }
             Match match = Regex.Match(s, regex);
             if ( match.Success )
             {

@@ -7,11 +7,11 @@ namespace Assets.Scripts.Coroutine.Returns
 
 		/// <summary>
 		/// With no routines it finishes at once. A routine that already finished before this is
-		/// built is never counted.
+		/// built counts as done.
 		/// </summary>
 		public WaitForAllDone(params RadicalRoutine[] routines) {
 			remaining = routines.Length;
-			routines.ForEach(r => r.Finished += TargetFinished);
+			routines.ForEach(r => { if (r.IsFinished) remaining--; else r.Finished += TargetFinished; });
 		}
 
 		private void TargetFinished() {
