@@ -230,7 +230,7 @@ namespace FlowCanvas
             {
                 return;
             }
-            if (graph.owner != this)
+            if (!ReferenceEquals(graph.owner, this))
             {
                 // The first owner runs the graph object itself; any other owner (e.g. an instantiated copy) runs a private copy.
                 if (graph.owner == null)

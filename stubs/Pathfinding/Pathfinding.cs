@@ -62,9 +62,7 @@ namespace Pathfinding
     {
         public enum Exactness
         {
-            SnapToNode,
             Original,
-            Interpolate,
             ClosestOnNode
         }
 

@@ -30,7 +30,11 @@ namespace UnityEngine
         public static string persistentDataPath
         {
             get => persistentPath;
-            set => persistentPath = value;
+            set
+            {
+                persistentPath = value;
+                PlayerPrefs.Reload();
+            }
         }
 
         internal static void Raise(string condition, string stackTrace, LogType type) => logMessageReceived?.Invoke(condition, stackTrace, type);

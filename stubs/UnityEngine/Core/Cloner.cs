@@ -46,6 +46,48 @@ namespace UnityEngine
             return map[original];
         }
 
+        // What the engine's serializer gives a new component or asset: no null strings, arrays, lists,
+        // events or serializable classes in its serialized fields.
+        internal static void InitSerialized(object target, int depth = 0)
+        {
+            for (Type type = target.GetType(); type != null && !Bookkeeping.Contains(type); type = type.BaseType)
+            {
+                if (type.Assembly == typeof(Cloner).Assembly && !(target is UnityEventBase))
+                {
+                    continue;
+                }
+
+                foreach (FieldInfo field in type.GetFields(EngineLoop.AnyInstance | BindingFlags.DeclaredOnly))
+                {
+                    Type fieldType = field.FieldType;
+                    if (field.GetValue(target) != null || field.IsInitOnly || field.IsNotSerialized || !(field.IsPublic || field.IsDefined(typeof(SerializeField))))
+                    {
+                        continue;
+                    }
+
+                    if (fieldType == typeof(string))
+                    {
+                        field.SetValue(target, "");
+                    }
+                    else if (fieldType.IsArray)
+                    {
+                        field.SetValue(target, Array.CreateInstance(fieldType.GetElementType(), 0));
+                    }
+                    else if (fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(List<>))
+                    {
+                        field.SetValue(target, Activator.CreateInstance(fieldType));
+                    }
+                    else if (depth < 7 && fieldType.IsClass && !fieldType.IsAbstract && fieldType.IsSerializable && !typeof(Object).IsAssignableFrom(fieldType)
+                             && !typeof(Delegate).IsAssignableFrom(fieldType) && fieldType.GetConstructor(EngineLoop.AnyInstance, null, Type.EmptyTypes, null) != null)
+                    {
+                        object value = Activator.CreateInstance(fieldType, true);
+                        InitSerialized(value, depth + 1);
+                        field.SetValue(target, value);
+                    }
+                }
+            }
+        }
+
         private static GameObject CopyHierarchy(GameObject source, Dictionary<Object, Object> map)
         {
             var copy = new GameObject(source.name) { layer = source.layer, tag = source.tag };

@@ -138,6 +138,7 @@ namespace UnityEngine
         public static ScriptableObject CreateInstance(Type type)
         {
             var instance = (ScriptableObject)Activator.CreateInstance(type, true);
+            Cloner.InitSerialized(instance);
             instance.name = "";
             instance.Wake();
             return instance;

@@ -103,10 +103,9 @@ namespace UnityEngine
         // Clears the scene, the clocks and every stand-in's static state; for tests.
         public static void Reset()
         {
-            foreach (GameObject go in objects)
+            foreach (GameObject go in objects.Where(g => g.transform.parent == null).ToList())
             {
-                go.destroyed = true;
-                go.components.ForEach(c => c.destroyed = true);
+                DestroyNow(go);
             }
 
             objects.Clear();

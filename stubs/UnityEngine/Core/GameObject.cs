@@ -101,6 +101,7 @@ namespace UnityEngine
             }
 
             var component = (Component)Activator.CreateInstance(type, true);
+            Cloner.InitSerialized(component);
             component.gameObject = this;
             components.Add(component);
             if (activeInHierarchy)

@@ -58,6 +58,7 @@ namespace UnityEngine
             }
             set
             {
+                playing = isPlaying;
                 startPosition = value;
                 startedAt = Time.unscaledTime;
             }

@@ -5,7 +5,7 @@ namespace UnityEngine
 {
     public static class Input
     {
-        private static Dictionary<object, (bool down, int frame)> states = new Dictionary<object, (bool, int)>();
+        private static Dictionary<object, (bool held, int down, int up)> states = new Dictionary<object, (bool, int, int)>();
 
         static Input()
         {
@@ -16,29 +16,29 @@ namespace UnityEngine
 
         public static void SetButton(string buttonName, bool down) => Set(buttonName, down);
 
+        // A change shows from the next frame on: Down/Up are true during that one frame.
         private static void Set(object control, bool down)
         {
-            if (Get(control).down != down)
+            var state = Get(control);
+            if (state.held != down)
             {
-                states[control] = (down, Time.frameCount + 1);
+                states[control] = down ? (true, Time.frameCount + 1, state.up) : (false, state.down, Time.frameCount + 1);
             }
         }
 
-        private static (bool down, int frame) Get(object control) => states.TryGetValue(control, out var state) ? state : default;
+        private static (bool held, int down, int up) Get(object control) => states.TryGetValue(control, out var state) ? state : (false, -1, -1);
 
-        private static bool Went(object control, bool down) => Get(control) == (down, Time.frameCount);
+        public static bool GetKey(KeyCode key) => Get(key).held;
 
-        public static bool GetKey(KeyCode key) => Get(key).down;
+        public static bool GetKeyDown(KeyCode key) => Get(key).down == Time.frameCount;
 
-        public static bool GetKeyDown(KeyCode key) => Went(key, true);
+        public static bool GetKeyUp(KeyCode key) => Get(key).up == Time.frameCount;
 
-        public static bool GetKeyUp(KeyCode key) => Went(key, false);
+        public static bool GetButton(string buttonName) => Get(buttonName).held;
 
-        public static bool GetButton(string buttonName) => Get(buttonName).down;
+        public static bool GetButtonDown(string buttonName) => Get(buttonName).down == Time.frameCount;
 
-        public static bool GetButtonDown(string buttonName) => Went(buttonName, true);
-
-        public static bool GetButtonUp(string buttonName) => Went(buttonName, false);
+        public static bool GetButtonUp(string buttonName) => Get(buttonName).up == Time.frameCount;
     }
 
     public enum KeyCode
@@ -69,6 +69,15 @@ namespace UnityEngine
 
     public static class Cursor
     {
+        static Cursor()
+        {
+            EngineLoop.Resetting += () =>
+            {
+                lockState = CursorLockMode.None;
+                visible = true;
+            };
+        }
+
         public static CursorLockMode lockState { get; set; }
 
         public static bool visible { get; set; } = true;

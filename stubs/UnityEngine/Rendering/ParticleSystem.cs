@@ -19,6 +19,7 @@ namespace UnityEngine
         [NonSerialized] private float clock;
         [NonSerialized] private float playStart;
         [NonSerialized] private float lastBirth = float.NegativeInfinity;
+        [NonSerialized] private List<(Vector3 position, float death)> emitted = new List<(Vector3, float)>();
 
         static ParticleSystem()
         {
@@ -89,6 +90,7 @@ namespace UnityEngine
             foreach (ParticleSystem s in Systems(withChildren))
             {
                 s.lastBirth = float.NegativeInfinity;
+                s.emitted.Clear();
             }
         }
 
@@ -103,6 +105,27 @@ namespace UnityEngine
             {
                 lastBirth = clock;
             }
+
+            float death = clock + startLifetime.constantMax;
+            for (int i = 0; i < count; i++)
+            {
+                emitted.Add((emitParams.position, death));
+            }
+        }
+
+        // Only particles made by Emit are kept one by one; continuous emission just keeps the system alive.
+        public int particleCount => GetParticles(new Particle[emitted.Count]);
+
+        public int GetParticles(Particle[] particles)
+        {
+            emitted.RemoveAll(p => p.death <= clock);
+            int count = Math.Min(particles.Length, emitted.Count);
+            for (int i = 0; i < count; i++)
+            {
+                particles[i] = new Particle { position = emitted[i].position, remainingLifetime = emitted[i].death - clock };
+            }
+
+            return count;
         }
 
         private void Awake()
@@ -193,6 +216,13 @@ namespace UnityEngine
                 get => system.rateOverTimeMultiplier;
                 set => system.rateOverTimeMultiplier = value;
             }
+        }
+
+        public struct Particle
+        {
+            public Vector3 position { get; set; }
+
+            public float remainingLifetime { get; set; }
         }
 
         public struct EmitParams
