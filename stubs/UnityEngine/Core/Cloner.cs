@@ -88,6 +88,11 @@ namespace UnityEngine
             }
         }
 
+        // Serializable classes of the game or the stand-ins are copied by value, as the serializer does.
+        private static bool DeepCopied(Type type) =>
+            type.IsClass && type.IsSerializable && !typeof(Delegate).IsAssignableFrom(type) && type.Namespace?.StartsWith("System") != true
+            && type.GetConstructor(EngineLoop.AnyInstance, null, Type.EmptyTypes, null) != null;
+
         private static GameObject CopyHierarchy(GameObject source, Dictionary<Object, Object> map)
         {
             var copy = new GameObject(source.name) { layer = source.layer, tag = source.tag };
@@ -133,7 +138,7 @@ namespace UnityEngine
                     object value = field.GetValue(source);
                     if (standIn)
                     {
-                        if (value == null || value is string || value is Object || value is IList || value is UnityEventBase || field.FieldType.IsValueType)
+                        if (value == null || value is string || value is Object || value is IList || field.FieldType.IsValueType || DeepCopied(value.GetType()))
                         {
                             field.SetValue(target, Copy(value, map, depth));
                         }
@@ -173,8 +178,7 @@ namespace UnityEngine
             }
 
             Type type = value.GetType();
-            bool serializableClass = type.IsClass && type.IsSerializable && (type.Assembly != typeof(Cloner).Assembly || value is UnityEventBase);
-            if (serializableClass && depth < 10 && type.GetConstructor(EngineLoop.AnyInstance, null, Type.EmptyTypes, null) != null)
+            if (DeepCopied(type) && depth < 10)
             {
                 object copy = Activator.CreateInstance(type, true);
                 CopyFields(value, copy, map, depth + 1);

@@ -23,6 +23,7 @@ namespace UnityEngine.InputSystem
         Canceled
     }
 
+    [Serializable]
     public class InputAction
     {
         public struct CallbackContext
@@ -43,13 +44,21 @@ namespace UnityEngine.InputSystem
         public bool enabled { get; private set; }
         public InputControl activeControl { get; private set; }
         public ReadOnlyArray<InputBinding> bindings => bindingList.ToArray();
-        public ReadOnlyArray<InputControl> controls => controlArray;
+        public ReadOnlyArray<InputControl> controls => Controls;
 
         public event Action<CallbackContext> started, performed, canceled;
 
         internal readonly List<InputBinding> bindingList = new List<InputBinding>();
-        private InputControl[] controlArray = new InputControl[0];
+        [NonSerialized]
+        private InputControl[] controlArray;
+        [NonSerialized]
         private object value;
+
+        private InputControl[] Controls => controlArray ??= BuildControls();
+
+        public InputAction()
+        {
+        }
 
         public InputAction(string name = null, InputActionType type = InputActionType.Value, string binding = null)
         {
@@ -62,11 +71,13 @@ namespace UnityEngine.InputSystem
         internal void AddBinding(InputBinding binding)
         {
             bindingList.Add(binding);
-            RebuildControls();
+            ResetControls();
         }
 
+        internal void ResetControls() => controlArray = null;
+
         // One control per bound (non-composite) path; buttons and composite parts are ButtonControls.
-        internal void RebuildControls()
+        private InputControl[] BuildControls()
         {
             var list = new List<InputControl>();
             foreach (var b in bindingList)
@@ -78,7 +89,7 @@ namespace UnityEngine.InputSystem
                 var device = new InputDevice(path.Split('/')[1]);
                 list.Add(type == InputActionType.Button || b.isPartOfComposite ? new ButtonControl(path, device, this) : new InputControl(path, device));
             }
-            controlArray = list.ToArray();
+            return list.ToArray();
         }
 
         public void Enable()
@@ -123,8 +134,8 @@ namespace UnityEngine.InputSystem
                 return;
             }
             var control = controlPath == null
-                ? activeControl ?? (controlArray.Length > 0 ? controlArray[0] : null)
-                : Array.Find(controlArray, c => InputControlPath.Matches(controlPath, c));
+                ? activeControl ?? (Controls.Length > 0 ? Controls[0] : null)
+                : Array.Find(Controls, c => InputControlPath.Matches(controlPath, c));
             if (controlPath != null && control == null)
                 return;
             var idle = value == null;
@@ -160,7 +171,7 @@ namespace UnityEngine.InputSystem
             var binding = action.bindingList[bindingIndex];
             binding.overridePath = path;
             action.bindingList[bindingIndex] = binding;
-            action.RebuildControls();
+            action.ResetControls();
         }
     }
 }
