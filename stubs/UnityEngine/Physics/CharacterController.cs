@@ -53,6 +53,11 @@ namespace UnityEngine
         // sliding along them; walkable ground absorbs the downward part. No gravity is applied.
         public CollisionFlags Move(Vector3 motion)
         {
+            if (!enabled)
+            {
+                return CollisionFlags.None;
+            }
+
             Collider[] solids = EngineLoop.Live<Collider>().Where(c => c.enabled && !c.isTrigger && !c.transform.IsChildOf(transform)).ToArray();
             var hits = new List<ControllerColliderHit>();
             CollisionFlags flags = CollisionFlags.None;

@@ -15,7 +15,9 @@ namespace UnityEngine
 
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
 
-        public Vector3 ClosestPointOnBounds(Vector3 position) => GetShape().ClosestOnBounds(position);
+        public Bounds bounds => GetShape().Bounds();
+
+        public Vector3 ClosestPointOnBounds(Vector3 position) => bounds.ClosestPoint(position);
 
         internal abstract Physics.Shape GetShape();
 

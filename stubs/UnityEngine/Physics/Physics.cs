@@ -28,6 +28,7 @@ namespace UnityEngine
         public const int AllLayers = -1;
         public const int DefaultRaycastLayers = ~4;
         private const float Eps = 1e-4f;
+        private const float Inf = float.PositiveInfinity;
         private const float ContactOffset = 0.01f;
         private static Dictionary<(Collider, Collider), bool> pairs = new Dictionary<(Collider, Collider), bool>();
 
@@ -50,60 +51,60 @@ namespace UnityEngine
         {
         }
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Inf,
+            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = 0) =>
             Nearest(Cast(origin, 0, direction, maxDistance, layerMask, queryTriggerInteraction, false), out hitInfo);
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Inf, int layerMask = DefaultRaycastLayers,
+            QueryTriggerInteraction queryTriggerInteraction = 0) =>
             Raycast(origin, direction, out _, maxDistance, layerMask, queryTriggerInteraction);
 
-        public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
+        public static bool Raycast(Ray ray, float maxDistance = Inf, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = 0) =>
             Raycast(ray.origin, ray.direction, out _, maxDistance, layerMask, queryTriggerInteraction);
 
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Inf, int layerMask = DefaultRaycastLayers,
+            QueryTriggerInteraction queryTriggerInteraction = 0) =>
+            Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
+
+        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Inf, int layerMask = DefaultRaycastLayers,
+            QueryTriggerInteraction queryTriggerInteraction = 0) =>
             Cast(origin, 0, direction, maxDistance, layerMask, queryTriggerInteraction, false);
 
-        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
+        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Inf,
+            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = 0) =>
             Nearest(Cast(origin, radius, direction, maxDistance, layerMask, queryTriggerInteraction, false), out hitInfo);
 
-        public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
+        public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = Inf, int layerMask = DefaultRaycastLayers,
+            QueryTriggerInteraction queryTriggerInteraction = 0) =>
             SphereCast(ray.origin, radius, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
 
-        public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = float.PositiveInfinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
+        public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = Inf,
+            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = 0) =>
             Cast(origin, radius, direction, maxDistance, layerMask, queryTriggerInteraction, true);
 
-        public static RaycastHit[] SphereCastAll(Ray ray, float radius, float maxDistance = float.PositiveInfinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
+        public static RaycastHit[] SphereCastAll(Ray ray, float radius, float maxDistance = Inf, int layerMask = DefaultRaycastLayers,
+            QueryTriggerInteraction queryTriggerInteraction = 0) =>
             Cast(ray.origin, radius, ray.direction, maxDistance, layerMask, queryTriggerInteraction, true);
 
-        public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
+        public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = 0) =>
             Linecast(start, end, out _, layerMask, queryTriggerInteraction);
 
         public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
+            QueryTriggerInteraction queryTriggerInteraction = 0) =>
             Raycast(start, end - start, out hitInfo, (end - start).magnitude, layerMask, queryTriggerInteraction);
 
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
+        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = 0) =>
             Overlap(Shape.Seg(position, position, radius), layerMask, queryTriggerInteraction);
 
         public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation, int layerMask = AllLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
+            QueryTriggerInteraction queryTriggerInteraction = 0) =>
             Overlap(Shape.Box(center, orientation, halfExtents), layerMask, queryTriggerInteraction);
 
-        public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
+        public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = 0) =>
             Overlap(Shape.Seg(position, position, radius), layerMask, queryTriggerInteraction).Length > 0;
 
         public static bool CheckCapsule(Vector3 start, Vector3 end, float radius, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
+            QueryTriggerInteraction queryTriggerInteraction = 0) =>
             Overlap(Shape.Seg(start, end, radius), layerMask, queryTriggerInteraction).Length > 0;
 
         private static Collider[] Candidates(int mask, QueryTriggerInteraction q)
@@ -117,8 +118,7 @@ namespace UnityEngine
 
         // A ray is a sphere cast of radius 0; colliders the sphere overlaps at the start are missed,
         // except by SphereCastAll, which reports them with distance 0 and a zero point.
-        private static RaycastHit[] Cast(Vector3 origin, float radius, Vector3 direction, float maxDistance, int mask,
-            QueryTriggerInteraction q, bool all)
+        private static RaycastHit[] Cast(Vector3 origin, float radius, Vector3 direction, float maxDistance, int mask, QueryTriggerInteraction q, bool all)
         {
             var hits = new List<RaycastHit>();
             Vector3 dir = direction.normalized;
@@ -158,11 +158,19 @@ namespace UnityEngine
             return hit.collider != null;
         }
 
-        // Distance between two shapes (negative when overlapping), with the closest points of their cores.
+        // Distance between two shapes (negative when overlapping), with the closest points of their cores;
+        // for shapes whose bounding spheres are apart, only a lower bound (points unset).
         // A point core uses the exact signed distance; otherwise the cores' closest points are found by
         // alternating projection, which converges for convex shapes.
         internal static float Dist(Shape m, Shape s, out Vector3 pm, out Vector3 ps)
         {
+            pm = ps = Vector3.zero;
+            float apart = (m.Center - s.Center).magnitude - m.Extent - s.Extent;
+            if (apart > ContactOffset)
+            {
+                return apart;
+            }
+
             if (!m.box && (m.b - m.a).sqrMagnitude == 0)
             {
                 pm = m.a;
@@ -384,9 +392,9 @@ namespace UnityEngine
             public Vector3 Normal(Vector3 p)
             {
                 Vector3 v = p - Core(p);
-                if (v.sqrMagnitude > 1e-14f || !box)
+                if (v.sqrMagnitude > 1e-10f || !box)
                 {
-                    return v.sqrMagnitude > 1e-14f ? v.normalized : Vector3.up;
+                    return v.sqrMagnitude > 0 ? v.normalized : Vector3.up;
                 }
 
                 Vector3 l = Local(p), n = Vector3.zero;
@@ -407,12 +415,10 @@ namespace UnityEngine
                 return d <= r ? p : c + v * (r / d);
             }
 
-            public Vector3 ClosestOnBounds(Vector3 p)
+            public Bounds Bounds()
             {
                 Vector3 e = box ? Abs(q * new Vector3(h.x, 0, 0)) + Abs(q * new Vector3(0, h.y, 0)) + Abs(q * new Vector3(0, 0, h.z)) : Abs(b - a) * 0.5f;
-                e += new Vector3(r, r, r);
-                Vector3 c = Center;
-                return new Vector3(Math.Clamp(p.x, c.x - e.x, c.x + e.x), Math.Clamp(p.y, c.y - e.y, c.y + e.y), Math.Clamp(p.z, c.z - e.z, c.z + e.z));
+                return new Bounds(Center, (e + new Vector3(r, r, r)) * 2);
             }
         }
     }
