@@ -1,0 +1,76 @@
+using System.Reflection;
+using Assets.Scripts.Application;
+using Assets.Scripts.HorseLibs;
+using Assets.Scripts.Inspector;
+using Assets.Scripts.Inspector.Properties;
+using Assets.Scripts.Utilities;
+using Assets.Scripts.Utilities.Extensions;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class UtilityTests : EngineTest
+    {
+        private class Mover : HorseBehaviour
+        {
+            [CompRef]
+            public Rigidbody body;
+        }
+
+        [Fact]
+        public void CompRefFieldsAreFilledInAwakeOrReported()
+        {
+            var go = new GameObject("Crate");
+            go.SetActive(false);
+            Rigidbody body = go.AddComponent<Rigidbody>();
+            Mover mover = go.AddComponent<Mover>();
+            go.SetActive(true);
+            Assert.Same(body, mover.body);
+
+            Mover lonely = Spawn<Mover>("Ghost");
+            Assert.Null(lonely.body);
+            Assert.Contains(Log, l => l.EndsWith("Requires a Rigidbody component but this doesn't have one!"));
+        }
+
+        [Fact]
+        public void InspectorAttributesAndValueTypesServeTheirReaders()
+        {
+            Assert.StartsWith("Allows scripts to easily parent", typeof(GlobalParent).GetCustomAttribute<MonoDocAttribute>().GetDescription());
+            float value = new MinMaxSlider().Random();
+            Assert.InRange(value, 0.4f, 0.6f);
+            Assert.Equal(typeof(GlobalParent), new RuntimeMonoScript { scriptName = "Assets.Scripts.Application.GlobalParent" }.GetClass());
+        }
+
+        [Fact]
+        public void TrajectoryVelocityLandsOnTheTarget()
+        {
+            Vector3 from = new Vector3(0, 1, 0);
+            Vector3 to = new Vector3(10, 1, 5);
+            Vector3 velocity = GameMath.CalculateTrajectoryVector(from, to, 45);
+            Vector2 flat = new Vector2(velocity.x, velocity.z);
+            float t = new Vector2(to.x - from.x, to.z - from.z).magnitude / flat.magnitude;
+            Vector3 landing = from + velocity * t + Physics.gravity * (0.5f * t * t);
+            Assert.True(Vector3.Distance(to, landing) < 1e-3f);
+            Assert.Equal(0.5f, 5f.Map(0, 10, 0, 1));
+            Assert.Equal(new Vector3(1, 0, 3), new Vector3(1, 2, 3).SetY(0));
+        }
+
+        [Fact]
+        public void MaterialSharerHandsOutOneInstancePerSlot()
+        {
+            var shared = new Material(Shader.Find("Standard")) { name = "Skin" };
+            var go = new GameObject("Horse");
+            go.SetActive(false);
+            go.AddComponent<MeshRenderer>().sharedMaterials = new[] { shared };
+            var sharer = go.AddComponent<MaterialSharer>();
+            go.SetActive(true);
+
+            Material first = sharer.GetMaterialInstance(0);
+            Assert.Same(first, sharer.GetMaterialInstance(0));
+            Assert.NotSame(shared, first);
+            Assert.Equal("Skin (Shared Instance)", first.name);
+            Assert.Same(first, go.GetComponent<Renderer>().sharedMaterials[0]);
+        }
+    }
+}
