@@ -26,8 +26,9 @@ namespace Assets.Scripts.Effects
 
 
         //Instance the profile
-        private void Awake()
+        protected override void Awake()
         {
+            base.Awake();
             PostProcessingBehaviour behaviour = GetComponent<PostProcessingBehaviour>();
             // A copy is made so animated changes do not write into the shared profile asset.
             profile = Instantiate(behaviour.profile);

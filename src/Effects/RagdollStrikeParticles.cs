@@ -7,8 +7,9 @@ namespace Assets.Scripts.Effects
 {
 public class RagdollStrikeParticles : HorseBehaviour, EventListener<RagdollEvent>
 {
-    private void Awake()
+    protected override void Awake()
     {
+        base.Awake();
         // The gameObject argument scopes the registration, so only ragdoll events for this object
         // are heard.
         EventManager.RegisterListener(this, gameObject);

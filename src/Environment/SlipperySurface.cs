@@ -23,8 +23,9 @@ namespace Assets.Scripts.Environment
 			Gizmos.DrawLine(transform.position, transform.position + Normal * 5);
 		}
 
-		private void OnValidate()
+		protected override void OnValidate()
 		{
+			base.OnValidate();
 			// Kept at unit length so Normal can be used as a direction.
 			relativeNormal = relativeNormal.normalized;
 		}

@@ -31,7 +31,10 @@ namespace Assets.Scripts.GameAudio
 			// Rate limit per clip: with MinTimeBetween 0.1, a second play 0.05 s after the first
 			// is dropped.
 			if (globalSettings != null && dt < globalSettings.MinTimeBetween)
+			{
+				clipManager.AddFreeAudioSource(bind, source);
 				return;
+			}
 			sources.Add(new KeyValuePair<GameObject, AudioSource>(bind, source));
 
 			source.clip = clip;

@@ -24,7 +24,7 @@ namespace Assets.Scripts.GameAudio
     private AudioSource[] sources;
     private int currentSource;
 
-    private Coroutine currentSequence;
+    private UnityEngine.Coroutine currentSequence;
 
     protected override void Awake()
     {

@@ -7,7 +7,6 @@ using Assets.Scripts.GameCharacter.Vitals;
 using Assets.Scripts.HorseLibs;
 using Assets.Scripts.Spells;
 using Assets.Scripts.Spells.Building;
-using Assets.Scripts.Spells.Casting.Buffer;
 using Assets.Scripts.Utilities.Extensions;
 using UnityEngine;
 using UnityEngine.Analytics;

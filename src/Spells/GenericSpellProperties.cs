@@ -1,5 +1,6 @@
 using Assets.Scripts.GameAudio;
 using Assets.Scripts.GameCharacter.Vitals;
+using Assets.Scripts.Spells.Tuples;
 using System;
 using UnityEngine;
 

@@ -11,9 +11,7 @@ using Assets.Scripts.GameCharacter;
 using Assets.Scripts.Utilities.Extensions;
 using Assets.Scripts.Utilities;
 using Assets.Scripts.Utilities.Pool;
-using Assets.Scripts.Utilities.Extensions.ActionExtensions;
 using Assets.Scripts.GameCamera;
-using Assets.Scripts.Utilities.Extensions.ListExtensions;
 using System.Runtime.CompilerServices;
 
 #pragma warning disable 0067 // Event is never used.

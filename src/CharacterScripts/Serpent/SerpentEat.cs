@@ -82,7 +82,7 @@ namespace Assets.Scripts.CharacterScripts.Serpent {
             // kill
             CharacterFilter filter = new CharacterFilter();
             // doesn't matter
-            filter.teams = new[]{CharacterTeam.Enemy};
+            filter.teams = new[]{CharacterTeam.AI_ENEMY};
             // int.MaxValue damage is used so that a single hit kills whatever health the character
             // has.
             StrikeInfo info =

@@ -17,7 +17,7 @@ namespace Assets.Scripts.CharacterScripts.Spear
 		public float minimumStrikeDot;
 
 		public int damage;
-		public TeamDamage.CharacterFilter filter;
+		public GameCharacter.Vitals.TeamDamage.CharacterFilter filter;
 		public DamageType damageType;
 		public float knockback;
 		public float stun = 1f;

@@ -45,8 +45,9 @@ namespace CharacterScripts.TorTurret
             target = newTargetCache.transform;
         }
 
-        private void Awake()
+        protected override void Awake()
         {
+            base.Awake();
             current = new Vector2(xAxis.localEulerAngles.y, yAxis.localEulerAngles.x);
             // Setting the timers to the curve end leaves recoil and fail idle until Recoil()
             // restarts the clock.

@@ -1,7 +1,6 @@
 using Assets.Scripts.HorseLibs;
 using Assets.Scripts.Inspector;
 using Assets.Scripts.GameCharacter.Vitals;
-using Assets.Scripts.Utilities.Collections;
 using UnityEngine;
 
 namespace Assets.Scripts.Environment.Fracture

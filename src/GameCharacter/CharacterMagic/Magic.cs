@@ -12,7 +12,6 @@ using Assets.Scripts.GameCharacter.Vitals.TeamDamage;
 using Assets.Scripts.HorseLibs;
 using Assets.Scripts.Inspector;
 using Assets.Scripts.Spells;
-using Assets.Scripts.Spells.Properties;
 using Assets.Scripts.Spells.SubSpells;
 using Assets.Scripts.Spells.Tuples;
 using Assets.Scripts.Utilities.Extensions;

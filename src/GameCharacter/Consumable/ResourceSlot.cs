@@ -94,8 +94,8 @@ namespace Assets.Scripts.GameCharacter.Consumable
 
             StartingAmount = stats.Get(startingAmountStat, false);
             MaxAmount = stats.Get(maxAmountStat, false);
-            RegenerationDelay = stats.Get(regenerationDelayStat, floating: true);
-            RegenerationSpeed = stats.Get(regenerationSpeedStat, floating: true);
+            RegenerationDelay = stats.Get(regenerationDelayStat, silent: true);
+            RegenerationSpeed = stats.Get(regenerationSpeedStat, silent: true);
             // Set through the field so loading does not raise OnChange.
             currentAmount = (float)StartingAmount;
         }

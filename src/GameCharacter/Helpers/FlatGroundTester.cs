@@ -4,7 +4,6 @@ using Assets.Scripts.Environment;
 using Assets.Scripts.Inspector;
 using Assets.Scripts.Utilities;
 using Assets.Scripts.Utilities.Extensions;
-using Assets.Scripts.Utilities.Extensions.Unity;
 using Assets.Scripts.Utilities.HorseTags;
 using UnityEngine;
 

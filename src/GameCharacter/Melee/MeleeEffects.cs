@@ -48,7 +48,7 @@ namespace Assets.Scripts.GameCharacter.Melee
             slash.transform.localScale = attack.slashScale;
             slash.transform.localRotation = Quaternion.Euler(attack.slashRotate);
             slash.transform.localPosition = attack.slashOffset;
-            slash.Play();
+            slash.Play(false);
         }
 
         private IEnumerator CameraImpulse(float delay, float multiplier)

@@ -10,7 +10,6 @@ using Assets.Scripts.GameCharacter.Vitals.TeamDamage;
 using Assets.Scripts.Inspector;
 using Assets.Scripts.Utilities;
 using Assets.Scripts.Utilities.Extensions;
-using Assets.Scripts.Utilities.Extensions.Unity;
 using Assets.Scripts.Utilities.HorseTags;
 using UnityEngine;
 using UnityEngine.Events;
@@ -44,7 +43,7 @@ namespace Assets.Scripts.GameCharacter.Melee {
 		private MeleeCollider _meleeCollider;
 		private FollowTransform follow;
 
-		private Coroutine currentAttack;
+		private UnityEngine.Coroutine currentAttack;
 		private Action currentCallback;
 		private List<CharacterHitBox> hitThisAttack;
 		private List<ICharacter> charactersHitThisAttack;
@@ -156,7 +155,7 @@ namespace Assets.Scripts.GameCharacter.Melee {
 			if(attack.strikeWindow.minValue > 0.001f) {
 				yield return new WaitForSeconds(attack.strikeWindow.minValue);	
 			}
-            Coroutine collision = StartCoroutine(Collide(meleeAttack));
+            UnityEngine.Coroutine collision = StartCoroutine(Collide(meleeAttack));
 
             // Assumes maxValue is not less than minValue. A negative wait ends the attack on the
             // next frame.

@@ -4,7 +4,6 @@ using Assets.Scripts.HorseLibs;
 using Assets.Scripts.Inspector;
 using Assets.Scripts.StatLoading;
 using Assets.Scripts.Utilities;
-using Assets.Scripts.Utilities.PathFinding;
 using UnityEngine;
 using UnityEngine.Events;
 

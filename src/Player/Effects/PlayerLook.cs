@@ -28,7 +28,7 @@ namespace Assets.Scripts.Player.Effects
         private Transform lockTarget;
 
         private bool disableCameraLook;
-        private Coroutine enableRoutine;
+        private UnityEngine.Coroutine enableRoutine;
 
         private void Start()
         {

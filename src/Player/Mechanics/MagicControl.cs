@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using Assets.Scripts.Application;
-using Assets.Scripts.GameCharacter.Abilities;
 using Assets.Scripts.GameCharacter.CharacterMagic;
-using Assets.Scripts.GameCharacter.Stats;
 using Assets.Scripts.HorseLibs;
 using Assets.Scripts.Inspector;
 using Assets.Scripts.Options;

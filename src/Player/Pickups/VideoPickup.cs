@@ -7,7 +7,6 @@ using Assets.Scripts.Inspector;
 using Assets.Scripts.Player.Saving;
 using Assets.Scripts.Spells;
 using Assets.Scripts.Spells.Building;
-using Assets.Scripts.Spells.Parts;
 using Assets.Scripts.Utilities;
 using UnityEngine;
 using UnityEngine.UI;

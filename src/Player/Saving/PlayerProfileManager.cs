@@ -28,7 +28,7 @@ namespace Assets.Scripts.Player.Saving
         public List<PlayerProfile> AllProfiles { get; private set; }
 
         private const string SAVES_SUFFIX = ".gak";
-        private readonly string SAVES_DIRECTORY = Application.persistentDataPath + "/saves/";
+        private readonly string SAVES_DIRECTORY = UnityEngine.Application.persistentDataPath + "/saves/";
         private PlayerProfileManager()
         {
             AllProfiles = new();

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Assets.Scripts.Application.Event;
-using Assets.Scripts.Application.Event.Events.Spells;
 using Assets.Scripts.GameTime;
 using Assets.Scripts.HorseLibs;
 using Assets.Scripts.Player.Saving;

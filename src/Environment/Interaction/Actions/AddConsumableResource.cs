@@ -15,7 +15,7 @@ namespace Assets.Scripts.Environment.Interaction.Actions
                 // The target needs a ConsumableResourceManager; GetComponent returns null
                 // otherwise.
                 ConsumableResourceManager control = target.GetComponent<ConsumableResourceManager>();
-                control.AddResource(resource, amount);
+                control.AddResource(resource, amount, false);
             });
         }
     }

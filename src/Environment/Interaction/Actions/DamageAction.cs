@@ -12,7 +12,7 @@ namespace Assets.Scripts.Environment.Interaction.Actions
         public int damage;
         public float stun = 1f;
         public CharacterFilter filter;
-        public DamageType damageType = DamageType.Physical;
+        public DamageType damageType;
         public float knockback = 0;
 
         public void Trigger(Transform target)
@@ -58,7 +58,7 @@ namespace Assets.Scripts.Environment.Interaction.Actions
         private StrikeInfo MakeInfo()
         {
             // Position and direction come from this action's transform, not from the target.
-            return new StrikeInfo(gameObject, filter, damage, transform.position, transform.forward, damageType, knockback, stun);
+            return new StrikeInfo(gameObject, filter, damage, transform.position, transform.forward, damageType != null ? damageType : DamageType.GetDefaultType(), knockback, stun);
         }
     }
 }

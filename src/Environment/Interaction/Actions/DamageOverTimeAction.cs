@@ -16,15 +16,15 @@ namespace Assets.Scripts.Environment.Interaction.Actions
         public float stun = 1f;
         public float delay;
         public CharacterFilter filter;
-        public DamageType damageType = DamageType.Physical;
+        public DamageType damageType;
         public float knockback = 0;
 
-        private Dictionary<Character, Coroutine> damages;
+        private Dictionary<Character, UnityEngine.Coroutine> damages;
 
         protected override void Awake()
         {
             base.Awake();
-            damages = new Dictionary<Character, Coroutine>();
+            damages = new Dictionary<Character, UnityEngine.Coroutine>();
         }
 
         public void StartDamage(GameObject target)
@@ -47,7 +47,7 @@ namespace Assets.Scripts.Environment.Interaction.Actions
         public void EndDamage(Character target)
         {
             // The entry stays in the dictionary after stopping.
-            if(damages.TryGetValue(target, out Coroutine coroutine))
+            if(damages.TryGetValue(target, out UnityEngine.Coroutine coroutine))
                 StopCoroutine(coroutine);
         }
 
@@ -84,7 +84,7 @@ namespace Assets.Scripts.Environment.Interaction.Actions
 
         private StrikeInfo MakeInfo()
         {
-            return new StrikeInfo(gameObject, filter, damage, transform.position, transform.forward, damageType, knockback, stun);
+            return new StrikeInfo(gameObject, filter, damage, transform.position, transform.forward, damageType != null ? damageType : DamageType.GetDefaultType(), knockback, stun);
         }
     }
 }

@@ -44,10 +44,7 @@ namespace Assets.Scripts.Environment.Interaction.Triggers
                 InvokeEvent(() => eventsGameObject.Invoke(target));
         }
 
-        /// <summary>
-        /// The new modifier hides the base gizmo method instead of overriding it.
-        /// </summary>
-        private new void OnDrawGizmosSelected() => eventsGameObject.DrawLinks(transform, Color.blue);
+        private void OnDrawGizmosSelected() => eventsGameObject.DrawLinks(transform, Color.blue);
     }
     
     [Serializable]

@@ -67,7 +67,7 @@ namespace Assets.Scripts.Environment.Interaction.Triggers
             return (triggers.value & layer) > 0;
         }
 
-        private new void OnDrawGizmosSelected() => unityActions.DrawLinks(transform, Color.blue);
+        private void OnDrawGizmosSelected() => unityActions.DrawLinks(transform, Color.blue);
     }
     
     [Serializable]

@@ -17,7 +17,7 @@ namespace Assets.Scripts.Environment.ObjectUsage.Types
             this.properties.messageObject.SetActive(true);
             EventManager.Trigger(
                 new Events.SelectObject(CurrentUseableObject.gameObject),
-                target: properties.characterObject
+                context: properties.characterObject
             );
         }
 
@@ -29,7 +29,7 @@ namespace Assets.Scripts.Environment.ObjectUsage.Types
             PlayClip(properties.deSelectClip);
             EventManager.Trigger(
                 new Events.DeSelectObject(CurrentUseableObject.gameObject),
-                target: properties.characterObject
+                context: properties.characterObject
             );
             Reset();
             CurrentUseableObject = null;
@@ -45,7 +45,7 @@ namespace Assets.Scripts.Environment.ObjectUsage.Types
             StartReSelectTimer();
             EventManager.Trigger(
                 new Events.UseObject(character, CurrentUseableObject.gameObject),
-                target: character
+                context: character
             );
         }
 

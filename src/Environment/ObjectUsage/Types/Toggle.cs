@@ -33,7 +33,7 @@ namespace Assets.Scripts.Environment.ObjectUsage.Types
             properties.messageObject.SetActive(true);
             EventManager.Trigger(
                 new Events.SelectObject(CurrentUseableObject.gameObject),
-                target: properties.characterObject
+                context: properties.characterObject
             );
         }
 
@@ -54,7 +54,7 @@ namespace Assets.Scripts.Environment.ObjectUsage.Types
             properties.messageObject.SetActive(false);
             EventManager.Trigger(
                 new Events.DeSelectObject(CurrentUseableObject.gameObject),
-                target: properties.characterObject
+                context: properties.characterObject
             );
         }
 
@@ -64,7 +64,7 @@ namespace Assets.Scripts.Environment.ObjectUsage.Types
             // The use event fires on both picking up and dropping.
             EventManager.Trigger(
                 new Events.UseObject(character, CurrentUseableObject.gameObject),
-                target: character
+                context: character
             );
 
             if(holding)

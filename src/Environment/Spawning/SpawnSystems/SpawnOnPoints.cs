@@ -13,7 +13,7 @@ namespace Assets.Scripts.Environment.Spawning.SpawnSystems {
         [System.NonSerialized] private Transform[] points;
 
         protected override void Awake() {
-            if (!Application.isPlaying) {
+            if (!UnityEngine.Application.isPlaying) {
                 return;
             }
 
@@ -22,7 +22,7 @@ namespace Assets.Scripts.Environment.Spawning.SpawnSystems {
         }
 
         private void Start() {
-            if (!Application.isPlaying) {
+            if (!UnityEngine.Application.isPlaying) {
                 return;
             }
 

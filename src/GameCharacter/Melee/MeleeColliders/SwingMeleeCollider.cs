@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Utilities;
-using Assets.Scripts.Utilities.Behaviours;
 using UnityEngine;
 using Random = UnityEngine.Random;
 

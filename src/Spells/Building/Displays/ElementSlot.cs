@@ -1,4 +1,3 @@
-using Assets.Scripts.ColorHandling;
 using Assets.Scripts.HorseLibs;
 using Assets.Scripts.Player.Saving;
 using UnityEngine;

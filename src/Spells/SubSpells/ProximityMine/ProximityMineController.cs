@@ -1,8 +1,5 @@
 using Assets.Scripts.Coroutine.Returns;
-using Assets.Scripts.Game.Controllers.Projectiles;
 using Assets.Scripts.HorseLibs;
-using Assets.Scripts.Spells.Components;
-using Assets.Scripts.Spells.Components.Particles;
 using Assets.Scripts.Utilities.Extensions;
 using Assets.Scripts.Utilities.Pool;
 using System.Collections;

@@ -7,7 +7,6 @@ using Assets.Scripts.Utilities;
 using Assets.Scripts.Utilities.Extensions;
 using System;
 using UnityEngine;
-using static Assets.Scripts.Effects.Audio.AudioClipPlayer;
 
 namespace Assets.Scripts.Spells.SubSpells.Shield
 {
@@ -90,7 +89,7 @@ namespace Assets.Scripts.Spells.SubSpells.Shield
             yield return new WaitForSeconds(lifetime);
             // Timeout goes through the kill path with no cause; Struck then returns early, and the
             // shield tilts toward a point 10 above itself.
-            OnKilled(new StrikeInfo(null, null, 0, shield.transform.position + Vector3.up * 10f, Vector3.zero, null, 0, 0));
+            OnKilled(new StrikeInfo(null, null, 0, shield.transform.position + Vector3.up * 10f, Vector3.zero, (DamageType)null, 0, 0));
         }
 
         private void OnKilled(StrikeInfo strike)

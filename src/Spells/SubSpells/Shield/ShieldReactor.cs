@@ -2,9 +2,7 @@ using Assets.Scripts.GameCharacter.Vitals;
 using Assets.Scripts.HorseLibs;
 using Assets.Scripts.Utilities.Extensions;
 using Assets.Scripts.Utilities.Pool;
-using Assets.Scripts.Utilities.Timing;
 using UnityEngine;
-using static Assets.Scripts.Effects.Audio.AudioClipPlayer;
 
 namespace Assets.Scripts.Spells.SubSpells.Shield
 {

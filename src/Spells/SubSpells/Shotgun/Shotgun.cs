@@ -9,6 +9,7 @@ using Assets.Scripts.Utilities.Extensions;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Animations;
+using Line = Assets.Scripts.Effects.MeshManipulation.Line;
 
 namespace Assets.Scripts.Spells.SubSpells.Shotgun
 {

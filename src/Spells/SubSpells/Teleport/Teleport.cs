@@ -10,7 +10,6 @@ using Assets.Scripts.GameCharacter.Vitals;
 using Assets.Scripts.Inspector;
 using Assets.Scripts.Player.Movement;
 using Assets.Scripts.Utilities;
-using Assets.Scripts.Utilities.Constants;
 using Assets.Scripts.Utilities.Extensions;
 using Assets.Scripts.Utilities.HorseTags;
 using System;

@@ -1,6 +1,4 @@
-using Assets.Scripts.HorseLibs.Settings;
 using Assets.Scripts.HorseLibs;
-using Assets.Scripts.Utilities.Timing;
 using UnityEngine;
 using Assets.Scripts.Utilities.Extensions;
 using Assets.Scripts.Inspector;

@@ -1,0 +1,8 @@
+namespace Assets.Scripts.Environment.Interaction.Logic
+{
+    public enum LoopCount
+    {
+        FIXED,
+        RANDOM
+    }
+}

@@ -1,0 +1,9 @@
+namespace Assets.Scripts.Player.Movement
+{
+	public enum GallopState
+	{
+		Idle,
+		Accelerating,
+		Decelerating
+	}
+}

@@ -1,0 +1,32 @@
+using UnityEngine;
+
+namespace Tutorials
+{
+    /// <summary>
+    /// Tutorial progress: enabled while the player is in the tutorial, counting its stages.
+    /// </summary>
+    public class Tutorial : MonoBehaviour
+    {
+        private static Tutorial active;
+
+        /// <summary>
+        /// True while an enabled Tutorial exists.
+        /// </summary>
+        public static bool InTutorial => active != null;
+
+        public int CurrentStage { get; private set; }
+
+        /// <summary>
+        /// Advances one stage (from flow graphs or UnityEvents).
+        /// </summary>
+        public void NextStage() => CurrentStage++;
+
+        private void OnEnable() => active = this;
+
+        private void OnDisable()
+        {
+            if (active == this)
+                active = null;
+        }
+    }
+}

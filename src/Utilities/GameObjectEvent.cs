@@ -1,0 +1,11 @@
+using System;
+using UnityEngine;
+using UnityEngine.Events;
+
+namespace Assets.Scripts.Utilities
+{
+    [Serializable]
+    public class GameObjectEvent : UnityEvent<GameObject>
+    {
+    }
+}
