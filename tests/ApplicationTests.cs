@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using Assets.Scripts.Application;
 using Assets.Scripts.Application.Event;
 using Assets.Scripts.Application.Logging;
+using Assets.Scripts.GameAudio;
+using Assets.Scripts.GameCamera;
 using Assets.Scripts.GameTime;
 using Assets.Scripts.GameTime.Events;
 using UnityEngine;
@@ -115,6 +117,27 @@ namespace Tests
             Pause.ResumeGame();
             Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
             Assert.False(Cursor.visible);
+        }
+
+        [Fact]
+        public void GlobalRequirementsFindTheSharedPartsOrSayWhatIsMissing()
+        {
+            var camera = new GameObject("Main Camera");
+            var shake = camera.AddComponent<CameraShake>();
+            var global = Spawn<GlobalRequirements>("Global", g =>
+            {
+                g.mainCamera = camera;
+                g.playerHUD = new GameObject("HUD").transform;
+                g.gameObject.AddComponent<AudioClipManager>();
+            });
+            Assert.Same(global, GlobalRequirements.Instance);
+            Assert.Same(shake, global.CameraShake);
+            Assert.Same(global.GetComponent<AudioClipManager>(), global.AudioManager);
+            Assert.Empty(Log);
+
+            Spawn<GlobalRequirements>("Second");
+            Assert.Same(global, GlobalRequirements.Instance);
+            Assert.Equal(new[] { "No CameraShake component on main camera", "No player HUD set", "No AudioClipManager found" }, Log);
         }
     }
 }

@@ -1,5 +1,8 @@
+using System.Linq;
 using System.Reflection;
 using Assets.Scripts.Application;
+using Assets.Scripts.GameCharacter.Melee;
+using Assets.Scripts.GameCharacter.Vitals;
 using Assets.Scripts.HorseLibs;
 using Assets.Scripts.Inspector;
 using Assets.Scripts.Inspector.Properties;
@@ -71,6 +74,50 @@ namespace Tests
             Assert.NotSame(shared, first);
             Assert.Equal("Skin (Shared Instance)", first.name);
             Assert.Same(first, go.GetComponent<Renderer>().sharedMaterials[0]);
+        }
+
+        [Fact]
+        public void ClosestCollidersComeFirstAndOnePerCharacterIsKept()
+        {
+            var enemy = new GameObject("Enemy");
+            enemy.SetActive(false);
+            enemy.transform.position = new Vector3(3, 0, 0);
+            enemy.AddComponent<SimpleStatelessCharacter>();
+            foreach (float x in new[] { 0f, 1f })
+            {
+                var part = new GameObject("Hit box");
+                part.transform.SetParent(enemy.transform);
+                part.transform.localPosition = new Vector3(x, 0, 0);
+                part.AddComponent<SphereCollider>();
+                part.AddComponent<CharacterHitBox>();
+            }
+
+            enemy.SetActive(true);
+            var wall = new GameObject("Wall").AddComponent<BoxCollider>();
+            wall.transform.position = new Vector3(-2, 0, 0);
+            GameObject marker = GameObjectUtilities.CreateMarker(new Vector3(1, 0, 0));
+
+            Collider[] nearest = ExtraPhysics.FindClosest(Vector3.zero, 10, ~0).ToArray();
+            Assert.Equal(new[] { "Wall", "Hit box", "Hit box" }, nearest.Select(c => c.name));
+            Assert.Equal(4, nearest[2].transform.position.x);
+            Collider[] kept = GameObjectUtilities.CullRedundantColliders(nearest);
+            Assert.Equal(new[] { nearest[0], nearest[1] }, kept);
+            Assert.False(marker.GetComponent<Collider>().enabled);
+        }
+
+        [Fact]
+        public void SerializedStrikeEventsAreCopiedWithTheirObject()
+        {
+            GameObject prefab = EngineLoop.CreatePrefab("Sword");
+            var weapon = prefab.AddComponent<MeleeWeapon>();
+            StrikeInfo heard = null;
+            var copy = Object.Instantiate(weapon);
+            copy.onStrike.AddListener(info => heard = info);
+            var strike = new StrikeInfo(null, null, 3, Vector3.zero, Vector3.forward, (DamageType)null, 0, 0);
+            weapon.onStrike.Invoke(strike);
+            Assert.Null(heard);
+            copy.onStrike.Invoke(strike);
+            Assert.Same(strike, heard);
         }
     }
 }
