@@ -14,12 +14,10 @@ namespace Tutorials
         /// </summary>
         public static bool InTutorial => active != null;
 
-        public int CurrentStage { get; private set; }
-
         /// <summary>
-        /// Advances one stage (from flow graphs or UnityEvents).
+        /// The stage reached, set by the tutorial's flow.
         /// </summary>
-        public void NextStage() => CurrentStage++;
+        public int CurrentStage { get; set; }
 
         private void OnEnable() => active = this;
 
