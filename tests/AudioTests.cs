@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Application;
 using Assets.Scripts.GameAudio;
+using Assets.Scripts.GameCharacter.Effects;
+using Assets.Scripts.GameCharacter.Helpers;
 using UnityEngine;
 using Xunit;
 using Ambience = Assets.Scripts.GameAudio.AmbientSounds.AmbientSounds;
@@ -189,6 +191,62 @@ namespace Tests
             player.playChance = 1;
             player.Play();
             Assert.Null(player.GetComponent<AudioSource>());
+        }
+
+        [Fact]
+        public void HoofStepsFollowTheHorsesSpeedAndFallSilentInTheAir()
+        {
+            Spawn<BoxCollider>("Ground", g =>
+            {
+                g.size = new Vector3(100, 1, 100);
+                g.transform.position = new Vector3(0, -0.5f, 0);
+            });
+            var horse = Spawn<CharacterController>("Horse", c =>
+            {
+                c.transform.position = Vector3.up;
+                c.gameObject.AddComponent<MidairTester>().timeToBeConsideredMidair = 0.1f;
+                Set(c.gameObject.AddComponent<MotionAnalyzer>(), "samplePeriod", 0.1f);
+            });
+            var steps = Spawn<AdjustAudioToMovement>("Hooves", a =>
+            {
+                a.player = a.gameObject.AddComponent<RandomAudioClipPlayer>();
+                a.player.playNextClip = PlayMode.AFTER_X_SECONDS;
+                a.player.clips = new[] { Clip("clop", 0.05f) };
+                a.volumeMultiplier = 0.8f;
+                a.volumeLerp = 2;
+                a.maxExpectedSpeed = 6;
+                a.target = horse.gameObject;
+                a.motion = horse.GetComponent<MotionAnalyzer>();
+            }, horse.transform);
+            RandomAudioClipPlayer player = steps.player;
+
+            // Drives the horse for a while and counts the hoof steps heard.
+            int Move(Vector3 velocity, float seconds)
+            {
+                int before = Log.Count;
+                for (int frame = 0; frame < seconds * 60; frame++)
+                {
+                    horse.Move(velocity / 60);
+                    EngineLoop.Step(1 / 60f);
+                }
+
+                return Log.Skip(before).Count(l => l == "No mixer group found for Hooves");
+            }
+
+            int walked = Move(new Vector3(3, -1, 0), 1);
+            Assert.True(player.enable);
+            Assert.Equal(0.12f, player.afterSecondsInterval, 3);
+            Assert.Equal(0.4f, player.settings.Volume, 2);
+            Assert.InRange(walked, 5, 9);
+
+            int ran = Move(new Vector3(12, -1, 0), 1);
+            Assert.Equal(0.06f, player.afterSecondsInterval, 3);
+            Assert.InRange(ran, 12, 17);
+
+            Move(new Vector3(12, 5, 0), 0.2f);
+            Assert.False(player.enable);
+            Assert.Equal(0, Move(new Vector3(12, 5, 0), 1));
+            Assert.Equal(0, player.settings.Volume);
         }
     }
 }

@@ -1,11 +1,20 @@
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Application;
+using Assets.Scripts.Application.Event;
+using Assets.Scripts.GameCharacter.Consumable;
+using Assets.Scripts.GameCharacter.Helpers;
+using Assets.Scripts.GameCharacter.Ragdoll;
+using Assets.Scripts.GameCharacter.Vitals;
+using Assets.Scripts.GameCharacter.Vitals.TeamDamage;
+using Assets.Scripts.Player;
+using Assets.Scripts.StatLoading;
 using Assets.Scripts.Effects;
 using Assets.Scripts.Effects.Post;
 using Assets.Scripts.Utilities.Pool;
 using UnityEngine;
 using UnityEngine.PostProcessing;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Tests
@@ -299,6 +308,102 @@ namespace Tests
             flash.FlashAtPosition(new Vector3(0, 0, -20), 2);
             flash.FlashAtPosition(new Vector3(0, 0, 60), 2);
             Assert.Equal(0, profile.colorGrading.settings.basic.postExposure);
+        }
+
+        private static Stat Fixed(float value)
+        {
+            var stat = ScriptableObject.CreateInstance<Stat>();
+            stat.EnableDefaultValue = true;
+            stat.DefaultValue = value;
+            return stat;
+        }
+
+        // A character as a level has it: stats, 100 health and a hit box child, on the player's team.
+        private static CharacterHitBox Fighter(string name, System.Action<Character> more = null)
+        {
+            var health = ScriptableObject.CreateInstance<ConsumableResource>();
+            Transform box = null;
+            Spawn<Character>(name, c =>
+            {
+                c.gameObject.AddComponent<Stats>();
+                c.gameObject.AddComponent<ConsumableResourceManager>().resources = new[]
+                {
+                    new ResourceSlot { resource = health, startingAmountStat = Fixed(100), maxAmountStat = Fixed(100) }
+                };
+                c.healthResourceId = health;
+                c.invincibilityAfterStruckStat = Fixed(0);
+                c.deffensiveTeams = new[] { CharacterTeam.PLAYER };
+                box = Child("Hit Box", c.transform);
+                box.gameObject.AddComponent<BoxCollider>();
+                box.gameObject.AddComponent<CharacterHitBox>();
+                more?.Invoke(c);
+            });
+            return box.GetComponent<CharacterHitBox>();
+        }
+
+        private static StrikeInfo Blow(int damage, Vector3 direction) =>
+            new StrikeInfo(null, CharacterFilter.Player, damage, Vector3.zero, direction, DamageType.GetDefaultType(), 0, 0);
+
+        [Fact]
+        public void RagdollSparksFlyAlongTheKillingBlow()
+        {
+            Spawn<EventManager>("Events");
+            Spawn<GlobalParent>("Global Parent");
+            GameObject prefab = EngineLoop.CreatePrefab("Grunt Ragdoll");
+            ParticleSystem prefabSparks = Child("Sparks", prefab.transform).gameObject.AddComponent<ParticleSystem>();
+            CharacterHitBox box = Fighter("Grunt", c =>
+            {
+                Set(c.gameObject.AddComponent<MotionAnalyzer>(), "samplePeriod", 0.1f);
+                var ragdoll = c.gameObject.AddComponent<RagdollOnDeath>();
+                ragdoll.ragdollPrefab = prefab;
+                ragdoll.strikeDirectionEffectStat = Fixed(3);
+                c.gameObject.AddComponent<RagdollStrikeParticles>();
+            });
+            EngineLoop.Step(1 / 60f);
+
+            Assert.True(box.Strike(Blow(500, Vector3.right)));
+            GameObject body = box.GetComponentInParent<RagdollOnDeath>().GetRagdoll();
+            Near(Vector3.right, body.GetComponentInChildren<ParticleSystem>().transform.forward);
+            Near(Vector3.forward, prefabSparks.transform.forward);
+        }
+
+        [Fact]
+        public void HitsFromBehindAndTheLeftLightTheirIndicatorWhichFadesAway()
+        {
+            Spawn<EventManager>("Events");
+            GameObject camera = Spawn<Camera>("Main Camera", c => c.tag = "MainCamera").gameObject;
+            Spawn<GlobalRequirements>("Global", g =>
+            {
+                g.mainCamera = camera;
+                g.checkForErrors = false;
+            });
+            // The four HUD arrows are in the scene with a clear image, and hide on their first frame.
+            var indicators = Spawn<ShowDamageIndicators>("Damage Indicators", s =>
+            {
+                FadeOut Arrow(string side)
+                {
+                    var arrow = Child(side, s.transform).gameObject.AddComponent<FadeOut>();
+                    arrow.gameObject.AddComponent<Image>().color = new Color(1, 0, 0, 0);
+                    arrow.curve = AnimationCurve.Linear(0, 1, 0.5f, 0);
+                    return arrow;
+                }
+
+                (s.forward, s.back, s.left, s.right) = (Arrow("Forward"), Arrow("Back"), Arrow("Left"), Arrow("Right"));
+            });
+            FadeOut[] arrows = { indicators.forward, indicators.back, indicators.left, indicators.right };
+            CharacterHitBox box = Fighter("Player", c => c.gameObject.AddComponent<PlayerLoadedEventCaller>());
+            EngineLoop.Step(1 / 60f);
+            Assert.All(arrows, a => Assert.False(a.gameObject.activeSelf));
+
+            Assert.True(box.Strike(Blow(10, new Vector3(0.3f, 0, 1))));
+            Assert.Equal(new[] { false, true, false, false }, arrows.Select(a => a.gameObject.activeSelf));
+            EngineLoop.Run(0.25f);
+            Assert.InRange(indicators.back.GetComponent<Image>().color.a, 0.4f, 0.6f);
+            EngineLoop.Run(0.5f);
+            Assert.False(indicators.back.gameObject.activeSelf);
+
+            Assert.True(box.Strike(Blow(10, Vector3.right)));
+            Assert.Equal(new[] { false, false, true, false }, arrows.Select(a => a.gameObject.activeSelf));
         }
     }
 }
