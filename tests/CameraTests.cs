@@ -21,16 +21,6 @@ namespace Tests
             player = new GameObject("Player");
         }
 
-        public override void Dispose()
-        {
-            if (Pause.IsPaused)
-            {
-                Pause.ResumeGame();
-            }
-
-            base.Dispose();
-        }
-
         // The main camera as a level has it: an orbit (5 back, pivot 1.5 up) following the loaded player.
         private CameraOrbit MainCamera(Action<GameObject> more = null)
         {

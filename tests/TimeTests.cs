@@ -21,16 +21,6 @@ namespace Tests
             Spawn<EventManager>("Events");
         }
 
-        public override void Dispose()
-        {
-            if (Pause.IsPaused)
-            {
-                Pause.ResumeGame();
-            }
-
-            base.Dispose();
-        }
-
         [Fact]
         public void PauseStopsTimeAndResumeRestoresTheScale()
         {

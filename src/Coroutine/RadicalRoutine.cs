@@ -60,7 +60,5 @@ namespace Assets.Scripts.Coroutine
 
 			IsFinished = true;
 		}
-
-		private static RadicalRoutine own = new();
 	}
 }
