@@ -51,8 +51,6 @@ namespace Tests
             return shake;
         }
 
-        private static void Near(Vector3 expected, Vector3 actual) => Assert.True((expected - actual).magnitude < 1e-3f, $"{actual} is not {expected}");
-
         private float MaxOffsetOver(Transform camera, Vector3 rest, float seconds)
         {
             float max = 0;

@@ -26,16 +26,6 @@ namespace Tests
             UnityEngine.Random.InitState(7);
         }
 
-        private static void Near(Vector3 expected, Vector3 actual, float within = 1e-3f) =>
-            Assert.True((expected - actual).magnitude <= within, $"{actual} is not {expected}");
-
-        private static Transform Child(string name, Transform parent)
-        {
-            var child = new GameObject(name).transform;
-            child.SetParent(parent);
-            return child;
-        }
-
         // The camera of the level with its post-processing profile asset, known to GlobalRequirements.
         private static PostProcessingProfile PostCamera<T>(out T effect, System.Action<T> setup = null) where T : Component
         {
@@ -308,37 +298,6 @@ namespace Tests
             flash.FlashAtPosition(new Vector3(0, 0, -20), 2);
             flash.FlashAtPosition(new Vector3(0, 0, 60), 2);
             Assert.Equal(0, profile.colorGrading.settings.basic.postExposure);
-        }
-
-        private static Stat Fixed(float value)
-        {
-            var stat = ScriptableObject.CreateInstance<Stat>();
-            stat.EnableDefaultValue = true;
-            stat.DefaultValue = value;
-            return stat;
-        }
-
-        // A character as a level has it: stats, 100 health and a hit box child, on the player's team.
-        private static CharacterHitBox Fighter(string name, System.Action<Character> more = null)
-        {
-            var health = ScriptableObject.CreateInstance<ConsumableResource>();
-            Transform box = null;
-            Spawn<Character>(name, c =>
-            {
-                c.gameObject.AddComponent<Stats>();
-                c.gameObject.AddComponent<ConsumableResourceManager>().resources = new[]
-                {
-                    new ResourceSlot { resource = health, startingAmountStat = Fixed(100), maxAmountStat = Fixed(100) }
-                };
-                c.healthResourceId = health;
-                c.invincibilityAfterStruckStat = Fixed(0);
-                c.deffensiveTeams = new[] { CharacterTeam.PLAYER };
-                box = Child("Hit Box", c.transform);
-                box.gameObject.AddComponent<BoxCollider>();
-                box.gameObject.AddComponent<CharacterHitBox>();
-                more?.Invoke(c);
-            });
-            return box.GetComponent<CharacterHitBox>();
         }
 
         private static StrikeInfo Blow(int damage, Vector3 direction) =>
