@@ -51,7 +51,7 @@ namespace Assets.Scripts.GameCharacter.Attacking
                     if (target != null)
                     {
                         StrikeInfo strike = strikeInfo.CreateStrike(stats, hit.point, forward,
-                            Mathf.RoundToInt(falloff.Evaluate(offset.magnitude / range)));
+                            falloff.Evaluate(offset.magnitude / range));
                         target.Strike(strike);
                     }
                 }

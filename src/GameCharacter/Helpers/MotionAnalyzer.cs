@@ -83,7 +83,7 @@ namespace Assets.Scripts.GameCharacter.Helpers
                 if (angle > 180f)
                     angle -= 360f;
 
-                float roll = angle * interval % 360f;
+                float roll = angle / interval % 360f;
                 onFrame.Invoke(new MotionFrame(position3, position2, axis, roll));
                 // Set only after the first full window, so readers can tell the zeroed start frame
                 // from real data.

@@ -18,7 +18,7 @@ namespace Assets.Scripts.GameCharacter.Ragdoll
         public float destroyAfterSleep = 5;
         private MotionAnalyzer motion;
         private float stillTime;
-        private float destroyTimer;
+        private float destroyTimer = Mathf.Infinity;
         private bool waitingToDestroy;
         private Rigidbody[] bodies;
 

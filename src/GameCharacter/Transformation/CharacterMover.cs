@@ -20,7 +20,7 @@ namespace Assets.Scripts.GameCharacter.Transformation
         /// Velocity.y is clamped from below by this value, so it acts as a floor on vertical
         /// velocity.
         /// </summary>
-        public float gravityLimit = 30;
+        public float gravityLimit = -30;
         [Header("Gravity")]
         public float startGravity = 0; // How fallen will it be after 1 second, in terms of gravity
         public float slopeFriction; // How quickly it accelerates down hills

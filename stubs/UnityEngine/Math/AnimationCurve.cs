@@ -8,6 +8,9 @@ namespace UnityEngine
     {
         Keyframe[] k;
 
+        // The parameterless form lets a serialized curve field start as an empty curve, as in the engine.
+        public AnimationCurve() : this(new Keyframe[0]) { }
+
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
 
         public Keyframe[] keys

@@ -71,7 +71,7 @@ namespace UnityEngine
                 foreach (Collider c in solids)
                 {
                     float t = Physics.Sweep(me.Moved(moved), dir, len, c.GetShape(), out Vector3 p, out Vector3 n);
-                    if (t == -2 && Vector3.Dot(dir, n) < 0)
+                    if (t == -2 && Vector3.Dot(dir, n) < -1e-3f)
                     {
                         t = 0;
                     }
