@@ -17,6 +17,16 @@ namespace FlowCanvas.Nodes
     {
     }
 
+    // The "On Update" event: calls flow output "Out" each frame the graph is updated.
+    public class UpdateEvent : EventNode, IUpdatable
+    {
+        private FlowOutput output;
+
+        protected override void RegisterPorts() => output = AddFlowOutput("Out");
+
+        public void Update() => output.Call(new Flow(1));
+    }
+
     public abstract class EventNode<T> : EventNode where T : Component
     {
         public BBParameter<T> target = new BBParameter<T>();

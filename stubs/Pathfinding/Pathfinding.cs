@@ -1,5 +1,7 @@
-// Stand-in for the A* Pathfinding Project (Pathfinding, global AstarPath): straight paths answered a frame later, nearest points on the ground.
+// Stand-in for the A* Pathfinding Project (Pathfinding, global AstarPath): paths answered a frame later (straight, or around
+// the colliders in the way), nearest points on the ground.
 using System.Collections.Generic;
+using System.Linq;
 using Pathfinding;
 using UnityEngine;
 
@@ -69,8 +71,9 @@ namespace Pathfinding
         public Exactness exactEndPoint = Exactness.ClosestOnNode;
     }
 
-    // StartPath answers in a later frame (after Update) with the straight line from start to end, the end snapped per
-    // startEndModifier.exactEndPoint; a new request cancels a pending one.
+    // StartPath answers in a later frame (after Update) with the route from start to end, the end snapped per
+    // startEndModifier.exactEndPoint; a new request cancels a pending one. With no AstarPath in the scene, or no way
+    // around, the path fails (error, no points).
     public class Seeker : MonoBehaviour
     {
         private static readonly List<(Seeker seeker, ABPath path, OnPathDelegate callback, int frame)> queue =
@@ -113,12 +116,70 @@ namespace Pathfinding
                 {
                     end = AstarPath.active.GetNearest(end).clampedPosition;
                 }
-                path.vectorPath.Add(path.startPoint);
-                path.vectorPath.Add(end);
+                List<Vector3> route = AstarPath.active != null ? Route(path.startPoint, end) : null;
+                path.error = route == null;
+                path.vectorPath.AddRange(route ?? new List<Vector3>());
                 request.callback?.Invoke(path);
                 path.Recycle();
             }
         }
+
+        // The route the graph gives: straight when no solid collider blocks the way, else the shortest way through the corners
+        // of the blocking colliders' bounds (0.5 out, at the start's height); null when no way is found. Lines are tested at
+        // knee height, 0.5 above the points, so the ground under them does not block.
+        private static List<Vector3> Route(Vector3 start, Vector3 end)
+        {
+            var points = new List<Vector3> { start, end };
+            var walls = new List<Collider>();
+            for (int i = 0; i < points.Count; i++)
+            {
+                for (int j = 0; j < i; j++)
+                {
+                    foreach (Collider wall in Blockers(points[i], points[j]).Where(c => !walls.Contains(c)))
+                    {
+                        walls.Add(wall);
+                        Bounds b = wall.bounds;
+                        b.Expand(new Vector3(1, 0, 1));
+                        points.AddRange(new[] { b.min.x, b.max.x }.SelectMany(x => new[] { b.min.z, b.max.z }, (x, z) => new Vector3(x, start.y, z)));
+                    }
+                }
+            }
+
+            float[] cost = points.Select(p => float.PositiveInfinity).ToArray();
+            int[] from = new int[points.Count];
+            var done = new bool[points.Count];
+            cost[0] = 0;
+            for (int u = 0; u != 1;)
+            {
+                done[u] = true;
+                for (int v = 0; v < points.Count; v++)
+                {
+                    float c = cost[u] + Vector3.Distance(points[u], points[v]);
+                    if (!done[v] && c < cost[v] && !Blockers(points[u], points[v]).Any())
+                    {
+                        cost[v] = c;
+                        from[v] = u;
+                    }
+                }
+                u = Enumerable.Range(0, points.Count).Where(i => !done[i] && cost[i] < float.PositiveInfinity).OrderBy(i => cost[i]).DefaultIfEmpty(-1).First();
+                if (u < 0)
+                {
+                    return null;
+                }
+            }
+
+            var route = new List<Vector3>();
+            for (int v = 1; v != 0; v = from[v])
+            {
+                route.Insert(0, points[v]);
+            }
+            route.Insert(0, start);
+            return route;
+        }
+
+        private static IEnumerable<Collider> Blockers(Vector3 a, Vector3 b) => a == b ? new Collider[0] :
+            Physics.RaycastAll(a + Vector3.up * 0.5f, b - a, Vector3.Distance(a, b), Physics.DefaultRaycastLayers, QueryTriggerInteraction.Ignore)
+                .Select(h => h.collider);
     }
 
     public static class VectorMath

@@ -130,7 +130,8 @@ namespace UnityEngine
 
         private void Awake()
         {
-            if (playOnAwake)
+            // A system paused before it woke (e.g. by a parent's script) stays paused.
+            if (playOnAwake && !paused)
             {
                 Play(false);
             }

@@ -39,15 +39,9 @@ namespace Assets.Scripts.Environment.Interaction.Actions
             });
         }
         
-        /// <summary>
-        /// The outer InvokeEvent wraps the inner one, so the gate is checked twice.
-        /// </summary>
         public void Trigger()
         {
-            InvokeEvent(() =>
-            {
-                Trigger(clip);
-            });
+            Trigger(clip);
         }
 
         public void Cancel()

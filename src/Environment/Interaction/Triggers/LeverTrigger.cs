@@ -24,9 +24,8 @@ namespace Assets.Scripts.Environment.Interaction.Triggers
             normalRotation = transform.rotation;
             normalPosition = transform.position;
 
-            // Snaps to the end pose for the current state. currentDelta still starts at 0, so
-            // Update then eases from the middle.
-            AbsoluteRotate(state ? -1 : 1); // Instantly go to toggled value and off
+            // Snaps to the end pose for the current state, and Update starts from there.
+            AbsoluteRotate(currentDelta = state ? -1 : 1); // Instantly go to toggled value and off
         }
 
         private float currentDelta;

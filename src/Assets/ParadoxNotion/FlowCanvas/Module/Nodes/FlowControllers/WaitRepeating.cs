@@ -41,7 +41,7 @@ namespace Assets.ParadoxNotion.FlowCanvas.Module.Nodes.FlowControllers
             // Only warns. Starting again still zeroes both timers, exactly as a reset does.
             if (started)
             {
-                Debug.LogWarning("WaitRepeating node was told to start but is already started. Try using the 'Restart' input instead.");
+                Debug.LogWarning("WaitRepeating node was told to start but is already started. Try using the 'Reset' input instead.");
             }
 
             currentInterval = 0;
