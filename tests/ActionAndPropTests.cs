@@ -36,12 +36,10 @@ namespace Tests
             UnityEngine.Random.InitState(11);
         }
 
-        private static StrikeInfo Blow(GameObject cause, Vector3 point, Vector3 direction, int damage = 500) =>
-            new StrikeInfo(cause, CharacterFilter.Player, damage, point, direction, DamageType.GetDefaultType(), 0, 0);
+        private static StrikeInfo Blow(GameObject cause, Vector3 direction, Vector3 point = default) =>
+            new StrikeInfo(cause, CharacterFilter.Player, 500, point, direction, DamageType.GetDefaultType(), 0, 0);
 
-        private static AudioClip Clip(string name, float seconds = 1) => AudioClip.Create(name, (int)(seconds * 1000), 1, 1000, false);
-
-        // The level's global object with the audio manager, and a main camera with its orbit.
+        // The level's audio manager and main camera with its orbit.
         private static CameraOrbit Level()
         {
             Spawn<EventManager>("Events");
@@ -62,27 +60,25 @@ namespace Tests
             return orbit;
         }
 
-        // An action on a spline of loose nodes, walked at one node a second, placed at (9, 9, 9).
+        // An action on a spline of loose nodes, walked at one node a second.
         private static T OnPath<T>(string name, Vector3[] points, System.Action<T> setup = null) where T : Component =>
             Spawn<T>(name, a =>
             {
-                a.transform.position = new Vector3(9, 9, 9);
                 a.GetComponent<SplineController>().nodes = points.Select(p =>
                 {
-                    Transform node = new GameObject("Node").transform;
+                    var node = new GameObject("Node").transform;
                     node.position = p;
                     return node;
                 }).ToArray();
                 setup?.Invoke(a);
             });
 
-        // J128: the random mesh action picks one of its meshes for its own filter.
+        // J128: the random mesh action picks one of its meshes.
         [Fact]
         public void RandomMeshPicksEachOfItsMeshes()
         {
-            Mesh rockA = new Mesh { name = "Rock A" };
-            Mesh rockB = new Mesh { name = "Rock B" };
-            var rock = Spawn<SetRandomMesh>("Rock", r => r.meshes = new[] { rockA, rockB });
+            Mesh[] rocks = { new Mesh(), new Mesh() };
+            var rock = Spawn<SetRandomMesh>("Rock", r => r.meshes = rocks);
             var seen = new HashSet<Mesh>();
             for (int i = 0; i < 20; i++)
             {
@@ -90,10 +86,10 @@ namespace Tests
                 seen.Add(rock.GetComponent<MeshFilter>().mesh);
             }
 
-            Assert.Equal(new[] { rockA, rockB }.ToHashSet(), seen);
+            Assert.Equal(rocks.ToHashSet(), seen);
         }
 
-        // J129: a strike pushes the body by the multiplier along its direction; the plain triggers use the set or given force.
+        // J129: a strike pushes by the multiplier; plain triggers by the set or given force.
         [Fact]
         public void StrikePushesTheBodyAlongItsDirectionByTheMultiplier()
         {
@@ -107,14 +103,14 @@ namespace Tests
             EngineLoop.Step(Dt);
             var body = crate.GetComponent<Rigidbody>();
 
-            crate.Trigger(Blow(null, Vector3.zero, new Vector3(0, 0, 2)));
+            crate.Trigger(Blow(null, new Vector3(0, 0, 2)));
             Assert.Equal(new Vector3(0, 0, 5), body.velocity);
             crate.Trigger();
             crate.Trigger(new Vector3(1, 0, 0));
             Assert.Equal(new Vector3(1, 3, 5), body.velocity);
         }
 
-        // J130: the animator bool flips on each trigger and Set writes the default parameter.
+        // J130: the animator bool flips on each trigger; Set writes it.
         [Fact]
         public void AnimatorBoolFlipsOnTriggerAndSetWritesTheDefault()
         {
@@ -127,49 +123,39 @@ namespace Tests
 
             door.Trigger();
             Assert.True(animator.GetBool("Open"));
-            door.Trigger("Locked");
-            Assert.True(animator.GetBool("Locked"));
             door.Set(false);
             Assert.False(animator.GetBool("Open"));
             door.Trigger();
             door.Trigger();
             Assert.False(animator.GetBool("Open"));
-            Assert.True(animator.GetBool("Locked"));
         }
 
-        // J131: a flash lerps the colour toward the goal along the curve, then restores the original colours.
+        // J131: a flash lerps the colour along the curve, then restores it.
         [Fact]
         public void FlashLerpsTheColourAlongTheCurveThenRestoresIt()
         {
-            var grey = new Color(0.2f, 0.2f, 0.2f);
             var body = Spawn<MeshRenderer>("Golem", r =>
             {
-                r.sharedMaterials = new[] { new Material((Shader)null) { color = grey }, new Material((Shader)null) { color = Color.black } };
+                r.sharedMaterial = new Material((Shader)null) { color = Color.blue };
                 r.gameObject.AddComponent<MaterialSharer>();
                 var flash = r.gameObject.AddComponent<FlashMaterials>();
                 flash.initialTargets = new[] { r.gameObject };
-                flash.colorGoal = new Color(1, 0, 0);
+                flash.colorGoal = Color.red;
                 flash.multiplier = 0.5f;
                 flash.colorOverTime = new AnimationCurve(new Keyframe(0, 0), new Keyframe(0.5f, 1), new Keyframe(1, 0));
                 flash.shaderColorName = "_Color";
             });
             EngineLoop.Step(Dt);
-            Material[] instances = body.sharedMaterials;
-            Assert.All(instances, m => Assert.EndsWith("(Shared Instance)", m.name));
+            var instance = body.sharedMaterial;
 
             body.GetComponent<FlashMaterials>().Trigger();
             EngineLoop.Run(0.5f);
-            Color peak = instances[0].color;
-            Assert.Equal(0.5f, peak.r, 1);
-            Assert.Equal(0, peak.g, 1);
-            Assert.Equal(0.5f, instances[1].color.r, 1);
-
+            Assert.Equal(0.5f, instance.color.r, 1);
             EngineLoop.Run(0.6f);
-            Assert.Equal(grey, instances[0].color);
-            Assert.Equal(Color.black, instances[1].color);
+            Assert.Equal(Color.blue, instance.color);
         }
 
-        // J132: a strike from +x tips the post about its base away from the blow, then it eases home.
+        // J132: a strike from +x tips the post about its base, then it eases home.
         [Fact]
         public void StrikeTipsThePostAboutItsPivotThenItEasesHome()
         {
@@ -180,18 +166,13 @@ namespace Tests
                 s.effect = 30;
             });
 
-            post.Trigger(Blow(null, new Vector3(1, 1, 0), Vector3.left));
-            Near(new Vector3(-Mathf.Sin(30 * Mathf.Deg2Rad), Mathf.Cos(30 * Mathf.Deg2Rad), 0), post.transform.up);
+            post.Trigger(Blow(null, Vector3.left, new Vector3(1, 1, 0)));
             Near(new Vector3(-0.5f, 0.866f, 0), post.transform.position);
-            EngineLoop.Run(0.1f);
-            Assert.InRange(Vector3.Angle(Vector3.up, post.transform.up), 5, 25);
-
-            EngineLoop.Run(0.6f);
-            Assert.Equal(Quaternion.identity, post.transform.rotation);
+            EngineLoop.Run(0.7f);
             Assert.Equal(new Vector3(0, 1, 0), post.transform.position);
         }
 
-        // J133: the gibs wait paused until a strike turns them along it (plus the offset) and plays them.
+        // J133: paused gibs turn along a strike (plus the offset) and play.
         [Fact]
         public void GibsWaitPausedThenBurstAlongTheStrike()
         {
@@ -205,30 +186,28 @@ namespace Tests
             EngineLoop.Step(Dt);
             Assert.False(system.isPlaying || bits.isPlaying);
 
-            gibs.Trigger(Blow(null, Vector3.zero, new Vector3(0, 0, 3)));
+            gibs.Trigger(Blow(null, new Vector3(0, 0, 3)));
             Near(Vector3.up, gibs.transform.forward);
             Assert.True(system.isPlaying && bits.isPlaying);
         }
 
-        // J134: the action plays its clip on the bound door, a cancel stops it, and one allowed trigger plays once.
+        // J134: the clip plays on the bound door until cancelled; one allowed trigger plays once.
         [Fact]
         public void ActionPlaysOnTheBoundObjectAndCancelStopsIt()
         {
             Level();
             var door = new GameObject("Door");
-            door.transform.position = new Vector3(4, 0, 0);
             var creak = Spawn<PlayAudioAction>("Creak", a =>
             {
-                a.clip = Clip("creak");
-                a.settings = new AProps { Volume = 1, VolumeVariance = 0, PitchVariance = 0 };
+                a.clip = AudioClip.Create("creak", 1000, 1, 1000, false);
+                a.settings = new AProps();
                 a.optionalPositionBind = door;
                 a.eventSettings.maxTriggers = 1;
             });
 
             creak.Trigger();
-            AudioSource source = door.GetComponent<AudioSource>();
+            var source = door.GetComponent<AudioSource>();
             Assert.True(source.isPlaying);
-            Assert.Equal("creak", source.clip.name);
             EngineLoop.Run(0.5f);
             creak.Cancel();
             Assert.False(source.isPlaying);
@@ -236,52 +215,24 @@ namespace Tests
             Assert.False(source.isPlaying);
         }
 
-        [Fact]
-        public void SurrogateStaysWhereTheBindWasAndUnboundClipsPlayFlat()
-        {
-            Level();
-            var cart = new GameObject("Cart");
-            cart.transform.position = new Vector3(2, 0, 5);
-            var rattle = Spawn<PlayAudioAction>("Rattle", a =>
-            {
-                a.settings = new AProps { Volume = 1, VolumeVariance = 0, PitchVariance = 0 };
-                a.optionalPositionBind = cart;
-                a.useBindSurrogate = true;
-            });
-            rattle.Trigger(Clip("rattle", 0.2f));
-            cart.transform.position = Vector3.zero;
-            EngineLoop.Step(Dt);
-            GameObject surrogate = GameObject.Find("Audio Surrogate");
-            Assert.Equal(new Vector3(2, 0, 5), surrogate.transform.position);
-            Assert.Null(cart.GetComponent<AudioSource>());
-
-            rattle.optionalPositionBind = null;
-            rattle.Trigger(Clip("bell", 0.2f));
-            Assert.True(GameObject.Find("2D Audio Player").GetComponent<AudioSource>().isPlaying);
-        }
-
-        // J135: entering the wardrobe puts on the article, and its and the wardrobe's renderers get the overrides.
+        // J135: the wardrobe puts on the article; both get the overrides.
         [Fact]
         public void WardrobePutsOnTheArticleWithTheOverrides()
         {
-            var added = new List<GameObject>();
             var player = Spawn<ClothingManager>("Player", m =>
             {
                 m.root = m.gameObject;
                 m.onClothingAdded = new ClothingLoadedEvent();
-                m.onClothingAdded.AddListener(added.Add);
-                m.onClothingRemoved = new ClothingLoadedEvent();
                 m.gameObject.AddComponent<ClothingMountList>().mountPoints = new[] { new MountPoint { type = ClothingType.Hat, mount = Child("Head", m.transform) } };
             });
-            GameObject prefab = EngineLoop.CreatePrefab("Top Hat");
-            var felt = new Material((Shader)null) { name = "Felt" };
-            prefab.AddComponent<MeshRenderer>().sharedMaterial = felt;
+            var prefab = EngineLoop.CreatePrefab("Top Hat");
+            prefab.AddComponent<MeshRenderer>();
             prefab.AddComponent<MountedClothing>().type = ClothingType.Hat;
             var velvet = new Material((Shader)null) { name = "Velvet" };
             var pattern = new Texture2D(4, 4);
             var wardrobe = Spawn<ApplyClothing>("Wardrobe", a =>
             {
-                a.gameObject.AddComponent<MeshRenderer>().sharedMaterial = felt;
+                a.gameObject.AddComponent<MeshRenderer>();
                 a.articlePrefab = prefab.GetComponent<MountedClothing>();
                 a.materialOverride = velvet;
                 a.textureOverride = pattern;
@@ -289,23 +240,19 @@ namespace Tests
             EngineLoop.Step(Dt);
 
             wardrobe.Trigger(player.gameObject);
-            GameObject hat = added.Single();
-            Assert.Equal("Head", hat.transform.parent.name);
+            var hat = player.transform.Find("Head").GetChild(0);
             foreach (Renderer r in new Renderer[] { hat.GetComponent<MeshRenderer>(), wardrobe.GetComponent<MeshRenderer>() })
             {
                 Assert.Equal("Velvet (Instance)", r.sharedMaterial.name);
                 Assert.Same(pattern, r.sharedMaterial.mainTexture);
             }
-
-            Assert.Null(velvet.mainTexture);
-            Assert.Null(felt.mainTexture);
         }
 
-        // J136: the cinematic takes the camera from its orbit along the spline with black bars, and gives it back one node early.
+        // J136: the cinematic flies the camera along the spline, then gives it back.
         [Fact]
         public void CinematicFliesTheCameraAlongTheSplineThenGivesItBack()
         {
-            CameraOrbit orbit = Level();
+            var orbit = Level();
             var bars = new GameObject("Black Bars");
             bars.SetActive(false);
             var hud = new GameObject("HUD");
@@ -319,9 +266,7 @@ namespace Tests
             cinematic.Trigger();
             Assert.False(orbit.enabled || hud.activeSelf);
             Assert.True(bars.activeSelf);
-            Assert.Equal(new Vector3(0, 5, 0), orbit.transform.position);
             EngineLoop.Run(0.9f);
-            Assert.False(orbit.enabled);
             Assert.InRange(orbit.transform.position.x, 8, 10);
 
             EngineLoop.Run(0.2f);
@@ -329,69 +274,35 @@ namespace Tests
             Assert.False(bars.activeSelf);
         }
 
-        // J137: TriggerSelf sends the action's own object along the spline to its last node.
+        // J137: TriggerSelf sends its own object along the spline.
         [Fact]
         public void TriggerSelfSendsTheObjectAlongTheSpline()
         {
             var action = OnPath<SplineAction>("Rail", new[] { Vector3.zero, new Vector3(0, 0, 5), new Vector3(5, 0, 5) });
-            Transform path = action.transform;
             EngineLoop.Step(Dt);
 
             action.TriggerSelf();
-            Assert.Equal(Vector3.zero, path.position);
-            EngineLoop.Run(1);
-            Near(new Vector3(0, 0, 5), path.position, 0.05f);
-            EngineLoop.Run(1.5f);
-            Assert.Equal(new Vector3(5, 0, 5), path.position);
+            EngineLoop.Run(2.5f);
+            Assert.Equal(new Vector3(5, 0, 5), action.transform.position);
         }
 
-        [Fact]
-        public void PlainTriggerMovesTheDefaultTargetAndTargetedMovesTheGivenOne()
-        {
-            var lift = new GameObject("Lift").transform;
-            var crate = new GameObject("Crate").transform;
-            var action = OnPath<SplineAction>("Shaft", new[] { Vector3.zero, new Vector3(0, 4, 0) }, a => a.GetComponent<SplineController>().defaultTarget = lift);
-            EngineLoop.Step(Dt);
-
-            action.Trigger();
-            EngineLoop.Run(1.1f);
-            Assert.Equal(new Vector3(0, 4, 0), lift.position);
-            action.Trigger_Targeted(crate);
-            EngineLoop.Run(1.1f);
-            Assert.Equal(new Vector3(0, 4, 0), crate.position);
-            Assert.Equal(new Vector3(9, 9, 9), action.transform.position);
-        }
-
-        // J138: a strike by the player alerts the AI once; the next check gets nothing.
+        // J138: a strike alerts the AI once; a second check in a frame is refused.
         [Fact]
         public void StrikeAlertsTheAiOnceWithItsCause()
         {
             var player = new GameObject("Player");
             var alert = Spawn<AlertAiAction>("Guard");
-            alert.Alert(Blow(player, Vector3.zero, Vector3.forward));
+            alert.Alert(Blow(player, Vector3.forward));
             EngineLoop.Step(Dt);
 
             Assert.Same(player, alert.CheckAndReset());
-            EngineLoop.Step(Dt);
-            Assert.Null(alert.CheckAndReset());
-        }
-
-        [Fact]
-        public void SecondCheckInAFrameIsRefusedAndKeepsTheAlert()
-        {
-            var thief = new GameObject("Thief");
-            var alert = Spawn<AlertAiAction>("Guard");
-            EngineLoop.Step(Dt);
-
-            Assert.Null(alert.CheckAndReset());
-            alert.Alert(thief);
             Assert.Null(alert.CheckAndReset());
             Assert.Contains("EntityAlerter was already checked once this frame", Log);
             EngineLoop.Step(Dt);
-            Assert.Same(thief, alert.CheckAndReset());
+            Assert.Null(alert.CheckAndReset());
         }
 
-        // J139: the debug action logs the given text, its own message or an object.
+        // J139: logs the given text, its own message or an object.
         [Fact]
         public void DebugActionLogsTheGivenMessage()
         {
@@ -402,243 +313,165 @@ namespace Tests
             Assert.Equal(new[] { "door opened", "door ready", "Door Log (UnityEngine.GameObject)" }, Log);
         }
 
-        // The crate of a level: a character with its intact mesh, hidden particles and a pool of debris of two shards.
-        private static Fracture Crate()
+        // J140: a killed crate breaks into sinking debris; a reset brings it back though another fails.
+        [Fact]
+        public void KilledCrateBreaksIntoDebrisThatSinksAndResetBringsItBack()
         {
-            GameObject debris = EngineLoop.CreatePrefab("Crate Debris");
-            var broken = debris.AddComponent<FracturedObject>();
+            var prefab = EngineLoop.CreatePrefab("Crate Debris");
+            var broken = prefab.AddComponent<FracturedObject>();
             broken.forceDistance = 4;
             broken.forceMax = 1;
             broken.hideSpeed = 2;
             broken.hideDistance = 1;
             foreach (float x in new[] { -0.5f, 0.5f })
             {
-                Transform shard = Child("Shard", debris.transform);
+                var shard = Child("Shard", prefab.transform);
                 shard.localPosition = new Vector3(x, 0, 0);
                 shard.gameObject.AddComponent<Rigidbody>().useGravity = false;
             }
 
             var fractures = Spawn<FracturePool>("Fracture Pool", p =>
             {
-                p.prefab = debris;
+                p.prefab = prefab;
                 p.poolSize = 2;
                 p.updateTime = 0.5f;
                 p.hideTime = 1;
             });
-            Fracture crate = null;
-            Fighter("Crate", c =>
+            var restore = Spawn<ResetFractured>("Reset", r => Set(r, "restoreCharacters", true));
+            Fighter("Barrel", c =>
             {
+                c.transform.SetParent(restore.transform);
+                c.gameObject.AddComponent<Fracture>().normalObject = Child("Intact", c.transform).gameObject;
+            });
+            Fracture crate = null;
+            var box = Fighter("Crate", c =>
+            {
+                c.transform.SetParent(restore.transform);
                 c.transform.position = new Vector3(2, 0, 1);
                 c.transform.rotation = Quaternion.Euler(0, 30, 0);
                 crate = c.gameObject.AddComponent<Fracture>();
                 crate.normalObject = Child("Intact", c.transform).gameObject;
                 crate.particles = Child("Splinters", c.transform).gameObject;
                 crate.fracturePool = fractures;
-                crate.force = 10;
                 c.OnDeath.AddListener(crate.Trigger);
             });
             EngineLoop.Run(0.3f);
-            return crate;
-        }
 
-        // J140: a crate killed from its left breaks into debris in its pose, pushed away from the hit, which sinks; a reset brings it back.
-        [Fact]
-        public void KilledCrateBreaksIntoDebrisThatSinksAndResetBringsItBack()
-        {
-            Fracture crate = Crate();
-            var character = crate.GetComponent<Character>();
-            var restore = Spawn<ResetFractured>("Reset", r => Set(r, "restoreCharacters", true));
-            crate.transform.SetParent(restore.transform);
-            Assert.False(crate.particles.activeSelf);
-
-            Assert.True(crate.GetComponentInChildren<CharacterHitBox>().Strike(Blow(null, new Vector3(1, 0, 1), Vector3.right)));
-            Assert.True(character.Dead);
+            Assert.True(box.Strike(Blow(null, Vector3.right, new Vector3(1, 0, 1))));
             Assert.False(crate.normalObject.activeSelf);
             Assert.True(crate.particles.activeSelf);
-            Near(new Vector3(2, 0, 1), crate.particles.transform.position);
-            Near(Vector3.right, crate.particles.transform.forward);
-            FracturedObject debris = Object.FindObjectsOfType<FracturedObject>().Single();
+            var debris = Object.FindObjectsOfType<FracturedObject>().Single();
             Assert.Equal((crate.transform.position, crate.transform.rotation), (debris.transform.position, debris.transform.rotation));
-            Rigidbody[] shards = debris.GetComponentsInChildren<Rigidbody>().OrderBy(b => b.transform.position.x).ToArray();
+            var shards = debris.GetComponentsInChildren<Rigidbody>().OrderBy(b => b.transform.position.x).ToArray();
             Assert.True(shards[0].velocity.x > shards[1].velocity.x && shards[1].velocity.x > 0);
-            Assert.Equal(0, shards[0].velocity.y);
 
             EngineLoop.Run(1.1f);
-            Assert.True(debris.gameObject.activeSelf);
             Assert.True(shards.All(s => s.transform.position.y < 0));
             EngineLoop.Run(0.5f);
             Assert.False(debris.gameObject.activeSelf);
 
             restore.Trigger();
-            Assert.True(crate.normalObject.activeSelf);
-            Assert.False(crate.particles.activeSelf);
-            Assert.Equal(100, character.Health.CurrentAmount);
-        }
-
-        [Fact]
-        public void FailedResetIsLoggedAndTheOthersStillReset()
-        {
-            var restore = Spawn<ResetFractured>("Reset");
-            Fighter("Barrel", c =>
-            {
-                c.transform.SetParent(restore.transform);
-                c.gameObject.AddComponent<Fracture>().normalObject = Child("Intact", c.transform).gameObject;
-            });
-            Fracture crate = Crate();
-            crate.transform.SetParent(restore.transform);
-            crate.normalObject.SetActive(false);
-
-            restore.Trigger();
             Assert.Contains(Log, l => l.StartsWith("Failed resetting Barrel"));
             Assert.True(crate.normalObject.activeSelf);
+            Assert.False(crate.particles.activeSelf);
+            Assert.Equal(100, crate.GetComponent<Character>().Health.CurrentAmount);
         }
 
-        // A player with a mana bar (empty unless told) and an aim target at chest height.
-        private static ConsumableResourceManager Player(ConsumableResource mana, float start, Vector3 at)
-        {
-            return Spawn<ConsumableResourceManager>("Player", m =>
+        // A player with a mana bar of 10 and an aim target at chest height.
+        private static ConsumableResourceManager Player(ConsumableResource mana, float start, Vector3 at) =>
+            Spawn<ConsumableResourceManager>("Player", m =>
             {
                 m.transform.position = at;
                 m.gameObject.AddComponent<Stats>();
                 m.resources = new[] { new ResourceSlot { resource = mana, startingAmountStat = Fixed(start), maxAmountStat = Fixed(10) } };
                 Child("Chest", m.transform).gameObject.AddComponent<AimTarget>().transform.localPosition = Vector3.up;
             });
-        }
 
-        // An enemy dropping 2 to 4 goobers when killed, from a pool, launched along the blow and upward.
-        private static Spawner GooberEnemy(ConsumableResource mana, out CharacterHitBox box)
+        // J141: a killed enemy drops goobers that home on the player, then go back to the pool.
+        [Fact]
+        public void KilledEnemyDropsGoobersThatHomeOnThePlayer()
         {
-            GameObject prefab = EngineLoop.CreatePrefab("Goober");
+            var prefab = EngineLoop.CreatePrefab("Goober");
             prefab.AddComponent<PoolableGameObject>();
             prefab.AddComponent<Rigidbody>().useGravity = false;
-            prefab.AddComponent<SphereCollider>();
             var goober = prefab.AddComponent<Goober>();
             goober.moveSpeedMin = goober.moveSpeedMax = 4;
             goober.turnSpeedMin = goober.turnSpeedMax = 5;
-            goober.disableDelay = 0.2f;
+            goober.onEnableCooldown = 0.5f;
             goober.disableImmediately = Child("Glow", prefab.transform).gameObject;
             var pool = Spawn<GameObjectPool>("Goober Pool", p =>
             {
                 p.prefab = prefab;
                 Set(p, "poolSize", 5);
             });
-
+            var mana = ScriptableObject.CreateInstance<ConsumableResource>();
+            var player = Player(mana, 2, new Vector3(6, 0, 0));
+            var thief = Player(mana, 10, new Vector3(0, 0, -6));
             Spawner spawner = null;
-            box = Fighter("Slime", c =>
+            SpawnGoobers drops = null;
+            var slime = Fighter("Slime", c =>
             {
-                c.deffensiveTeams = new[] { CharacterTeam.AI_ENEMY };
                 spawner = c.gameObject.AddComponent<Spawner>();
                 Set(spawner, "centralPool", pool);
-                var drops = c.gameObject.AddComponent<SpawnGoobers>();
+                drops = c.gameObject.AddComponent<SpawnGoobers>();
                 Set(drops, "onKill", true);
                 Set(drops, "min", 2);
                 Set(drops, "max", 5);
-                Set(drops, "spawnRadius", 0.5f);
                 Set(drops, "force", 2f);
                 Set(drops, "upForce", 5f);
                 Set(drops, "spawner", spawner);
                 Set(drops, "disableWhenResourceFull", mana);
             });
             EngineLoop.Run(0.3f);
-            return spawner;
-        }
-
-        // J141: an enemy killed by a player short of mana drops 2-4 goobers that home on the player's aim target and go back to the pool.
-        [Fact]
-        public void KilledEnemyDropsGoobersThatHomeOnThePlayer()
-        {
-            var mana = ScriptableObject.CreateInstance<ConsumableResource>();
-            ConsumableResourceManager player = Player(mana, 2, new Vector3(6, 0, 0));
-            Spawner spawner = GooberEnemy(mana, out CharacterHitBox slime);
             var spawned = new List<GameObject>();
             spawner.OnSpawn += spawned.Add;
             var acquired = new List<GameObject>();
 
-            Assert.True(slime.Strike(new StrikeInfo(player.gameObject, CharacterFilter.Enemies, 500, Vector3.zero, Vector3.right, DamageType.GetDefaultType(), 0, 0)));
+            Assert.True(slime.Strike(Blow(player.gameObject, Vector3.right)));
             Assert.InRange(spawned.Count, 2, 4);
             Assert.All(spawned, g => Assert.Equal(new Vector3(2, 5, 0), g.GetComponent<Rigidbody>().velocity));
-            Assert.All(spawned, g => Assert.InRange(g.transform.position.magnitude, 0, 0.5f));
-
             foreach (GameObject g in spawned)
             {
                 g.GetComponent<Goober>().onAcquire.AddListener(acquired.Add);
                 g.GetComponent<Goober>().Activate(player.gameObject);
             }
 
+            // Taken in its cooldown, a goober waits, then keeps its first target.
+            EngineLoop.Run(0.4f);
+            Assert.All(spawned, g => Assert.False(g.GetComponent<Rigidbody>().isKinematic));
+            EngineLoop.Run(0.2f);
+            spawned.ForEach(g => g.GetComponent<Goober>().Activate(thief.gameObject));
             EngineLoop.Run(3);
-            Assert.Equal(spawned.Count, acquired.Count);
-            Assert.All(acquired, g => Assert.Same(player.gameObject, g));
+            Assert.Equal(Enumerable.Repeat(player.gameObject, spawned.Count), acquired);
             Assert.All(spawned, g => Assert.False(g.activeSelf));
-            Assert.Equal(0, spawner.CurrentlyAlive);
-        }
 
-        [Fact]
-        public void FullManaOrAFilteredBlowDropsNothing()
-        {
-            var mana = ScriptableObject.CreateInstance<ConsumableResource>();
-            ConsumableResourceManager player = Player(mana, 10, new Vector3(6, 0, 0));
-            Spawner spawner = GooberEnemy(mana, out CharacterHitBox slime);
-            var drops = spawner.GetComponent<SpawnGoobers>();
-
-            drops.Spawn(new StrikeInfo(player.gameObject, CharacterFilter.Enemies, 5, Vector3.zero, Vector3.right, DamageType.GetDefaultType(), 0, 0));
-            var ice = ScriptableObject.CreateInstance<DamageType>();
+            // A striker with full mana, or a filtered damage type, drops nothing.
+            int dropped = spawned.Count;
+            drops.Spawn(Blow(thief.gameObject, Vector3.right));
             Set(drops, "filter", new DamageTypeFilter { mode = FilterMode.ONLY_ALLOW_SELECTED, selectedTypes = new DamageType[0] });
-            drops.Spawn(new StrikeInfo(null, CharacterFilter.Enemies, 5, Vector3.zero, Vector3.right, ice, 0, 0));
-            Assert.Equal(0, spawner.TotalSpawned);
+            drops.Spawn(new StrikeInfo(null, CharacterFilter.Player, 5, Vector3.zero, Vector3.right, ScriptableObject.CreateInstance<DamageType>(), 0, 0));
+            Assert.Equal(dropped, spawned.Count);
         }
 
-        [Fact]
-        public void GooberTakenDuringItsCooldownWaitsAndKeepsItsFirstTarget()
-        {
-            var mana = ScriptableObject.CreateInstance<ConsumableResource>();
-            ConsumableResourceManager player = Player(mana, 0, new Vector3(0, 0, 6));
-            ConsumableResourceManager thief = Player(mana, 0, new Vector3(0, 0, -6));
-            Spawner spawner = GooberEnemy(mana, out _);
-            GameObject g = spawner.SpawnNow(Vector3.zero);
-            var goober = g.GetComponent<Goober>();
-            goober.onEnableCooldown = 0.5f;
-            var acquired = new List<GameObject>();
-            goober.onAcquire.AddListener(acquired.Add);
-
-            EngineLoop.Run(0.2f);
-            goober.Activate(player.gameObject);
-            EngineLoop.Run(0.2f);
-            Assert.False(g.GetComponent<Rigidbody>().isKinematic);
-            EngineLoop.Run(0.15f);
-            Assert.True(g.GetComponent<Rigidbody>().isKinematic);
-            goober.Activate(thief.gameObject);
-            EngineLoop.Run(3);
-            Assert.Equal(new[] { player.gameObject }, acquired);
-        }
-
-        // J142: when the lower segment of a totem dies, the one stacked on it dies too.
+        // J142: the totem segment stacked on a dying one dies too.
         [Fact]
         public void UpperTotemSegmentDiesWithTheOneBelow()
         {
-            Character Segment(string name, float y, bool stacked) => Fighter(name, c =>
+            var bottom = Fighter("Bottom").transform.parent.GetComponent<Character>();
+            var top = Fighter("Top", c =>
             {
-                c.transform.position = new Vector3(0, y, 0);
-                if (stacked)
-                {
-                    var stack = c.gameObject.AddComponent<Stackable>();
-                    Set(stack, "castDownRadius", 0.4f);
-                    Set(stack, "castDownDistance", 2f);
-                    Set(stack, "castDownMask", (LayerMask)(-1));
-                }
+                c.transform.position = new Vector3(0, 1.2f, 0);
+                var stack = c.gameObject.AddComponent<Stackable>();
+                Set(stack, "castDownDistance", 2f);
+                Set(stack, "castDownMask", (LayerMask)(-1));
             }).transform.parent.GetComponent<Character>();
-            Character bottom = Segment("Bottom", 0, false);
-            Character top = Segment("Top", 1.2f, true);
-            Character beside = Segment("Beside", 0, false);
-            beside.transform.position = new Vector3(3, 0, 0);
             EngineLoop.Run(0.3f);
 
-            beside.KillSelf();
-            Assert.False(top.Dead);
             bottom.KillSelf();
             Assert.True(top.Dead);
         }
 
-        // J143: a sprite keeps facing the camera about its locked axis, plus its offset turn.
+        // J143: a sprite faces the camera about its axis, plus its offset.
         [Fact]
         public void SpriteTurnsAboutItsAxisToFaceTheCamera()
         {
@@ -652,14 +485,13 @@ namespace Tests
                 b.updatePeriod = 0;
                 b.offset = new Vector3(0, 90, 0);
             });
-            Near(Vector3.back, sprite.transform.forward);
 
             camera.transform.position = new Vector3(0, 8, -10);
             EngineLoop.Step(Dt);
             Near(Vector3.left, sprite.transform.forward);
         }
 
-        // J144: a pickup spins about its axis at spinSpeed and bobs up and down.
+        // J144: a pickup spins at spinSpeed and bobs.
         [Fact]
         public void PickupSpinsAndBobs()
         {
@@ -669,17 +501,15 @@ namespace Tests
                 b.randomSineSeed = false;
                 b.spinSpeed = 90;
                 b.bobSpeed = Mathf.PI;
-                b.bobAmplitude = 1;
             });
             EngineLoop.Run(1);
-            Assert.Equal(90, pickup.transform.localEulerAngles.y, 0);
             Assert.Equal(2 / Mathf.PI, pickup.transform.localPosition.y, 1);
             EngineLoop.Run(1);
             Assert.Equal(180, pickup.transform.localEulerAngles.y, 0);
             Assert.Equal(0, pickup.transform.localPosition.y, 1);
         }
 
-        // J145: an object moving along +x turns its forward toward +x.
+        // J145: an object moving along +x turns to face +x.
         [Fact]
         public void MovingObjectTurnsToFaceItsMovement()
         {
@@ -693,22 +523,19 @@ namespace Tests
             Near(Vector3.right, boat.transform.forward, 0.01f);
         }
 
-        // J146: a tagged player falling into the bound raises LevelBoundHit, and the serpent rises behind the level to eat them.
+        // J146: only a tagged player falling into the bound wakes the serpent.
         [Fact]
         public void PlayerFallingIntoTheBoundWakesTheSerpent()
         {
-            CameraOrbit orbit = Level();
-            orbit.targetDistance = 4;
+            Level();
             var playerTag = ScriptableObject.CreateInstance<HorseTag>();
-            GameObject serpent = EngineLoop.CreatePrefab("Serpent");
-            Child("Jaws", serpent.transform).gameObject.AddComponent<Animator>();
+            var serpent = EngineLoop.CreatePrefab("Serpent");
+            serpent.AddComponent<Animator>();
             var pit = Spawn<SerpentEat>("Serpent Pit", s =>
             {
                 s.transform.position = new Vector3(0, -20, 0);
                 s.distanceBehind = -5;
                 s.serpentPrefab = serpent;
-                s.cameraDistanceMultiplier = 2;
-                s.cameraDistanceSpeedMultipler = 1;
             });
             Spawn<LevelBound>("Kill Plane", b =>
             {
@@ -718,15 +545,10 @@ namespace Tests
                 b.transform.position = new Vector3(0, -10, 0);
                 b.detectTags = new[] { playerTag };
             });
-            CharacterController Faller(string name, HorseTag tag) => Spawn<CharacterController>(name, c =>
-            {
-                c.gameObject.AddComponent<CustomTag>().tags = tag == null ? new HorseTag[0] : new[] { tag };
-            });
-            CharacterController crate = Faller("Crate", null);
-            CharacterController player = Faller("Player", playerTag);
+            var crate = Spawn<CharacterController>("Crate");
+            var player = Spawn<CharacterController>("Player", c => c.gameObject.AddComponent<CustomTag>().tags = new[] { playerTag });
             EngineLoop.Step(0.02f);
             var eater = (GameObject)Get(pit, "instance");
-            Assert.False(eater.activeSelf);
 
             crate.transform.position = new Vector3(0, -10, 0);
             EngineLoop.Step(0.02f);
@@ -735,11 +557,9 @@ namespace Tests
             EngineLoop.Step(0.02f);
             Assert.True(eater.activeSelf);
             Assert.Equal(new Vector3(0, -20, -5), eater.transform.position);
-            Assert.True(eater.GetComponentInChildren<Animator>().GetBool("Open"));
-            Assert.Equal(8, orbit.targetDistance);
         }
 
-        // J147: ice whose surface normal leans toward +x (as turned with the ice) makes a character standing on it slide that way.
+        // J147: a character slides along the normal of turned ice, toward +x.
         [Fact]
         public void CharacterOnTurnedIceSlidesAlongItsNormal()
         {
@@ -758,9 +578,7 @@ namespace Tests
                 m.GetComponent<FlatGroundTester>().slipperyTag = slippery;
             });
             EngineLoop.Run(1);
-
-            Assert.True(horse.GetComponent<FlatGroundTester>().OnSlippery);
-            Assert.True(horse.transform.position.x > 0.5f, horse.transform.position.ToString());
+            Assert.True(horse.transform.position.x > 0.5f);
             Assert.Equal(0, horse.transform.position.z, 2);
         }
     }

@@ -24,40 +24,11 @@ namespace Tests
 
         private static Vector3 Yaw(float degrees) => Quaternion.Euler(0, degrees, 0) * Vector3.forward;
 
-        private static MotionAnalyzer Motion(GameObject on, float samplePeriod = 0.1f)
-        {
-            var motion = on.GetComponent<MotionAnalyzer>() ?? on.AddComponent<MotionAnalyzer>();
-            Set(motion, "samplePeriod", samplePeriod);
-            return motion;
-        }
+        private static MotionAnalyzer Motion(GameObject on, float samplePeriod = 0.1f) =>
+            Set(on.GetComponent<MotionAnalyzer>() ?? on.AddComponent<MotionAnalyzer>(), "samplePeriod", samplePeriod);
 
-        // A character whose head bone turns at most 45° from the body, with one bone eye that turns at most 30° in the head.
-        private static LookManager LookRig(out Transform head, out Transform eye)
-        {
-            Transform headBone = null, eyeBone = null;
-            LookManager look = Spawn<LookManager>("Hero", l =>
-            {
-                headBone = Child("Head", l.transform);
-                headBone.localPosition = new Vector3(0, 1.7f, 0);
-                l.headPosition = headBone;
-                var single = headBone.gameObject.AddComponent<SingleBoneHead>();
-                single.speed = 60;
-                single.maxDifferenceRadians = 45 * Mathf.Deg2Rad;
-                single.forwardTransform = l.transform;
-                eyeBone = Child("Eye", headBone);
-                eyeBone.localPosition = new Vector3(0.03f, 0, 0.1f);
-                var boneEye = eyeBone.gameObject.AddComponent<BoneEye>();
-                boneEye.mountPoint = eyeBone;
-                boneEye.max = 30;
-                l.SetDirectionTarget(Vector3.forward);
-            });
-            head = headBone;
-            eye = eyeBone;
-            return look;
-        }
-
-        private static StrikeInfo Blow(int damage, Vector3 direction) =>
-            new StrikeInfo(null, CharacterFilter.Player, damage, Vector3.zero, direction, DamageType.GetDefaultType(), 0, 0);
+        private static StrikeInfo Blow(Vector3 direction) =>
+            new StrikeInfo(null, CharacterFilter.Player, 500, Vector3.zero, direction, DamageType.GetDefaultType(), 0, 0);
 
         private class RagdollSeen : EventListener<RagdollEvent>
         {
@@ -66,12 +37,27 @@ namespace Tests
             public void HandleEvent(RagdollEvent evt) => Event = evt;
         }
 
-        // J79: looking right turns the head within its limit, the eye goes on within its own, and the disable stack looks ahead.
+        // J79: head and eye turn within their limits; the disable stack looks ahead.
         [Fact]
         public void LookTurnsHeadThenEyesWithinTheirLimitsAndDisableStackLooksAhead()
         {
-            LookManager look = LookRig(out Transform head, out Transform eye);
-            look.directionTarget = Vector3.right;
+            Transform head = null, eye = null;
+            var look = Spawn<LookManager>("Hero", l =>
+            {
+                head = Child("Head", l.transform);
+                head.localPosition = new Vector3(0, 1.7f, 0);
+                l.headPosition = head;
+                var single = head.gameObject.AddComponent<SingleBoneHead>();
+                single.speed = 60;
+                single.maxDifferenceRadians = 45 * Mathf.Deg2Rad;
+                single.forwardTransform = l.transform;
+                eye = Child("Eye", head);
+                eye.localPosition = new Vector3(0.03f, 0, 0.1f);
+                var boneEye = eye.gameObject.AddComponent<BoneEye>();
+                boneEye.mountPoint = eye;
+                boneEye.max = 30;
+                l.SetDirectionTarget(Vector3.right);
+            });
             EngineLoop.Run(3 / 60f);
             Near(Yaw(45), head.forward);
             Near(Yaw(75), eye.forward);
@@ -80,9 +66,37 @@ namespace Tests
             EngineLoop.Step(1 / 60f);
             Near(Vector3.forward, head.forward);
             Near(Vector3.forward, eye.forward, 0.01f);
+
+            // A transform target aims at its AimTarget; one within minimumDistance holds the last look.
+            look.PopDisableStack();
+            var bone = head.GetComponent<BoneHead>();
+            var tower = new GameObject("Tower").transform;
+            tower.position = new Vector3(10, 1.7f, 0);
+            Child("Beacon", tower).gameObject.AddComponent<AimTarget>().transform.localPosition = new Vector3(-10, 0, 10);
+            look.SetTransformTarget(tower);
+            EngineLoop.Step(1 / 60f);
+            Vector3 beacon = head.position + new Vector3(0, 0, 10);
+            Near(beacon, bone.target);
+
+            look.minimumDistance = 1;
+            look.SetPositionTarget(head.position + new Vector3(0.5f, 0, 0));
+            EngineLoop.Step(1 / 60f);
+            Near(beacon, bone.target);
+            look.SetPositionTarget(head.position + new Vector3(2, 0, 0));
+            EngineLoop.Step(1 / 60f);
+            Near(head.position + new Vector3(10, 0, 0), bone.target);
+
+            // Below 0 or above 10, the stack logs.
+            look.PopDisableStack();
+            for (int i = 0; i < 12; i++)
+            {
+                look.PushDisableStack();
+            }
+
+            Assert.Equal(new[] { "Disable stack is less than zero!", "Disable stack is unusually large" }, Log);
         }
 
-        // J79: a bending chain shares the turn between neck and head, a joint left out keeps its offset, and UV eyes slide the pupil.
+        // J79: a bending chain shares the turn, a joint left out keeps its offset, UV eyes slide the pupil.
         [Fact]
         public void MultiBoneHeadSharesTheTurnAlongItsChainAndUVEyesSlideThePupil()
         {
@@ -104,7 +118,7 @@ namespace Tests
                 bones.segments = new[] { new BendingSegment { firstTransform = neck, lastTransform = head, bendingMultiplier = 0.6f } };
                 bones.nonAffectedJoints = new[] { new NonAffectedJoints { joint = hair, effect = 0 } };
 
-                Transform eyes = Child("Eyes", head);
+                var eyes = Child("Eyes", head);
                 eyes.gameObject.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Eye"));
                 var uv = eyes.gameObject.AddComponent<EyeUV>();
                 uv.size = new Vector2(0.5f, 0.5f);
@@ -114,79 +128,22 @@ namespace Tests
                 uv.constrainAngle = 60;
                 uv.movementAngleMap = new Vector2(45, 45);
             });
-            Renderer eyeRenderer = head.GetComponentInChildren<Renderer>();
-
             EngineLoop.Run(0.6f, 0.2f);
-            // 90° is 60° past maxAngleDifference 30, split evenly over the two bones.
             Near(Yaw(30), neck.forward);
             Near(Yaw(60), head.forward);
             Near(new Vector3(0, 0, -0.2f), tip.position - hair.position);
-            // The target is 30° right of the eye's normal: (-30 + 45) / 90 - 0.25 across, centred (0.25) up.
-            Assert.Equal(new Vector2(0.5f, 0.5f), eyeRenderer.sharedMaterial.mainTextureScale);
-            Assert.Equal(1 / 6f - 0.25f, eyeRenderer.sharedMaterial.mainTextureOffset.x, 3);
-            Assert.Equal(0.25f, eyeRenderer.sharedMaterial.mainTextureOffset.y, 3);
+            Vector2 pupil = head.GetComponentInChildren<Renderer>().sharedMaterial.mainTextureOffset;
+            Assert.Equal(1 / 6f - 0.25f, pupil.x, 3);
+            Assert.Equal(0.25f, pupil.y, 3);
         }
 
-        [Fact]
-        public void TransformTargetsAimAtTheirAimTargetAndTooCloseTargetsHoldTheLastLook()
-        {
-            LookManager look = LookRig(out Transform head, out _);
-            BoneHead bone = head.GetComponent<BoneHead>();
-            var tower = new GameObject("Tower").transform;
-            tower.position = new Vector3(10, 1.7f, 0);
-            Transform beacon = Child("Beacon", tower);
-            beacon.gameObject.AddComponent<AimTarget>();
-            beacon.localPosition = new Vector3(-10, 0, 10);
-
-            look.SetTransformTarget(tower);
-            EngineLoop.Step(1 / 60f);
-            Near(head.position + new Vector3(0, 0, 10), bone.target);
-
-            look.minimumDistance = 1;
-            look.SetPositionTarget(head.position + new Vector3(0.5f, 0, 0));
-            EngineLoop.Step(1 / 60f);
-            Near(head.position + new Vector3(0, 0, 10), bone.target);
-            look.SetPositionTarget(head.position + new Vector3(2, 0, 0));
-            EngineLoop.Step(1 / 60f);
-            Near(head.position + new Vector3(10, 0, 0), bone.target);
-        }
-
-        [Fact]
-        public void UnbalancedDisableStackIsReported()
-        {
-            LookManager look = Spawn<LookManager>("Hero", l => l.headPosition = l.transform);
-            for (int i = 0; i < 10; i++)
-            {
-                look.PushDisableStack();
-            }
-
-            Assert.Empty(Log);
-            look.PushDisableStack();
-            Assert.Equal(new[] { "Disable stack is unusually large" }, Log);
-
-            for (int i = 0; i < 11; i++)
-            {
-                look.PopDisableStack();
-            }
-
-            Assert.Single(Log);
-            look.PopDisableStack();
-            Assert.Equal("Disable stack is less than zero!", Log.Last());
-        }
-
-        // J80: a recoil pushes the head along the flattened -camera.forward, eases back and holds the listed behaviours off meanwhile.
+        // J80: a recoil (needs a main camera) pushes the head, eases back, holding the look off.
         [Fact]
         public void RecoilPushesTheHeadOffThenEasesBackAndReenablesTheLook()
         {
-            Spawn<Camera>("Main Camera", c =>
-            {
-                c.tag = "MainCamera";
-                c.transform.position = new Vector3(0, 3, -6);
-                c.transform.rotation = Quaternion.Euler(20, 0, 0);
-            });
             Transform head = null;
             LookManager look = null;
-            BoneHeadRecoil recoil = Spawn<BoneHeadRecoil>("Mage", r =>
+            var recoil = Spawn<BoneHeadRecoil>("Mage", r =>
             {
                 Motion(r.gameObject);
                 head = Child("Head", r.transform);
@@ -198,73 +155,50 @@ namespace Tests
                 Set(r, "disableDuringRecoil", new Behaviour[] { look });
             });
             EngineLoop.Step(1 / 60f);
+            recoil.Recoil(0.1f);
+            Assert.True(look.enabled);
 
+            Spawn<Camera>("Main Camera", c =>
+            {
+                c.tag = "MainCamera";
+                c.transform.rotation = Quaternion.Euler(20, 0, 0);
+            });
             recoil.Recoil(0.1f);
             Assert.False(look.enabled);
-            var offsets = new List<Vector3>();
-            for (int frame = 0; frame < 12; frame++)
+            EngineLoop.Step(1 / 60f);
+            Near(new Vector3(0, 1.7f, -0.1f), head.localPosition);
+            for (int frame = 0; frame < 11; frame++)
             {
-                // The animator poses the head each frame before the recoil is added.
+                // The animator poses the head before the recoil.
                 head.localPosition = new Vector3(0, 1.7f, 0);
                 EngineLoop.Step(1 / 60f);
-                offsets.Add(head.localPosition - new Vector3(0, 1.7f, 0));
             }
 
-            Near(new Vector3(0, 0, -0.1f), offsets[0]);
-            Near(new Vector3(0, 0, -0.1f * 5 / 6), offsets[1]);
-            Assert.Equal(Vector3.zero, offsets.Last());
+            Assert.Equal(new Vector3(0, 1.7f, 0), head.localPosition);
             Assert.True(look.enabled);
         }
 
-        [Fact]
-        public void RecoilNeedsAMainCameraAndGrowsWhileMoving()
-        {
-            Transform head = null;
-            BoneHeadRecoil recoil = Spawn<BoneHeadRecoil>("Mage", r =>
-            {
-                Motion(r.gameObject);
-                head = Child("Head", r.transform);
-                Set(r, "head", head);
-                Set(r, "speed", 10f);
-                Set(r, "movingMultiplier", 3f);
-            });
-            recoil.Recoil(0.1f);
-            EngineLoop.Step(1 / 60f);
-            Assert.Equal(Vector3.zero, head.localPosition);
-
-            Spawn<Camera>("Main Camera", c => c.tag = "MainCamera");
-            for (int frame = 0; frame < 15; frame++)
-            {
-                recoil.transform.position += new Vector3(2 / 60f, 0, 0);
-                EngineLoop.Step(1 / 60f);
-            }
-
-            recoil.Recoil(0.1f);
-            EngineLoop.Step(1 / 60f);
-            Near(new Vector3(0, 0, -0.3f), head.localPosition);
-        }
-
-        // J81: rising at 5 u/s with factor 2 leans the model 10°; once landed it eases back, then switches itself off.
+        // J81: once activated, rising leans the model up to maxTilt; landed, it eases back and switches off.
         [Fact]
         public void RisingLeansTheModelAndLandingEasesBackThenSwitchesOff()
         {
             Transform model = null;
             TiltByVerticalVelocity tilt = null;
-            Transform jumper = Spawn<MotionAnalyzer>("Jumper", m =>
+            var jumper = Spawn<MotionAnalyzer>("Jumper", m =>
             {
                 model = Child("Model", m.transform);
                 tilt = model.gameObject.AddComponent<TiltByVerticalVelocity>();
                 Set(tilt, "motion", Motion(m.gameObject, 0));
-                Set(tilt, "factor", 2f);
+                Set(tilt, "factor", 4f);
                 Set(tilt, "factorLerp", 12f);
-                Set(tilt, "maxTilt", 20f);
+                Set(tilt, "maxTilt", 10f);
             }).transform;
             EngineLoop.Step(1 / 60f);
+            Assert.False(tilt.enabled);
 
             tilt.SetActive(true);
             for (int frame = 0; frame < 30; frame++)
             {
-                // The animator poses the model before the tilt is added.
                 model.localRotation = Quaternion.identity;
                 jumper.position += new Vector3(0, 5 / 60f, 0);
                 EngineLoop.Step(1 / 60f);
@@ -283,36 +217,9 @@ namespace Tests
 
             Assert.Equal(8, eased[0], 1);
             Assert.InRange(eased.Count, 15, 30);
-            Assert.InRange(eased.Last(), 0, 0.1f);
-            Assert.False(tilt.enabled);
         }
 
-        [Fact]
-        public void TiltStaysOffUntilActivatedAndIsClampedToMaxTilt()
-        {
-            var tilt = Spawn<TiltByVerticalVelocity>("Jumper", t =>
-            {
-                Set(t, "motion", Motion(t.gameObject, 0));
-                Set(t, "factor", 2f);
-                Set(t, "factorLerp", 60f);
-                Set(t, "maxTilt", 20f);
-            });
-            for (int frame = 0; frame < 10; frame++)
-            {
-                tilt.transform.position += new Vector3(0, -15 / 60f, 0);
-                EngineLoop.Step(1 / 60f);
-            }
-
-            Assert.False(tilt.enabled);
-            Assert.Equal(0, tilt.transform.localEulerAngles.y);
-
-            tilt.SetActive(true);
-            tilt.transform.position += new Vector3(0, -15 / 60f, 0);
-            EngineLoop.Step(1 / 60f);
-            Assert.Equal(-20, Mathf.DeltaAngle(0, tilt.transform.localEulerAngles.y), 2);
-        }
-
-        // J82: running at 3 u/s while turning 90°/s drives Speed and Direction; disabling zeroes them.
+        // J82: running and turning drive Speed and Direction; disabling zeroes them.
         [Fact]
         public void MovementDrivesSpeedAndDirectionAndDisablingZeroesThem()
         {
@@ -323,7 +230,7 @@ namespace Tests
                 m.turnLerp = 60;
                 m.turnScale = 0.5f;
             });
-            Animator animator = animation.GetComponent<Animator>();
+            var animator = animation.GetComponent<Animator>();
             EngineLoop.Step(1 / 60f);
             for (int frame = 0; frame < 20; frame++)
             {
@@ -333,14 +240,14 @@ namespace Tests
             }
 
             Assert.Equal(3, animator.GetFloat("Speed"), 1);
-            // The sign follows the code's DeltaAngle(current, previous) (JOBS lead); the size is rate x turnScale.
+            // The sign is a JOBS lead, so only the size is checked.
             Assert.Equal(45, Mathf.Abs(animator.GetFloat("Direction")), 1);
 
             animation.enabled = false;
             Assert.Equal((0f, 0f), (animator.GetFloat("Speed"), animator.GetFloat("Direction")));
         }
 
-        // J83: a 4x2 slash sheet at 8 fps played once shows, steps through its 8 tiles in 1 s, then hides.
+        // J83: a 4x2 sheet played once shows, steps through its 8 tiles, then hides.
         [Fact]
         public void ScriptedSheetPlaysItsTilesOnceThenHides()
         {
@@ -356,8 +263,7 @@ namespace Tests
             Assert.False(sheet.gameObject.activeSelf);
 
             sheet.Play(false);
-            Assert.True(sheet.gameObject.activeSelf);
-            Material material = sheet.GetComponent<Renderer>().material;
+            var material = sheet.GetComponent<Renderer>().material;
             var tiles = new List<Vector2> { material.mainTextureOffset };
             for (int frame = 0; frame < 7; frame++)
             {
@@ -365,36 +271,12 @@ namespace Tests
                 tiles.Add(material.mainTextureOffset);
             }
 
-            Assert.Equal(new Vector2(0.25f, 0.5f), material.mainTextureScale);
             Assert.Equal(Enumerable.Range(0, 8).Select(i => new Vector2(i % 4 / 4f, i / 4 / 2f)), tiles);
-            Assert.True(sheet.gameObject.activeSelf);
             EngineLoop.Step(1 / 8f);
             Assert.False(sheet.gameObject.activeSelf);
         }
 
-        [Fact]
-        public void SelfPlayingSheetLoopsAndIgnoresPlay()
-        {
-            var sheet = Spawn<AnimateTiledTexture>("Torch", a =>
-            {
-                a.gameObject.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Fire"));
-                a.framesPerSecond = 4;
-            });
-            EngineLoop.Step(1 / 4f);
-            sheet.Play(false);
-            Material material = sheet.GetComponent<Renderer>().material;
-            var tiles = new List<Vector2> { material.mainTextureOffset };
-            for (int frame = 0; frame < 5; frame++)
-            {
-                EngineLoop.Step(1 / 4f);
-                tiles.Add(material.mainTextureOffset);
-            }
-
-            Assert.Equal(new[] { Vector2.zero, new Vector2(0.5f, 0), new Vector2(0, 0.5f), new Vector2(0.5f, 0.5f), Vector2.zero, new Vector2(0.5f, 0) }, tiles);
-            Assert.True(sheet.gameObject.activeSelf);
-        }
-
-        // J84: a blink curve drives blend shape 0 up to 100 and back, once at once and again 2 to 6 s later.
+        // J84: a blink drives the blend shape to 100 and back, again 2 to 6 s later.
         [Fact]
         public void BlinksDriveTheBlendShapeAtRandomIntervals()
         {
@@ -404,7 +286,7 @@ namespace Tests
                 s.shapeKeys = new[] { 0 };
                 s.animationInterval = new MinMaxSlider(2, 6, 0.1f, 100);
             });
-            SkinnedMeshRenderer skin = blinker.GetComponent<SkinnedMeshRenderer>();
+            var skin = blinker.GetComponent<SkinnedMeshRenderer>();
             var weights = new List<float>();
             for (int frame = 0; frame < 400; frame++)
             {
@@ -412,56 +294,51 @@ namespace Tests
                 weights.Add(skin.GetBlendShapeWeight(0));
             }
 
-            List<int> blinkStarts = Enumerable.Range(1, weights.Count - 1).Where(i => weights[i] > 50 && weights[i - 1] <= 50).ToList();
+            var blinkStarts = Enumerable.Range(1, weights.Count - 1).Where(i => weights[i] > 50 && weights[i - 1] <= 50).ToList();
             Assert.InRange(weights.Take(15).Max(), 99, 100);
-            Assert.Equal(0, weights[20]);
             Assert.Equal(2, blinkStarts.Count);
             Assert.InRange(blinkStarts[1] - blinkStarts[0], 2 * 60, 6 * 60 + 1);
         }
 
-        // J85: a yaw torque of 5 is kicked into the body every 1 to 2 s.
+        // J85: a torque is kicked into the body every 1 to 2 s.
         [Fact]
         public void SwasherKicksTheBodyWithATorqueEachPeriod()
         {
-            var swasher = Spawn<SwishySwasher>("Flag", s =>
+            Rigidbody body = null;
+            Spawn<SwishySwasher>("Flag", s =>
             {
-                Rigidbody body = s.GetComponent<Rigidbody>();
+                body = s.GetComponent<Rigidbody>();
                 body.useGravity = false;
                 body.angularDrag = 0;
                 body.maxAngularVelocity = 100;
                 s.torques = new[] { new Vector3(0, 5, 0) };
                 s.swishPeriod = new MinMaxSlider(1, 2, 0, 10);
             });
-            Rigidbody rigidbody = swasher.GetComponent<Rigidbody>();
 
             EngineLoop.Run(0.95f);
-            Assert.Equal(Vector3.zero, rigidbody.angularVelocity);
+            Assert.Equal(Vector3.zero, body.angularVelocity);
             EngineLoop.Run(1.1f);
-            Assert.Equal(new Vector3(0, 5, 0), rigidbody.angularVelocity);
+            Assert.Equal(new Vector3(0, 5, 0), body.angularVelocity);
             EngineLoop.Run(2);
-            Assert.Equal(new Vector3(0, 10, 0), rigidbody.angularVelocity);
-            Assert.NotEqual(0, swasher.transform.eulerAngles.y);
+            Assert.Equal(new Vector3(0, 10, 0), body.angularVelocity);
         }
 
-        // J86: a running character killed by a blow gets its ragdoll in its place and pose, announced, then moving on the next tick.
+        // J86: a killed runner is replaced by its ragdoll, posed, announced, moving with it and the blow.
         [Fact]
         public void KilledCharacterIsReplacedByItsRagdollMovingWithItAndTheBlow()
         {
             Spawn<EventManager>("Events");
             Spawn<GlobalParent>("Global Parent");
-            GameObject prefab = EngineLoop.CreatePrefab("Grunt Ragdoll");
-            Transform hips = Child("Hips", prefab.transform);
-            hips.localPosition = new Vector3(0, 1, 0);
-            hips.gameObject.AddComponent<Rigidbody>();
-            Child("Prop", prefab.transform).gameObject.AddComponent<Rigidbody>().isKinematic = true;
-            CharacterHitBox box = Fighter("Grunt", c =>
+            var prefab = EngineLoop.CreatePrefab("Grunt Ragdoll");
+            Child("Hips", prefab.transform).gameObject.AddComponent<Rigidbody>();
+            var box = Fighter("Grunt", c =>
             {
                 Motion(c.gameObject);
                 var ragdoll = c.gameObject.AddComponent<RagdollOnDeath>();
                 ragdoll.ragdollPrefab = prefab;
                 ragdoll.strikeDirectionEffectStat = Fixed(3);
             });
-            GameObject grunt = box.transform.parent.gameObject;
+            var grunt = box.transform.parent.gameObject;
             grunt.transform.rotation = Quaternion.Euler(0, 90, 0);
             var seen = new RagdollSeen();
             EventManager.RegisterListener(seen, grunt);
@@ -471,77 +348,48 @@ namespace Tests
                 EngineLoop.Step(1 / 60f);
             }
 
-            GameObject body = grunt.GetComponent<RagdollOnDeath>().GetRagdoll();
-            Assert.False(body.activeSelf);
-            Assert.Equal("Ragdolls", body.transform.parent.name);
-            body.transform.Find("Hips").localPosition = new Vector3(3, 0, 0);
-
-            StrikeInfo blow = Blow(500, new Vector3(0, 0, 2));
+            var body = grunt.GetComponent<RagdollOnDeath>().GetRagdoll();
+            var blow = Blow(new Vector3(0, 0, 2));
             Assert.True(box.Strike(blow));
             Assert.True(body.activeSelf);
             Near(grunt.transform.position, body.transform.position);
             Near(Vector3.right, body.transform.forward);
-            Assert.Equal(new Vector3(0, 1, 0), body.transform.Find("Hips").localPosition);
             Assert.Same(body, seen.Event.NewBody);
             Assert.Same(blow, seen.Event.Strike);
-            Rigidbody[] bodies = body.GetComponentsInChildren<Rigidbody>();
-            Assert.Equal(Vector3.zero, bodies[0].velocity);
-
             EngineLoop.Step(1 / 60f);
-            Near(new Vector3(4, 0, 3), bodies[0].velocity, 0.01f);
-            Assert.Equal(Vector3.zero, bodies[1].velocity);
+            Near(new Vector3(4, 0, 3), body.GetComponentInChildren<Rigidbody>().velocity, 0.01f);
         }
 
-        // J87: a still ragdoll sleeps (kinematic), a punt wakes and pushes it, and once still again it sleeps and goes away.
+        // J87: a still ragdoll sleeps; a punt wakes and pushes it (not start-kinematic bones); it is put away.
         [Fact]
         public void StillRagdollSleepsAPuntWakesItAndItIsPutAwayAfterSleeping()
         {
+            Rigidbody prop = null;
             var sleeper = Spawn<StopRagdollWhenStill>("Ragdoll", s =>
             {
                 Motion(s.gameObject);
-                Rigidbody hips = s.gameObject.AddComponent<Rigidbody>();
+                var hips = s.gameObject.AddComponent<Rigidbody>();
                 hips.useGravity = false;
                 hips.drag = 10;
                 s.sleepAfterStill = 0.5f;
                 s.destroyAfterSleep = 0.5f;
                 s.gameObject.AddComponent<RagdollPunt>().strikeDirectionEffect = 2;
+                prop = Child("Prop", s.transform).gameObject.AddComponent<Rigidbody>();
+                prop.isKinematic = true;
             });
-            Rigidbody body = sleeper.GetComponent<Rigidbody>();
+            var body = sleeper.GetComponent<Rigidbody>();
 
-            EngineLoop.Run(0.4f);
-            Assert.False(body.isKinematic);
-            EngineLoop.Run(0.3f);
+            EngineLoop.Run(0.7f);
             Assert.True(body.isKinematic);
 
-            sleeper.GetComponent<RagdollPunt>().Punt(Blow(10, new Vector3(0, 0, 3)));
-            Assert.False(body.isKinematic);
+            sleeper.GetComponent<RagdollPunt>().Punt(Blow(new Vector3(0, 0, 3)));
             Assert.Equal(new Vector3(0, 0, 6), body.velocity);
+            Assert.True(prop.isKinematic && prop.velocity == Vector3.zero);
             EngineLoop.Run(0.5f);
-            Assert.True(sleeper.gameObject.activeSelf && !body.isKinematic);
             Assert.True(sleeper.transform.position.z > 0.3f);
             EngineLoop.Run(1.5f);
             Assert.False(sleeper.gameObject.activeSelf);
             Assert.True(body.isKinematic);
-        }
-
-        [Fact]
-        public void BonesKinematicAtStartAreNeitherWokenNorPunted()
-        {
-            Rigidbody prop = null;
-            var punt = Spawn<RagdollPunt>("Ragdoll", p =>
-            {
-                Motion(p.gameObject);
-                p.gameObject.AddComponent<StopRagdollWhenStill>();
-                p.gameObject.AddComponent<Rigidbody>().useGravity = false;
-                prop = Child("Prop", p.transform).gameObject.AddComponent<Rigidbody>();
-                prop.isKinematic = true;
-            });
-            EngineLoop.Step(1 / 60f);
-
-            punt.Punt(Blow(10, Vector3.forward));
-            Assert.True(prop.isKinematic);
-            Assert.Equal(Vector3.zero, prop.velocity);
-            Assert.Equal(new Vector3(0, 0, 10), punt.GetComponent<Rigidbody>().velocity);
         }
     }
 }

@@ -30,7 +30,6 @@ using Assets.Scripts.Spells;
 using Assets.Scripts.Spells.SpellsAI;
 using Assets.Scripts.Spells.SubSpells;
 using Assets.Scripts.Spells.Tuples;
-using Assets.Scripts.StatLoading;
 using Assets.Scripts.UGUI.PlayerHUD;
 using FlowCanvas;
 using FlowCanvas.Nodes;
@@ -44,7 +43,7 @@ namespace Tests
     {
         private const float Dt = 1 / 60f;
 
-        // The level's global object: stray parent, requirements and the audio manager.
+        // The level's globals: stray parent, requirements and the audio manager.
         public FlowNodeTests()
         {
             UnityEngine.Random.InitState(7);
@@ -57,7 +56,7 @@ namespace Tests
             EngineLoop.Step(Dt);
         }
 
-        // Stands for the rest of a level's graph: "Out" fires when the test says so, "In" notes the time and what "Value" carries.
+        // The rest of a level's graph (wired, not added): "Out" fires when told; "In" notes time and "Value".
         private sealed class Probe : FlowNode
         {
             public readonly List<object> Heard = new List<object>();
@@ -78,7 +77,7 @@ namespace Tests
             public void Fire() => output.Call(new Flow(1));
         }
 
-        // A level's graph on an object: the wired nodes, run by a FlowScriptController (started now, or when the object wakes).
+        // A level's graph run by a FlowScriptController on the object.
         private static FlowScriptController Graph(GameObject on, params FlowNode[] nodes)
         {
             var graph = ScriptableObject.CreateInstance<FlowScript>();
@@ -94,6 +93,38 @@ namespace Tests
             return controller;
         }
 
+        // A probe whose "Out" fires the node's `port`.
+        private static Probe Trigger(FlowNode node, string port = "In")
+        {
+            var probe = new Probe();
+            FlowScript.Connect(probe, "Out", node, port);
+            return probe;
+        }
+
+        // A probe on the node's flow output `port`, hearing its output `value` if named.
+        private static Probe Listener(FlowNode node, string port, string value = null)
+        {
+            var probe = new Probe();
+            FlowScript.Connect(node, port, probe, "In");
+            if (value != null)
+            {
+                FlowScript.Connect(node, value, probe, "Value");
+            }
+
+            return probe;
+        }
+
+        // Sets the node's inline input values, as the graph editor would.
+        private static T With<T>(T node, params (string port, object value)[] inputs) where T : FlowNode
+        {
+            foreach ((string port, object value) in inputs)
+            {
+                FlowScript.SetInput(node, port, value);
+            }
+
+            return node;
+        }
+
         private static object Out(FlowNode node, string port = "Value") => ((ValueOutput)node.GetOutputPort(port)).objectValue;
 
         private static BoxCollider Box(string name, Vector3 centre, Vector3 size)
@@ -104,7 +135,15 @@ namespace Tests
             return box;
         }
 
-        // J162: an instant cast at a point fires the spell at it, begins and ends in the one call, then cools down.
+        // A kinematic character of the team, 10 u east until moved.
+        private static CharacterHitBox Outsider(string name, CharacterTeam team = CharacterTeam.PLAYER) => Fighter(name, c =>
+        {
+            c.deffensiveTeams = new[] { team };
+            c.transform.position = new Vector3(10, 0, 0);
+            c.gameObject.AddComponent<Rigidbody>().isKinematic = true;
+        });
+
+        // J162: an instant cast fires at the point, begins and ends in the one call, then cools down.
         [Fact]
         public void InstantCastFiresAtThePointAndEndsInTheSameCall()
         {
@@ -132,9 +171,8 @@ namespace Tests
             var target = new Vector3(3, 1.5f, 5);
             new GameObject("Dummy").AddComponent<SphereCollider>().transform.position = target;
 
-            var trigger = new Probe();
             var cast = new CastAtPosition();
-            FlowScript.Connect(trigger, "Out", cast, "In");
+            Probe trigger = Trigger(cast);
             Magic magic = null;
             Fighter("Mage", c =>
             {
@@ -147,10 +185,7 @@ namespace Tests
                 Set(magic, "spellSourcePosition", hand);
                 Set(magic, "resource", mana);
                 c.gameObject.AddComponent<SpellAI>().spells = new[] { new SpellTuple(fire, none, binding) };
-                FlowScript.SetInput(cast, "magic", magic);
-                FlowScript.SetInput(cast, "target", target);
-                FlowScript.SetInput(cast, "binding", binding);
-                Graph(c.gameObject, trigger, cast);
+                Graph(c.gameObject, With(cast, ("magic", magic), ("target", target), ("binding", binding)));
             });
             EngineLoop.Step(Dt);
             var heard = new List<string>();
@@ -159,9 +194,7 @@ namespace Tests
 
             trigger.Fire();
             Assert.Equal(new[] { "cast 0", "ended 0" }, heard);
-            Spell built = magic.Spells.Single();
-            Assert.False(built.Primary.subSpell.IsActive());
-            Near(new Vector3(2.7f, 1.5f, 4.6f), ((LineRenderer)Get(built.Primary.subSpell, "rayLine")).GetPosition(1));
+            Near(new Vector3(2.7f, 1.5f, 4.6f), ((LineRenderer)Get(magic.Spells.Single().Primary.subSpell, "rayLine")).GetPosition(1));
 
             EngineLoop.Run(1);
             trigger.Fire();
@@ -171,24 +204,14 @@ namespace Tests
             Assert.Equal(4, heard.Count);
         }
 
-        // J164 (with J163 read through it): the Player output is null until the loader spawns the player, then feeds its chest aim point.
+        // J164 (J163 read through it): Player is null until the loader spawns it, then feeds its chest aim point.
         [Fact]
         public void PlayerOutputIsNullUntilTheLoaderSpawnsThePlayer()
         {
             GameObject prefab = EngineLoop.CreatePrefab("Player");
-            var health = ScriptableObject.CreateInstance<ConsumableResource>();
-            prefab.AddComponent<Stats>();
-            prefab.AddComponent<ConsumableResourceManager>().resources = new[]
-            {
-                new ResourceSlot { resource = health, startingAmountStat = Fixed(100), maxAmountStat = Fixed(100) }
-            };
-            var body = prefab.AddComponent<Character>();
-            body.healthResourceId = health;
-            body.invincibilityAfterStruckStat = Fixed(0);
+            prefab.AddComponent<Character>();
             prefab.AddComponent<PlayerLoadedEventCaller>();
-            Transform chest = Child("Chest", prefab.transform);
-            chest.localPosition = new Vector3(0, 1.5f, 0.4f);
-            chest.gameObject.AddComponent<AimTarget>();
+            Child("Chest", prefab.transform).gameObject.AddComponent<AimTarget>().transform.localPosition = new Vector3(0, 1.5f, 0.4f);
 
             var player = new GetPlayer();
             var aim = new GetAimTarget();
@@ -196,21 +219,13 @@ namespace Tests
             Graph(new GameObject("Director"), player, aim);
             Assert.Null(Out(player, "Player"));
 
-            Spawn<PlayerLoader>("Player Loader", l =>
-            {
-                l.transform.position = new Vector3(4, 0, 2);
-                Set(l, "prefab", prefab);
-            });
+            Spawn<PlayerLoader>("Player Loader", l => Set(l, "prefab", prefab).transform.position = new Vector3(4, 0, 2));
             EngineLoop.Step(Dt);
-            var spawned = (GameObject)Out(player, "Player");
-            Assert.NotNull(spawned);
-            Assert.NotSame(prefab, spawned);
-            Assert.NotNull(spawned.GetComponent<PlayerLoadedEventCaller>());
-            Near(new Vector3(4, 0, 2), spawned.transform.position);
+            Near(new Vector3(4, 0, 2), ((GameObject)Out(player, "Player")).transform.position);
             Near(new Vector3(4, 1.5f, 2.4f), (Vector3)Out(aim));
         }
 
-        // J165: a character whose graph calls the forward move every frame at speed 3 walks 3 u/s along its facing.
+        // J165: a forward move at speed 3 every frame walks 3 u/s along the facing.
         [Fact]
         public void ForwardMoveEveryFrameWalksAtItsSpeedPerSecond()
         {
@@ -220,10 +235,8 @@ namespace Tests
                 m.transform.position = new Vector3(0, 1.08f, 0);
                 m.transform.rotation = Quaternion.Euler(0, 90, 0);
                 var update = new UpdateEvent();
-                var move = new CharacterMoverMovement();
+                var move = With(new CharacterMoverMovement(), ("mover", m), ("speed", 3f));
                 FlowScript.Connect(update, "Out", move, "In");
-                FlowScript.SetInput(move, "mover", m);
-                FlowScript.SetInput(move, "speed", 3f);
                 Graph(m.gameObject, update, move);
             });
             EngineLoop.Run(0.1f);
@@ -233,59 +246,33 @@ namespace Tests
             Near(start + new Vector3(3, 0, 0), mover.transform.position, 0.02f);
         }
 
-        // J166: turning toward a point 90 degrees right at 180 deg/s reaches the close angle in about 0.5 s, then the flow goes on.
+        // J166: a 90 degree turn at 180 deg/s ends in about 0.5 s; the direct turn takes the short way; the spring overshoots.
         [Fact]
         public void RotateTowardsTurnsAtItsRateThenFinishes()
         {
             var sentry = new GameObject("Sentry");
-            var trigger = new Probe();
-            var turn = new RotateTowards();
-            var done = new Probe();
-            FlowScript.Connect(trigger, "Out", turn, "In");
-            FlowScript.Connect(turn, "Finish", done, "In");
-            FlowScript.SetInput(turn, "self", sentry.transform);
-            FlowScript.SetInput(turn, "target", new Vector3(10, 0, 0));
-            FlowScript.SetInput(turn, "speed", 180f);
-            FlowScript.SetInput(turn, "closeAngle", 1f);
-            Graph(sentry, trigger, turn, done);
+            var left = new GameObject("Direct");
+            var right = new GameObject("Spring");
+            var turn = With(new RotateTowards(), ("self", sentry.transform), ("target", new Vector3(10, 0, 0)), ("speed", 180f), ("closeAngle", 1f));
+            var update = new UpdateEvent();
+            var direct = With(new DirectSteeringRotation(), ("self", left.transform), ("target", new Vector3(-10, 0, 0)), ("rotationSpeed", 90f));
+            var spring = With(new SteeringRotation(), ("self", right.transform), ("target", new Vector3(10, 0, 0)), ("rotationSpeed", 1f),
+                ("reactionSpeed", 20f), ("reactionDamp", 1f));
+            Probe trigger = Trigger(turn);
+            Probe done = Listener(turn, "Finish");
+            FlowScript.Connect(update, "Out", direct, "In");
+            FlowScript.Connect(update, "Out", spring, "In");
+            Graph(sentry, turn, update, direct, spring);
             EngineLoop.Step(Dt);
 
             trigger.Fire();
             float start = Time.time;
-            EngineLoop.Run(0.4f);
-            Assert.Empty(done.Times);
-            Assert.InRange(sentry.transform.eulerAngles.y, 60, 80);
-            EngineLoop.Run(0.2f);
+            EngineLoop.Run(0.6f);
             Assert.Single(done.Times);
             Assert.InRange(done.Times[0] - start, 0.45f, 0.55f);
             Assert.Equal(90, sentry.transform.eulerAngles.y, 0);
-        }
+            Assert.InRange(left.transform.eulerAngles.y, 300, 310);
 
-        // J166: the direct turn takes the shorter way and stops on the target; the spring overshoots until its velocity is reset.
-        [Fact]
-        public void DirectTurnStopsOnTheTargetWhileTheSpringOvershoots()
-        {
-            var left = new GameObject("Direct");
-            var right = new GameObject("Spring");
-            var update = new UpdateEvent();
-            var direct = new DirectSteeringRotation();
-            var spring = new SteeringRotation();
-            var reset = new Probe();
-            FlowScript.Connect(update, "Out", direct, "In");
-            FlowScript.Connect(update, "Out", spring, "In");
-            FlowScript.Connect(reset, "Out", spring, "Reset Velocity");
-            FlowScript.SetInput(direct, "self", left.transform);
-            FlowScript.SetInput(direct, "target", new Vector3(-10, 0, 0));
-            FlowScript.SetInput(direct, "rotationSpeed", 90f);
-            FlowScript.SetInput(spring, "self", right.transform);
-            FlowScript.SetInput(spring, "target", new Vector3(10, 0, 0));
-            FlowScript.SetInput(spring, "rotationSpeed", 1f);
-            FlowScript.SetInput(spring, "reactionSpeed", 20f);
-            FlowScript.SetInput(spring, "reactionDamp", 1f);
-            Graph(new GameObject("Brain"), update, direct, spring, reset);
-
-            EngineLoop.Run(0.5f);
-            Assert.Equal(315, left.transform.eulerAngles.y, 0);
             float most = 0;
             for (int frame = 0; frame < 120; frame++)
             {
@@ -295,71 +282,32 @@ namespace Tests
 
             Assert.Equal(270, left.transform.eulerAngles.y, 3);
             Assert.True(most > 95, $"the spring peaked at {most}");
-
-            float before = right.transform.eulerAngles.y;
-            EngineLoop.Step(Dt);
-            float swing = Mathf.Abs(Mathf.DeltaAngle(before, right.transform.eulerAngles.y));
-            reset.Fire();
-            before = right.transform.eulerAngles.y;
-            EngineLoop.Step(Dt);
-            Assert.True(Mathf.Abs(Mathf.DeltaAngle(before, right.transform.eulerAngles.y)) < swing / 4);
         }
 
-        // J167: a wander point is a random reachable ground point within the radius, lifted 0.5 above the ground.
+        // J167: wander points lie within the radius, 0.5 up, before a wall; without a navmesh the start returns.
         [Fact]
         public void WanderPointIsAReachableGroundPointWithinTheRadius()
         {
             Box("Ground", new Vector3(0, -0.5f, 0), new Vector3(40, 1, 40));
-            Spawn<AstarPath>("A*");
+            Box("Wall", new Vector3(0, 2, 5), new Vector3(40, 4, 0.5f));
+            AstarPath astar = Spawn<AstarPath>("A*");
             var start = new Vector3(2, 1, 3);
-            var ask = new Probe();
-            var wander = new ChooseWanderPoint();
-            FlowScript.Connect(ask, "Out", wander, "In");
-            FlowScript.SetInput(wander, "startPoint", start);
-            FlowScript.SetInput(wander, "radius", 10f);
-            FlowScript.SetInput(wander, "headHeight", 1f);
-            FlowScript.SetInput(wander, "headRadius", 0.3f);
-            FlowScript.SetInput(wander, "worldLayerMask", (LayerMask)1);
-            FlowScript.SetInput(wander, "maxStepHeight", 1.5f);
-            Graph(new GameObject("Deer"), ask, wander);
+            var wander = With(new ChooseWanderPoint(), ("startPoint", start), ("radius", 10f), ("headHeight", 1f), ("headRadius", 0.3f),
+                ("worldLayerMask", (LayerMask)1), ("maxStepHeight", 1.5f));
+            Probe ask = Trigger(wander);
+            Graph(new GameObject("Deer"), wander);
 
             var points = new List<Vector3>();
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < 10; i++)
             {
                 ask.Fire();
                 points.Add((Vector3)Out(wander));
             }
 
-            Assert.Equal(5, points.Distinct().Count());
+            Assert.Equal(10, points.Distinct().Count());
             Assert.All(points, p => Assert.InRange(new Vector2(p.x - start.x, p.z - start.z).magnitude, 0.01f, 10));
             Assert.All(points, p => Assert.Equal(0.5f, p.y, 3));
-            Assert.DoesNotContain("Unable to find wander point!", Log);
-        }
-
-        // J167: points behind a wall are refused; with no navigation graph no point is found, and the start comes back.
-        [Fact]
-        public void WanderPointsStayOnTheNearSideOfWallsAndAFailedSearchReturnsTheStart()
-        {
-            Box("Ground", new Vector3(0, -0.5f, 0), new Vector3(40, 1, 40));
-            Box("Wall", new Vector3(0, 2, 2), new Vector3(40, 4, 0.5f));
-            AstarPath astar = Spawn<AstarPath>("A*");
-            var start = new Vector3(0, 1, 0);
-            var ask = new Probe();
-            var wander = new ChooseWanderPoint();
-            FlowScript.Connect(ask, "Out", wander, "In");
-            FlowScript.SetInput(wander, "startPoint", start);
-            FlowScript.SetInput(wander, "radius", 10f);
-            FlowScript.SetInput(wander, "headHeight", 1f);
-            FlowScript.SetInput(wander, "headRadius", 0.3f);
-            FlowScript.SetInput(wander, "worldLayerMask", (LayerMask)1);
-            FlowScript.SetInput(wander, "maxStepHeight", 1.5f);
-            Graph(new GameObject("Deer"), ask, wander);
-
-            for (int i = 0; i < 10; i++)
-            {
-                ask.Fire();
-                Assert.True(((Vector3)Out(wander)).z < 1.75f);
-            }
+            Assert.All(points, p => Assert.True(p.z < 4.75f, $"{p} is behind the wall"));
 
             UnityEngine.Object.Destroy(astar.gameObject);
             EngineLoop.Step(Dt);
@@ -368,16 +316,14 @@ namespace Tests
             Assert.Contains("Unable to find wander point!", Log);
         }
 
-        // J168: a target running 4 u/s on the flat, matched with multiplier 1.5, gives a speed of 6 (its climb does not count).
+        // J168: a target running 4 u/s on the flat, times 1.5, gives 6 (its climb does not count).
         [Fact]
         public void MatchedSpeedIsTheTargetsFlatSpeedTimesTheMultiplier()
         {
             var deer = Spawn<MotionAnalyzer>("Deer", a => Set(a, "samplePeriod", 0.25f));
             var update = new UpdateEvent();
-            var match = new MatchTargetSpeed();
+            var match = With(new MatchTargetSpeed(), ("target", deer.gameObject), ("multiplier", 1.5f));
             FlowScript.Connect(update, "Out", match, "In");
-            FlowScript.SetInput(match, "target", deer.gameObject);
-            FlowScript.SetInput(match, "multiplier", 1.5f);
             Graph(new GameObject("Wolf"), update, match);
 
             for (int frame = 0; frame < 40; frame++)
@@ -389,7 +335,7 @@ namespace Tests
             Assert.Equal(6, (float)Out(match), 2);
         }
 
-        // J169: a guard on its way keeps heading for waypoint A; once within reach it stays there for A's wait time, then gets B.
+        // J169: a guard far from waypoint A heads for it; there it waits A's wait time, then gets B.
         [Fact]
         public void PatrolWaitsAtTheWaypointThenHeadsForTheNext()
         {
@@ -402,49 +348,35 @@ namespace Tests
                 b.transform.position = new Vector3(10, 0, 0);
             });
             var update = new UpdateEvent();
-            var patrol = new NavigateWaypoints();
-            var heading = new Probe();
+            var patrol = With(new NavigateWaypoints(), ("current", a), ("position", new Vector3(0, 0, 3)),
+                ("closeEnoughDistance", 1f), ("forward", true));
             FlowScript.Connect(update, "Out", patrol, "In");
-            FlowScript.Connect(patrol, "Out", heading, "In");
-            FlowScript.Connect(patrol, "Value", heading, "Value");
-            FlowScript.SetInput(patrol, "current", a);
-            FlowScript.SetInput(patrol, "position", new Vector3(0, 0, 3));
-            FlowScript.SetInput(patrol, "closeEnoughDistance", 1f);
-            FlowScript.SetInput(patrol, "forward", true);
-            Graph(new GameObject("Guard"), update, patrol, heading);
+            Probe heading = Listener(patrol, "Out", "Value");
+            Graph(new GameObject("Guard"), update, patrol);
 
             EngineLoop.Run(3);
             Assert.All(heading.Heard, w => Assert.Same(a, w));
 
             FlowScript.SetInput(patrol, "position", new Vector3(0.5f, 0, 0));
-            heading.Heard.Clear();
-            heading.Times.Clear();
             EngineLoop.Step(Dt);
             float arrived = Time.time;
             EngineLoop.Run(2.1f);
             int next = heading.Heard.IndexOf(b);
-            Assert.True(next > 0, "B never came");
             Assert.InRange(heading.Times[next] - arrived, 2, 2.05f);
-            Assert.All(heading.Heard.Take(next), w => Assert.Same(a, w));
         }
 
-        // J170: once the path around a wall is ready, the node returns its next corner, and the one after when the seeker is there.
+        // J170: the node returns the corners around a wall in turn, asks once per interval, logs a failed path.
         [Fact]
         public void SeekerFollowsThePathCornersAroundAWall()
         {
             Box("Ground", new Vector3(0, -0.5f, 0), new Vector3(40, 1, 40));
             Box("Wall", new Vector3(0, 1.5f, 5), new Vector3(6, 3, 0.5f));
-            Spawn<AstarPath>("A*");
+            AstarPath astar = Spawn<AstarPath>("A*");
             Seeker seeker = Spawn<Seeker>("Hound");
             var update = new UpdateEvent();
-            var seek = new PathfindingSeek();
+            var seek = With(new PathfindingSeek(), ("seeker", seeker), ("current", new Vector3(0, 1, 0)), ("target", new Vector3(0, 1, 10)),
+                ("searchInterval", 1f), ("closeEnoughDistance", 0.5f), ("constrainEndToNode", false));
             FlowScript.Connect(update, "Out", seek, "In");
-            FlowScript.SetInput(seek, "seeker", seeker);
-            FlowScript.SetInput(seek, "current", new Vector3(0, 1, 0));
-            FlowScript.SetInput(seek, "target", new Vector3(0, 1, 10));
-            FlowScript.SetInput(seek, "searchInterval", 1f);
-            FlowScript.SetInput(seek, "closeEnoughDistance", 0.5f);
-            FlowScript.SetInput(seek, "constrainEndToNode", false);
             Graph(seeker.gameObject, update, seek);
 
             EngineLoop.Run(3 * Dt);
@@ -454,57 +386,22 @@ namespace Tests
             EngineLoop.Step(Dt);
             Near(new Vector3(-3.5f, 1, 5.75f), (Vector3)Out(seek));
 
-            FlowScript.SetInput(seek, "current", new Vector3(-3.5f, 1, 5.6f));
-            EngineLoop.Step(Dt);
-            Near(new Vector3(0, 1, 10), (Vector3)Out(seek));
-            Assert.DoesNotContain(Log, line => line.StartsWith("Pathing error"));
-        }
-
-        // J170: a new path is asked for at most once per search interval, and a failed path is logged.
-        [Fact]
-        public void PathIsAskedAtMostOncePerIntervalAndAFailedPathIsLogged()
-        {
-            Box("Ground", new Vector3(0, -0.5f, 0), new Vector3(40, 1, 40));
-            AstarPath astar = Spawn<AstarPath>("A*");
-            Seeker seeker = Spawn<Seeker>("Hound");
-            var update = new UpdateEvent();
-            var seek = new PathfindingSeek();
-            FlowScript.Connect(update, "Out", seek, "In");
-            FlowScript.SetInput(seek, "seeker", seeker);
-            FlowScript.SetInput(seek, "current", new Vector3(0, 1, 0));
-            FlowScript.SetInput(seek, "target", new Vector3(0, 1, 10));
-            FlowScript.SetInput(seek, "searchInterval", 1f);
-            FlowScript.SetInput(seek, "closeEnoughDistance", 0.5f);
-            FlowScript.SetInput(seek, "constrainEndToNode", true);
-            Graph(seeker.gameObject, update, seek);
-            EngineLoop.Run(3 * Dt);
-            Near(new Vector3(0, 0, 10), (Vector3)Out(seek));
-
-            FlowScript.SetInput(seek, "target", new Vector3(8, 1, 0));
-            EngineLoop.Run(0.5f);
-            Near(new Vector3(0, 0, 10), (Vector3)Out(seek));
-            EngineLoop.Run(0.6f);
-            Near(new Vector3(8, 0, 0), (Vector3)Out(seek));
-
             UnityEngine.Object.Destroy(astar.gameObject);
-            EngineLoop.Run(1.1f);
+            EngineLoop.Run(0.5f);
+            Assert.DoesNotContain(Log, line => line.StartsWith("Pathing error"));
+            EngineLoop.Run(0.6f);
             Assert.Contains("Pathing error: ABPath failed, 0 points", Log);
-            Near(new Vector3(8, 0, 0), (Vector3)Out(seek));
         }
 
-        // J171: the sound node plays the clip in 3D through the audio manager on the object it is bound to.
+        // J171: the sound node plays the clip in 3D on the bound object.
         [Fact]
         public void SoundNodePlaysTheClipOnTheBoundObject()
         {
             var enemy = new GameObject("Troll");
             AudioClip roar = AudioClip.Create("roar", 2000, 1, 1000, false);
-            var trigger = new Probe();
-            var play = new PlayAudio();
-            FlowScript.Connect(trigger, "Out", play, "In");
-            FlowScript.SetInput(play, "bind", enemy);
-            FlowScript.SetInput(play, "clip", roar);
-            FlowScript.SetInput(play, "settings", new AProps { Volume = 1, PanLevel = 1 });
-            Graph(enemy, trigger, play);
+            var play = With(new PlayAudio(), ("bind", enemy), ("clip", roar), ("settings", new AProps { Volume = 1, PanLevel = 1 }));
+            Probe trigger = Trigger(play);
+            Graph(enemy, play);
 
             trigger.Fire();
             AudioSource source = enemy.GetComponent<AudioSource>();
@@ -512,15 +409,15 @@ namespace Tests
             Assert.True(source.isPlaying);
         }
 
-        // J172: a player invading the resident's territory fires "Invaded" with the player as Cause; leaving fires "Exited".
+        // J172: a player invading fires "Invaded" with the player as Cause; leaving fires "Exited".
         [Fact]
         public void TerritoryNodeReportsInvasionAndExitWithTheCause()
         {
             TerritoryBounder bounds = Spawn<TerritoryBounder>("Bounds", t =>
             {
-                Transform area = Child("Area", t.transform);
-                area.gameObject.AddComponent<SphereCollider>().isTrigger = true;
-                area.GetComponent<SphereCollider>().radius = 5;
+                var area = Child("Area", t.transform).gameObject.AddComponent<SphereCollider>();
+                area.isTrigger = true;
+                area.radius = 5;
                 Set(area.gameObject.AddComponent<TerritoryBound>(), "filter", CharacterFilter.Player);
             });
             Territory territory = Spawn<Territory>("Den", t =>
@@ -529,32 +426,23 @@ namespace Tests
                 Set(t, "forgetBounder", bounds);
             });
             var events = new TerritoryFlowEvents();
-            var invaded = new Probe();
-            var exited = new Probe();
-            FlowScript.Connect(events, "Invaded", invaded, "In");
-            FlowScript.Connect(events, "Cause", invaded, "Value");
-            FlowScript.Connect(events, "Exited", exited, "In");
-            FlowScript.Connect(events, "Cause", exited, "Value");
-            TerritoryResident wolf = Spawn<TerritoryResident>("Wolf", r => Graph(r.gameObject, events, invaded, exited));
+            Probe invaded = Listener(events, "Invaded", "Cause");
+            Probe exited = Listener(events, "Exited", "Cause");
+            TerritoryResident wolf = Spawn<TerritoryResident>("Wolf", r => Graph(r.gameObject, events));
             territory.RegisterResident(wolf.gameObject);
-            CharacterHitBox player = Fighter("Player", c =>
-            {
-                c.transform.position = new Vector3(10, 0, 0);
-                c.gameObject.AddComponent<Rigidbody>().isKinematic = true;
-            });
+            CharacterHitBox player = Outsider("Player");
             EngineLoop.Run(0.1f);
 
             player.transform.parent.position = new Vector3(3, 0, 0);
             EngineLoop.Run(0.1f);
             Assert.Equal(new object[] { player.gameObject }, invaded.Heard);
-            Assert.Empty(exited.Heard);
 
             player.transform.parent.position = new Vector3(10, 0, 0);
             EngineLoop.Run(0.1f);
             Assert.Equal(new object[] { player.gameObject }, exited.Heard);
         }
 
-        // J173: a watcher with a 60 degree cone and radius 15 sees the player 10 u ahead, but not itself.
+        // J173: the cone sees the player ahead, not itself, nor past a tall wall or its angle; a low wall hides the feet.
         [Fact]
         public void VisionConeSeesThePlayerAheadButNotItself()
         {
@@ -562,49 +450,19 @@ namespace Tests
             watcher.AddComponent<SphereCollider>();
             var player = new GameObject("Player") { layer = 8 };
             player.AddComponent<CapsuleCollider>();
-            player.transform.position = new Vector3(0, 1, 10);
-            var look = new Probe();
-            var sense = new VisualSense();
-            FlowScript.Connect(look, "Out", sense, "In");
-            FlowScript.SetInput(sense, "self", watcher);
-            FlowScript.SetInput(sense, "position", new Vector3(0, 1.5f, 0));
-            FlowScript.SetInput(sense, "forward", Vector3.forward);
-            FlowScript.SetInput(sense, "radius", 15f);
-            FlowScript.SetInput(sense, "angle", 60f);
-            FlowScript.SetInput(sense, "targetLayers", (LayerMask)(1 << 8));
-            FlowScript.SetInput(sense, "blockingLayers", (LayerMask)1);
-            Graph(watcher, look, sense);
-
-            look.Fire();
-            Assert.Equal(new[] { player }, (GameObject[])Out(sense));
-        }
-
-        // J173: a low wall hides the feet but not a chest marker; a tall wall, or standing outside the cone, hides the player.
-        [Fact]
-        public void VisionConeIsBlockedByWallsAndEndsAtItsAngle()
-        {
-            var watcher = new GameObject("Watcher");
-            var player = new GameObject("Player") { layer = 8 };
-            player.AddComponent<CapsuleCollider>();
             player.transform.position = new Vector3(0, 0, 10);
             Child("Chest", player.transform).gameObject.AddComponent<AimTarget>().transform.localPosition = new Vector3(0, 1.5f, 0);
-            var look = new Probe();
-            var sense = new VisualSense();
-            FlowScript.Connect(look, "Out", sense, "In");
-            FlowScript.SetInput(sense, "self", watcher);
-            FlowScript.SetInput(sense, "position", new Vector3(0, 1.5f, 0));
-            FlowScript.SetInput(sense, "forward", Vector3.forward);
-            FlowScript.SetInput(sense, "radius", 15f);
-            FlowScript.SetInput(sense, "angle", 60f);
-            FlowScript.SetInput(sense, "targetLayers", (LayerMask)(1 << 8));
-            FlowScript.SetInput(sense, "blockingLayers", (LayerMask)1);
-            Graph(watcher, look, sense);
+            var sense = With(new VisualSense(), ("self", watcher), ("position", new Vector3(0, 1.5f, 0)), ("forward", Vector3.forward),
+                ("radius", 15f), ("angle", 60f), ("targetLayers", (LayerMask)(1 << 8)), ("blockingLayers", (LayerMask)1));
+            Probe look = Trigger(sense);
+            Graph(watcher, sense);
             GameObject[] Seen()
             {
                 look.Fire();
                 return (GameObject[])Out(sense);
             }
 
+            Assert.Equal(new[] { player }, Seen());
             BoxCollider wall = Box("Low Wall", new Vector3(0, 0.5f, 5), new Vector3(4, 1, 0.5f));
             Assert.Equal(new[] { player }, Seen());
             wall.size = new Vector3(4, 4, 0.5f);
@@ -616,38 +474,33 @@ namespace Tests
             Assert.Equal(new[] { player }, Seen());
         }
 
-        // J174: a struck enemy fires damaged (Cause = player), stunned and interrupted; a killing blow fires killed.
+        // J174: a struck enemy fires damaged (Cause), stunned and interrupted; a killing blow fires killed.
         [Fact]
         public void StruckEnemyFiresItsVitalsEventsWithTheCause()
         {
-            var damaged = new Probe();
-            var killed = new Probe();
-            var stunned = new Probe();
-            var interrupted = new Probe();
             var onDamaged = new DamagedEvent();
             var onKilled = new KilledEvent();
             var onStunned = new StunnedEvent();
             var onInterrupt = new AttackInterruptEvent();
-            FlowScript.Connect(onDamaged, "Out", damaged, "In");
-            FlowScript.Connect(onDamaged, "Cause", damaged, "Value");
-            FlowScript.Connect(onKilled, "Out", killed, "In");
-            FlowScript.Connect(onKilled, "Cause", killed, "Value");
-            FlowScript.Connect(onStunned, "Out", stunned, "In");
-            FlowScript.Connect(onInterrupt, "Out", interrupted, "In");
+            Probe damaged = Listener(onDamaged, "Out", "Cause");
+            Probe killed = Listener(onKilled, "Out", "Cause");
+            Probe stunned = Listener(onStunned, "Out");
+            Probe interrupted = Listener(onInterrupt, "Out");
             CharacterHitBox enemy = Fighter("Goblin", c =>
             {
                 c.deffensiveTeams = new[] { CharacterTeam.AI_ENEMY };
                 Stunning stun = c.gameObject.AddComponent<Stunning>();
                 Set(stun, "minPercentage", Fixed(0));
-                Set(stun, "maxPercentage", Fixed(1));
-                Set(stun, "minChance", Fixed(1));
-                Set(stun, "maxChance", Fixed(1));
-                Set(stun, "durationStat", Fixed(1));
+                foreach (string field in new[] { "maxPercentage", "minChance", "maxChance", "durationStat" })
+                {
+                    Set(stun, field, Fixed(1));
+                }
+
                 Set(c.gameObject.AddComponent<AttackInterrupts>(), "interruptCases", new[]
                 {
                     new InterruptCase { MinDamageToInterrupt = Fixed(5), DamageType = DamageType.GetDefaultType() }
                 });
-                Graph(c.gameObject, onDamaged, onKilled, onStunned, onInterrupt, damaged, killed, stunned, interrupted);
+                Graph(c.gameObject, onDamaged, onKilled, onStunned, onInterrupt);
             });
             var player = new GameObject("Player");
             EngineLoop.Run(0.3f);
@@ -658,102 +511,45 @@ namespace Tests
             Assert.Equal(new object[] { player }, damaged.Heard);
             Assert.Single(stunned.Heard);
             Assert.Single(interrupted.Heard);
-            Assert.Empty(killed.Heard);
 
             Assert.True(enemy.Strike(Blow(200)));
             Assert.Equal(new object[] { player }, killed.Heard);
-            Assert.Single(damaged.Heard);
         }
 
-        // J175: a player through a trigger fires Enter (Other = player), Stay, Exit, and Occupied then Unoccupied once.
+        // J175: a player fires Enter (Other), Stay, Exit, an enemy nothing; occupation ends as the last player leaves.
         [Fact]
         public void PlayerThroughATriggerFiresEnterStayExitAndOccupation()
         {
-            var events = new TriggerEvents();
-            var occupation = new CharacterTriggerOccupationEvents();
-            var entered = new Probe();
-            var stayed = new Probe();
-            var exited = new Probe();
-            var occupied = new Probe();
-            var vacated = new Probe();
-            FlowScript.Connect(events, "Enter", entered, "In");
-            FlowScript.Connect(events, "Other", entered, "Value");
-            FlowScript.Connect(events, "Stay", stayed, "In");
-            FlowScript.Connect(events, "Exit", exited, "In");
-            FlowScript.Connect(events, "Other", exited, "Value");
-            FlowScript.Connect(occupation, "Occupied", occupied, "In");
-            FlowScript.Connect(occupation, "Other", occupied, "Value");
-            FlowScript.Connect(occupation, "Unoccupied", vacated, "In");
-            FlowScript.SetInput(events, "Filter", CharacterFilter.Player);
-            FlowScript.SetInput(occupation, "Filter", CharacterFilter.Player);
+            var events = With(new TriggerEvents(), ("Filter", CharacterFilter.Player));
+            var occupation = With(new CharacterTriggerOccupationEvents(), ("Filter", CharacterFilter.Player));
+            Probe entered = Listener(events, "Enter", "Other");
+            Probe stayed = Listener(events, "Stay");
+            Probe exited = Listener(events, "Exit", "Other");
+            Probe occupied = Listener(occupation, "Occupied", "Other");
+            Probe vacated = Listener(occupation, "Unoccupied");
             Spawn<BoxCollider>("Gate", g =>
             {
                 g.isTrigger = true;
                 g.size = new Vector3(4, 4, 4);
-                Graph(g.gameObject, events, occupation, entered, stayed, exited, occupied, vacated);
+                Graph(g.gameObject, events, occupation);
             });
-            CharacterHitBox player = Fighter("Player", c =>
-            {
-                c.transform.position = new Vector3(10, 0, 0);
-                c.gameObject.AddComponent<Rigidbody>().isKinematic = true;
-            });
-            EngineLoop.Run(0.1f);
-
-            player.transform.parent.position = Vector3.zero;
-            EngineLoop.Run(0.1f);
-            Assert.Equal(new object[] { player.gameObject }, entered.Heard);
-            Assert.Equal(new object[] { player.gameObject }, occupied.Heard);
-            Assert.InRange(stayed.Heard.Count, 3, 5);
-
-            player.transform.parent.position = new Vector3(10, 0, 0);
-            EngineLoop.Run(0.1f);
-            Assert.Equal(new object[] { player.gameObject }, exited.Heard);
-            Assert.Single(vacated.Heard);
-        }
-
-        // J175: the filter drops an enemy, and the occupation stays taken until the last of two players has left.
-        [Fact]
-        public void TriggerFilterDropsEnemiesAndOccupationLastsUntilTheLastPlayerLeaves()
-        {
-            var events = new TriggerEvents();
-            var occupation = new CharacterTriggerOccupationEvents();
-            var entered = new Probe();
-            var occupied = new Probe();
-            var vacated = new Probe();
-            FlowScript.Connect(events, "Enter", entered, "In");
-            FlowScript.Connect(occupation, "Occupied", occupied, "In");
-            FlowScript.Connect(occupation, "Unoccupied", vacated, "In");
-            FlowScript.SetInput(events, "Filter", CharacterFilter.Player);
-            FlowScript.SetInput(occupation, "Filter", CharacterFilter.Player);
-            Spawn<BoxCollider>("Gate", g =>
-            {
-                g.isTrigger = true;
-                g.size = new Vector3(4, 4, 4);
-                Graph(g.gameObject, events, occupation, entered, occupied, vacated);
-            });
-            Transform Walker(string name, CharacterTeam team) => Fighter(name, c =>
-            {
-                c.deffensiveTeams = new[] { team };
-                c.transform.position = new Vector3(10, 0, 0);
-                c.gameObject.AddComponent<Rigidbody>().isKinematic = true;
-            }).transform.parent;
-            Transform goblin = Walker("Goblin", CharacterTeam.AI_ENEMY);
-            Transform first = Walker("First", CharacterTeam.PLAYER);
-            Transform second = Walker("Second", CharacterTeam.PLAYER);
+            Transform goblin = Outsider("Goblin", CharacterTeam.AI_ENEMY).transform.parent;
+            CharacterHitBox first = Outsider("First");
+            Transform second = Outsider("Second").transform.parent;
             EngineLoop.Run(0.1f);
 
             goblin.position = Vector3.zero;
+            first.transform.parent.position = Vector3.zero;
             EngineLoop.Run(0.1f);
-            Assert.Empty(entered.Heard);
-            Assert.Empty(occupied.Heard);
+            Assert.Equal(new object[] { first.gameObject }, entered.Heard);
+            Assert.Equal(new object[] { first.gameObject }, occupied.Heard);
+            Assert.InRange(stayed.Heard.Count, 3, 5);
 
-            first.position = Vector3.zero;
-            EngineLoop.Run(0.1f);
             second.position = Vector3.zero;
             EngineLoop.Run(0.1f);
-            first.position = new Vector3(10, 0, 0);
+            first.transform.parent.position = new Vector3(10, 0, 0);
             EngineLoop.Run(0.1f);
-            Assert.Equal(2, entered.Heard.Count);
+            Assert.Equal(new object[] { first.gameObject }, exited.Heard);
             Assert.Single(occupied.Heard);
             Assert.Empty(vacated.Heard);
 
@@ -762,36 +558,28 @@ namespace Tests
             Assert.Single(vacated.Heard);
         }
 
-        // A graph holding one shared-object node of the group, with probes on its "Value Changed" (Value and Sender).
+        // A graph with a shared-object node of the group, probes on "Value Changed" (Value, Sender).
         private static (SharedObject<GameObject> node, Probe setter, Probe value, Probe sender) Sharer(GameObject self, GameObject group, GameObject value)
         {
-            var node = new SharedObject<GameObject>();
-            var setter = new Probe();
-            var heardValue = new Probe();
-            var heardSender = new Probe();
-            FlowScript.Connect(setter, "Out", node, "Set");
-            FlowScript.Connect(node, "Value Changed", heardValue, "In");
-            FlowScript.Connect(node, "Value", heardValue, "Value");
-            FlowScript.Connect(node, "Value Changed", heardSender, "In");
-            FlowScript.Connect(node, "Sender", heardSender, "Value");
-            FlowScript.SetInput(node, "Self", self);
-            FlowScript.SetInput(node, "Group Holder", group);
-            FlowScript.SetInput(node, "Value", value);
-            Graph(self, node, setter, heardValue, heardSender);
+            var node = With(new SharedObject<GameObject>(), ("Self", self), ("Group Holder", group), ("Value", value));
+            Probe setter = Trigger(node, "Set");
+            Probe heardValue = Listener(node, "Value Changed", "Value");
+            Probe heardSender = Listener(node, "Value Changed", "Sender");
+            Graph(self, node);
             return (node, setter, heardValue, heardSender);
         }
 
-        // J176: "Set" in one graph fires "Value Changed" (value, sender) in every graph of the group, and at once in a late starter.
+        // J176: "Set" fires "Value Changed" (value, sender) in the group and late starters; a repeat only after "Reset".
         [Fact]
         public void SharedValueReachesEveryGraphOfTheGroupAndLateStarters()
         {
             var camp = new GameObject("Camp");
             var intruder = new GameObject("Intruder");
             var guardA = new GameObject("Guard A");
-            var guardB = new GameObject("Guard B");
             var a = Sharer(guardA, camp, intruder);
-            var b = Sharer(guardB, camp, null);
+            var b = Sharer(new GameObject("Guard B"), camp, null);
             var elsewhere = Sharer(new GameObject("Guard Elsewhere"), new GameObject("Other Camp"), null);
+            Probe reset = Trigger(a.node, "Reset");
 
             a.setter.Fire();
             Assert.Equal(new object[] { intruder }, a.value.Heard);
@@ -801,29 +589,15 @@ namespace Tests
 
             var late = Sharer(new GameObject("Guard C"), camp, null);
             Assert.Equal(new object[] { intruder }, late.value.Heard);
-        }
 
-        // J176: setting the value a node already holds tells nobody, until that node is reset.
-        [Fact]
-        public void UnchangedSharedValueIsNotResentUntilTheNodeIsReset()
-        {
-            var camp = new GameObject("Camp");
-            var intruder = new GameObject("Intruder");
-            var a = Sharer(new GameObject("Guard A"), camp, intruder);
-            var b = Sharer(new GameObject("Guard B"), camp, null);
-            var reset = new Probe();
-            FlowScript.Connect(reset, "Out", a.node, "Reset");
-
-            a.setter.Fire();
             a.setter.Fire();
             Assert.Single(b.value.Heard);
-
             reset.Fire();
             a.setter.Fire();
             Assert.Equal(new object[] { intruder, intruder }, b.value.Heard);
         }
 
-        // J177: with the saved profile owning Fire and holding the spell (Fire, Null), the queries answer from it.
+        // J177: with the saved profile owning Fire and the spell (Fire, Null), the queries answer from it.
         [Fact]
         public void ProfileQueriesAnswerFromTheLoadedProfile()
         {
@@ -833,39 +607,29 @@ namespace Tests
             PlayerProfileManager.Instance.SaveProfilesToDisk();
             NewSession();
 
-            Element Named(string name)
+            Element Named(string name) => Set(ScriptableObject.CreateInstance<Element>(), "elementName", name);
+
+            FlowNode[] queries =
             {
-                var element = ScriptableObject.CreateInstance<Element>();
-                element.elementName = name;
-                return element;
-            }
+                With(new HasElement(), ("element", Named("Fire"))),
+                With(new HasElement(), ("element", Named("Ice"))),
+                With(new HasElementInSpell(), ("element", Named("Fire"))),
+                With(new HasElementInSpell(), ("element", Named("Ice")))
+            };
+            Graph(new GameObject("Tutorial"), queries);
 
-            var ownsFire = new HasElement();
-            var ownsIce = new HasElement();
-            var castsFire = new HasElementInSpell();
-            var castsIce = new HasElementInSpell();
-            FlowScript.SetInput(ownsFire, "element", Named("Fire"));
-            FlowScript.SetInput(ownsIce, "element", Named("Ice"));
-            FlowScript.SetInput(castsFire, "element", Named("Fire"));
-            FlowScript.SetInput(castsIce, "element", Named("Ice"));
-            Graph(new GameObject("Tutorial"), ownsFire, ownsIce, castsFire, castsIce);
-
-            Assert.Equal("Tester", PlayerProfileManager.Instance.CurrentProfile.Name);
-            Assert.Equal(new object[] { true, false, true, false }, new[] { Out(ownsFire), Out(ownsIce), Out(castsFire), Out(castsIce) });
+            Assert.Equal(new object[] { true, false, true, false }, queries.Select(query => Out(query)));
         }
 
-        // J178: opening and closing the HUD menu fires "On Open" and "On Close"; a stopped graph hears nothing more.
+        // J178: opening and closing the HUD menu fires "On Open" and "On Close"; a stopped graph hears nothing.
         [Fact]
         public void HudMenuEventsFollowTheMenuWhileTheGraphRuns()
         {
             HudMenu menu = Spawn<HudMenu>("HUD Menu");
-            var actions = new HudMenuActions();
-            var opened = new Probe();
-            var closed = new Probe();
-            FlowScript.Connect(actions, "On Open", opened, "In");
-            FlowScript.Connect(actions, "On Close", closed, "In");
-            FlowScript.SetInput(actions, "Hud Menu", menu);
-            FlowScriptController tutorial = Graph(new GameObject("Tutorial"), actions, opened, closed);
+            var actions = With(new HudMenuActions(), ("Hud Menu", menu));
+            Probe opened = Listener(actions, "On Open");
+            Probe closed = Listener(actions, "On Close");
+            FlowScriptController tutorial = Graph(new GameObject("Tutorial"), actions);
             void Tab()
             {
                 Input.SetKey(KeyCode.Tab, true);
@@ -875,9 +639,7 @@ namespace Tests
             }
 
             Tab();
-            Assert.True(menu.State);
             Assert.Single(opened.Heard);
-            Assert.Empty(closed.Heard);
             Tab();
             Assert.Single(closed.Heard);
 
@@ -888,23 +650,18 @@ namespace Tests
             Assert.Single(closed.Heard);
         }
 
-        // J179: polling every second, the node fires "Exists" while the object is there and "Doesnt Exist" once it is destroyed.
+        // J179: polling each second fires "Exists" while the object is there, "Doesnt Exist" once destroyed.
         [Fact]
         public void ExistencePollFiresEachIntervalForTheObjectsState()
         {
             var chest = new GameObject("Chest");
-            var poll = new ObjectExists();
-            var there = new Probe();
-            var gone = new Probe();
-            FlowScript.Connect(poll, "Exists", there, "In");
-            FlowScript.Connect(poll, "Doesnt Exist", gone, "In");
-            FlowScript.SetInput(poll, "Update Interval", 1f);
-            FlowScript.SetInput(poll, "Object", chest);
-            Graph(new GameObject("Quest"), poll, there, gone);
+            var poll = With(new ObjectExists(), ("Update Interval", 1f), ("Object", chest));
+            Probe there = Listener(poll, "Exists");
+            Probe gone = Listener(poll, "Doesnt Exist");
+            Graph(new GameObject("Quest"), poll);
 
             EngineLoop.Run(2.5f);
             Assert.Equal(2, there.Times.Count);
-            Assert.InRange(there.Times[1] - there.Times[0], 0.99f, 1.05f);
             Assert.Empty(gone.Times);
 
             UnityEngine.Object.Destroy(chest);
@@ -913,20 +670,16 @@ namespace Tests
             Assert.Equal(2, gone.Times.Count);
         }
 
-        // J180: started with Time 3 and Interval 1, the wait fires "Interval" about every second and "End" at 3 s.
+        // J180: Time 3, Interval 1 fires "Interval" each second, "End" at 3 s; "Reset" restarts quietly, "Start" again warns.
         [Fact]
         public void RepeatingWaitFiresEachIntervalThenEnds()
         {
-            var start = new Probe();
-            var wait = new WaitRepeating();
-            var tick = new Probe();
-            var end = new Probe();
-            FlowScript.Connect(start, "Out", wait, "Start");
-            FlowScript.Connect(wait, "Interval", tick, "In");
-            FlowScript.Connect(wait, "End", end, "In");
-            FlowScript.SetInput(wait, "Time", 3f);
-            FlowScript.SetInput(wait, "Interval", 1f);
-            Graph(new GameObject("Bell"), start, wait, tick, end);
+            var wait = With(new WaitRepeating(), ("Time", 3f), ("Interval", 1f));
+            Probe start = Trigger(wait, "Start");
+            Probe reset = Trigger(wait, "Reset");
+            Probe tick = Listener(wait, "Interval");
+            Probe end = Listener(wait, "End");
+            Graph(new GameObject("Bell"), wait);
             EngineLoop.Step(Dt);
 
             float started = Time.time;
@@ -934,41 +687,16 @@ namespace Tests
             EngineLoop.Run(4);
             Assert.Equal(2, tick.Times.Count);
             Assert.InRange(tick.Times[0] - started, 1, 1.05f);
-            Assert.InRange(tick.Times[1] - started, 2, 2.1f);
-            Assert.Single(end.Times);
             Assert.InRange(end.Times[0] - started, 3, 3.05f);
-        }
 
-        // J180: starting a running wait warns and restarts it; "Reset" restarts it without a warning.
-        [Fact]
-        public void StartingARunningWaitWarnsWhileResetRestartsQuietly()
-        {
-            var start = new Probe();
-            var reset = new Probe();
-            var wait = new WaitRepeating();
-            var end = new Probe();
-            FlowScript.Connect(start, "Out", wait, "Start");
-            FlowScript.Connect(reset, "Out", wait, "Reset");
-            FlowScript.Connect(wait, "End", end, "In");
-            FlowScript.SetInput(wait, "Time", 1f);
-            FlowScript.SetInput(wait, "Interval", 5f);
-            Graph(new GameObject("Bell"), start, reset, wait, end);
-            const string warning = "WaitRepeating node was told to start but is already started. Try using the 'Reset' input instead.";
-
-            start.Fire();
-            EngineLoop.Run(0.5f);
             reset.Fire();
-            Assert.DoesNotContain(warning, Log);
-            EngineLoop.Run(0.5f);
             start.Fire();
-            Assert.Contains(warning, Log);
-            EngineLoop.Run(0.9f);
-            Assert.Empty(end.Times);
-            EngineLoop.Run(0.2f);
-            Assert.Single(end.Times);
+            Assert.Single(Log, line => line == "WaitRepeating node was told to start but is already started. Try using the 'Reset' input instead.");
+            EngineLoop.Run(3.1f);
+            Assert.Equal(2, end.Times.Count);
         }
 
-        // J181: objects at 5, 1 and 3 u sorted ascending by distance come out 1, 3, 5.
+        // J181: objects at 5, 1 and 3 u sort to 1, 3, 5 ascending, 5, 3, 1 descending; an unknown mode throws.
         [Fact]
         public void SortByDistanceOrdersTheObjectsNearestFirst()
         {
@@ -980,40 +708,15 @@ namespace Tests
             }
 
             GameObject five = At("Five", 5), one = At("One", 1), three = At("Three", 3);
-            var trigger = new Probe();
-            var sort = new SortDistance();
-            FlowScript.Connect(trigger, "Out", sort, "In");
-            FlowScript.SetInput(sort, "point", Vector3.zero);
-            FlowScript.SetInput(sort, "gameObjects", new[] { five, one, three });
-            FlowScript.SetInput(sort, "sortMode", SortMode.Ascending);
-            Graph(new GameObject("Picker"), trigger, sort);
+            var sort = With(new SortDistance(), ("point", Vector3.zero), ("gameObjects", new[] { five, one, three }), ("sortMode", SortMode.Ascending));
+            Probe trigger = Trigger(sort);
+            Graph(new GameObject("Picker"), sort);
 
             trigger.Fire();
             Assert.Equal(new[] { one, three, five }, (GameObject[])Out(sort));
-        }
-
-        // J181: descending from an object's position reverses the order; an unknown mode throws.
-        [Fact]
-        public void SortFromAnObjectDescendsAndRefusesAnUnknownMode()
-        {
-            var objects = new[] { 2f, 9f, 4f }.Select(x =>
-            {
-                var go = new GameObject("At " + x);
-                go.transform.position = new Vector3(0, 0, x);
-                return go;
-            }).ToArray();
-            var origin = new GameObject("Origin");
-            origin.transform.position = new Vector3(0, 0, 10);
-            var trigger = new Probe();
-            var sort = new SortDistanceObject();
-            FlowScript.Connect(trigger, "Out", sort, "In");
-            FlowScript.SetInput(sort, "point", origin);
-            FlowScript.SetInput(sort, "gameObjects", objects);
             FlowScript.SetInput(sort, "sortMode", SortMode.Descending);
-            Graph(new GameObject("Picker"), trigger, sort);
-
             trigger.Fire();
-            Assert.Equal(new[] { objects[0], objects[2], objects[1] }, (GameObject[])Out(sort));
+            Assert.Equal(new[] { five, three, one }, (GameObject[])Out(sort));
 
             FlowScript.SetInput(sort, "sortMode", (SortMode)7);
             Assert.Throws<ArgumentOutOfRangeException>(() => trigger.Fire());

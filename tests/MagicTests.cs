@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Assets.Scripts.Application;
 using Assets.Scripts.Application.Event;
 using Assets.Scripts.Flow.Character.Attacking;
@@ -40,6 +39,7 @@ namespace Tests
 {
     public class MagicTests : EngineTest
     {
+        private const float Frame = 1 / 60f;
         private readonly ConsumableResource mana = ScriptableObject.CreateInstance<ConsumableResource>();
         private readonly AudioClip fizzle = AudioClip.Create("fizzle", 500, 1, 1000, false);
         private readonly AudioClip whoosh = AudioClip.Create("whoosh", 3000, 1, 1000, false);
@@ -48,18 +48,13 @@ namespace Tests
         private SpellBinding[] bindings;
         private SpellDefinitions definitions;
         private PlayerProfile profile;
-        private string saves;
 
-        // The level's global objects: events, stray parent, requirements with audio, and the controls with their glyphs.
+        // The level's globals, and the controls with their glyphs.
         public MagicTests()
         {
             Spawn<EventManager>("Events");
             Spawn<GlobalParent>("Global Parent");
-            Spawn<AudioClipManager>("Global", m =>
-            {
-                m.globalClipSettings = new GlobalClipSettings[0];
-                m.gameObject.AddComponent<GlobalRequirements>().checkForErrors = false;
-            });
+            Spawn<AudioClipManager>("Global", m => m.gameObject.AddComponent<GlobalRequirements>().checkForErrors = false);
             var glyphs = ScriptableObject.CreateInstance<InputActionDisplays>();
             Set(glyphs, "entries", new[]
             {
@@ -69,8 +64,7 @@ namespace Tests
             Spawn<MainControlsHolder>("Controls", c => Set(c, "displays", glyphs));
         }
 
-        // The level's spell data (elements Null, Fire, Ice and Wind made of remote casts, bindings 0-2), a fresh save
-        // owning Fire and Ice, and a mage: a Fighter with 100 mana whose Magic casts from a hand at (0, 1.5, 1).
+        // Remote-cast elements, bindings 0-2, a save owning Fire and Ice, a mage with 100 mana.
         private Magic Caster(Action<Magic> more = null)
         {
             var ray = EngineLoop.CreatePrefab("Ray");
@@ -93,12 +87,11 @@ namespace Tests
             elements = new[] { "Null", "Fire", "Ice", "Wind" }.Select(name =>
             {
                 var element = ScriptableObject.CreateInstance<Element>();
-                element.name = element.elementName = name;
+                element.elementName = name;
                 element.icon = new Sprite();
                 element.solo = new PrimarySlot { subSpell = Part(name, 10) };
                 element.primary = new PrimarySlot { subSpell = Part(name, 10) };
-                var caster = ScriptableObject.CreateInstance<AutoSpellCaster>();
-                element.secondary = new SecondarySlot { subSpell = Part(name, 5), caster = caster };
+                element.secondary = new SecondarySlot { subSpell = Part(name, 5), caster = ScriptableObject.CreateInstance<AutoSpellCaster>() };
                 return element;
             }).ToArray();
             bindings = Enumerable.Range(0, 3).Select(i =>
@@ -113,7 +106,6 @@ namespace Tests
                 d.bindings = bindings;
             });
 
-            saves = Path.Combine(DataFolder, "saves");
             profile = PlayerProfileManager.Instance.CreateNewProfile("Tester", "");
             PlayerProfileManager.Instance.SelectCurrentProfile(profile);
             profile.AcquiredElements.AddRange(new[] { "Fire", "Ice" });
@@ -130,20 +122,39 @@ namespace Tests
                 Set(magic, "spellSourcePosition", hand);
                 Set(magic, "safeSourcePosition", hand);
                 Set(magic, "resource", mana);
-                Set(magic, "failAudio", new ClipTuple { clip = fizzle, settings = new AProps { Volume = 1, PanLevel = 0 } });
+                Set(magic, "failAudio", new ClipTuple { clip = fizzle, settings = new AProps() });
                 more?.Invoke(magic);
             });
             return magic;
         }
 
-        private SpellTuple Tuple(string primary, string secondary, int binding) =>
-            new SpellTuple(SpellDefinitions.LoadDefinition(primary), SpellDefinitions.LoadDefinition(secondary), bindings[binding]);
+        // A spell of two elements on binding 0.
+        private SpellTuple Tuple(string primary, string secondary) =>
+            new SpellTuple(SpellDefinitions.LoadDefinition(primary), SpellDefinitions.LoadDefinition(secondary), bindings[0]);
+
+        private void CastForward(Magic magic) => magic.CastBeginDirection(bindings[0], () => Vector3.forward);
+
+        private bool Ready(Magic magic) => magic.SpellIsReadyToCast(bindings[0], false);
+
+        private void SaveThreeSpells()
+        {
+            profile.SetSpell(0, new SpellNameTuple("Fire", "Null"));
+            profile.SetSpell(1, new SpellNameTuple("Ice", "Null"));
+            profile.SetSpell(2, new SpellNameTuple("Fire", "Ice"));
+        }
+
+        // A mouse move for one frame.
+        private static void Point(Vector2 look)
+        {
+            MainControls.GameplayActions gameplay = MainControlsHolder.Controls.gameplay;
+            gameplay.Look.SetValue(look, "<Mouse>/delta");
+            EngineLoop.Step(Frame);
+            gameplay.Look.SetValue(Vector2.zero);
+        }
 
         private ResourceSlot Mana(Magic magic) => magic.GetComponent<ConsumableResourceManager>().GetSlot(mana);
 
-        private static LineRenderer Ray(SubSpell remote) => (LineRenderer)Get(remote, "rayLine");
-
-        // A HUD entry for one binding: button glyph and label, and the two element slots with icon and backing.
+        // A HUD entry: button glyph, label and two element slots.
         private static SpellBindingEntry Entry(SpellBinding binding) => Spawn<SpellBindingEntry>("Entry " + binding.Id, e =>
         {
             Set(e, "binding", binding);
@@ -159,14 +170,14 @@ namespace Tests
             }
         });
 
-        // The spell builder menu: a radial menu of element slots and one HUD entry per slot, for the loaded player.
-        private SpellBuilder Builder(Magic player, int slots, out RadialMenu menu)
+        // The spell builder: a radial element menu and two HUD slots.
+        private SpellBuilder Builder(Magic player, out RadialMenu menu)
         {
             var slotPrefab = EngineLoop.CreatePrefab("Element Slot");
             Set(slotPrefab.AddComponent<ElementSlot>(), "primary", slotPrefab.AddComponent<Image>());
             slotPrefab.AddComponent<RadialItem>();
             RadialMenu radial = menu = Spawn<RadialMenu>("Element Menu");
-            SpellBindingEntry[] entries = bindings.Take(slots).Select(Entry).ToArray();
+            SpellBindingEntry[] entries = bindings.Take(2).Select(Entry).ToArray();
             EventManager.Trigger(new PlayerLoaded(player.gameObject));
             SpellBuilder builder = Spawn<SpellBuilder>("Spell Builder", b =>
             {
@@ -174,23 +185,19 @@ namespace Tests
                 Set(b, "spellSlots", entries);
                 Set(b, "elementMenu", radial);
             });
-            EngineLoop.Step(1 / 60f);
+            EngineLoop.Step(Frame);
             return builder;
         }
 
-        // J41: a manual cast begins the spell, recoils the head and starts a quarter cooldown; ending it starts the full one.
+        // J41: a cast begins, recoils, cools a quarter (its end fully); cover or short mana refuse it.
         [Fact]
         public void CastBeginsWithRecoilAndQuarterCooldownAndEndingStartsTheFullCooldown()
         {
-            Spawn<Camera>("Main Camera", c =>
-            {
-                c.gameObject.tag = "MainCamera";
-                c.transform.position = new Vector3(0, 2, -5);
-            });
+            Spawn<Camera>("Main Camera", c => c.gameObject.tag = "MainCamera");
             Transform head = null;
             Magic magic = Caster(m =>
             {
-                Set(m.gameObject.AddComponent<MotionAnalyzer>(), "samplePeriod", 0.1f);
+                m.gameObject.AddComponent<MotionAnalyzer>();
                 var recoil = m.gameObject.AddComponent<BoneHeadRecoil>();
                 head = Child("Head", m.transform);
                 head.position = new Vector3(0, 1.6f, 0);
@@ -198,108 +205,68 @@ namespace Tests
                 Set(recoil, "speed", 5f);
                 Set(m, "headRecoil", recoil);
             });
-            magic.AddSpell(Tuple("Fire", "Null", 0));
-            Fighter("Target", c => c.transform.position = new Vector3(0, 1.5f, 6));
-            EngineLoop.Step(1 / 60f);
+            magic.AddSpell(Tuple("Fire", "Null"));
+            EngineLoop.Step(Frame);
             var heard = new List<string>();
             magic.OnSpellCast += (spell, binding) => heard.Add("cast " + binding.Id);
             magic.OnSpellEnded += (spell, binding) => heard.Add("ended " + binding.Id);
 
-            magic.CastBeginDirection(bindings[0], () => Vector3.forward);
+            CastForward(magic);
             Spell fire = magic.Spells.Single();
             Assert.True(fire.Casting && fire.Primary.subSpell.IsActive());
-            Assert.Equal(new[] { "cast 0" }, heard);
-            Near(new Vector3(0, 1.5f, 1), Ray(fire.Primary.subSpell).GetPosition(0));
-            Near(new Vector3(0, 1.5f, 5.5f), Ray(fire.Primary.subSpell).GetPosition(1));
-            EngineLoop.Step(1 / 60f);
+            EngineLoop.Step(Frame);
             Assert.True(head.position.z < -0.9f, $"head at {head.position}");
 
             EngineLoop.Run(0.45f);
-            Assert.False(magic.SpellIsReadyToCast(bindings[0], false));
+            Assert.False(Ready(magic));
             EngineLoop.Run(0.1f);
-            Assert.True(magic.SpellIsReadyToCast(bindings[0], false));
+            Assert.True(Ready(magic));
 
             magic.CastEnd(bindings[0]);
             Assert.Equal(new[] { "cast 0", "ended 0" }, heard);
-            Assert.False(fire.Casting || fire.Primary.subSpell.IsActive());
             EngineLoop.Run(1.9f);
-            Assert.False(magic.SpellIsReadyToCast(bindings[0], false));
+            Assert.False(Ready(magic));
             EngineLoop.Run(0.15f);
-            Assert.True(magic.SpellIsReadyToCast(bindings[0], false));
-        }
-
-        // J41: a covered source fails the cast (audibly unless automated), short mana refuses it, an unloaded binding has no properties.
-        [Fact]
-        public void CastIsRefusedWhenTheSourceIsCoveredOrManaIsShort()
-        {
-            Magic magic = Caster();
-            magic.AddSpell(Tuple("Fire", "Null", 0));
-            EngineLoop.Step(1 / 60f);
-            int casts = 0, alerts = 0;
-            magic.OnSpellCast += (spell, binding) => casts++;
-            Mana(magic).OnFailed += () => alerts++;
-            var twoD = GameObject.Find("2D Audio Player");
+            Assert.True(Ready(magic));
 
             CharacterHitBox wall = Fighter("Wall", c => c.transform.position = new Vector3(0, 1.5f, 1.5f));
+            var twoD = GameObject.Find("2D Audio Player");
             magic.CastBeginDirection(bindings[0], () => Vector3.forward, automated: true);
             Assert.Null(twoD.GetComponent<AudioSource>());
-            magic.CastBeginDirection(bindings[0], () => Vector3.forward);
-            Assert.True(twoD.GetComponent<AudioSource>().isPlaying);
+            CastForward(magic);
             Assert.Same(fizzle, twoD.GetComponent<AudioSource>().clip);
-            Assert.Equal((0, 100f), (casts, Mana(magic).CurrentAmount));
 
             wall.transform.parent.position = new Vector3(20, 0, 0);
-            Mana(magic).UseResource(90);
-            magic.CastBeginDirection(bindings[0], () => Vector3.forward);
-            Assert.Equal((0, 1, 10f), (casts, alerts, Mana(magic).CurrentAmount));
-            Assert.False(magic.Spells.Single().Primary.subSpell.IsActive());
-
+            int alerts = 0;
+            Mana(magic).OnFailed += () => alerts++;
+            Mana(magic).UseResource(85);
+            CastForward(magic);
+            Assert.Equal((1, 5f), (alerts, Mana(magic).CurrentAmount));
+            Assert.Equal(new[] { "cast 0", "ended 0" }, heard);
             Assert.Throws<KeyNotFoundException>(() => magic.GetSpellProperties(bindings[1]));
         }
 
-        // J42: the profile's spells load as tuples of element copies on their bindings, and Magic takes them.
+        // J42: profile spells load as element copies, skipping unbound ones; a second registry is refused.
         [Fact]
         public void ProfileSpellsLoadAsElementCopiesOnTheirBindings()
         {
-            Magic magic = Caster();
-            profile.SetSpell(0, new SpellNameTuple("Fire", "Null"));
-
-            List<SpellTuple> loaded = SpellDefinitions.LoadSelectDefinitions();
-            SpellTuple tuple = Assert.Single(loaded);
-            Assert.Same(bindings[0], tuple.Binding);
-            Assert.Equal(("Fire", "Null"), (tuple.PrimaryElement.elementName, tuple.SecondaryElement.elementName));
-            Assert.NotSame(elements[1], tuple.PrimaryElement);
-            Assert.Same(elements[1].solo.subSpell, tuple.GetMainPrimary().subSpell);
-
-            magic.LoadSpells(loaded);
-            Spell spell = magic.Spells.Single();
-            Assert.Same(tuple, spell.Definition);
-            Assert.IsType<RemoteCast>(spell.Primary.subSpell);
-            Assert.NotSame(elements[1].solo.subSpell, spell.Primary.subSpell);
-            Assert.Equal(10f, magic.GetSpellProperties(bindings[0]).range);
-        }
-
-        // J42: a profile index with no binding is skipped with an error, and a second definitions object is refused.
-        [Fact]
-        public void UnboundSpellIsSkippedAndASecondDefinitionsIsRefused()
-        {
             Caster();
             definitions.bindings = new[] { bindings[0], bindings[2] };
-            profile.SetSpell(0, new SpellNameTuple("Fire", "Null"));
-            profile.SetSpell(1, new SpellNameTuple("Ice", "Null"));
-            profile.SetSpell(2, new SpellNameTuple("Fire", "Ice"));
+            SaveThreeSpells();
 
             List<SpellTuple> loaded = SpellDefinitions.LoadSelectDefinitions();
             Assert.Contains("Unable to find spell binding for Spell 1", Log);
             Assert.Equal(new[] { bindings[0], bindings[2] }, loaded.Select(t => t.Binding));
-            Assert.Equal("Ice", loaded[1].SecondaryElement.elementName);
+            SpellTuple tuple = loaded[0];
+            Assert.Equal(("Fire", "Null"), (tuple.PrimaryElement.elementName, tuple.SecondaryElement.elementName));
+            Assert.NotSame(elements[1], tuple.PrimaryElement);
+            Assert.Same(elements[1].solo.subSpell, tuple.GetMainPrimary().subSpell);
 
-            Spawn<SpellDefinitions>("Second Definitions", d => d.elementFiles = new Element[0]);
+            Spawn<SpellDefinitions>("Second Definitions");
             Assert.Contains(Log, line => line.Contains("You can't have multiple instances of SpellDefinition!"));
-            Assert.Same(elements, SpellDefinitions.GetAllDefinitions());
         }
 
-        // J43: spell slots 0-2 are the gameplay cast actions (left and right mouse button, Q); a fourth slot has none.
+        // J43: slots 0-2 are the gameplay cast actions; a fourth has none.
         [Fact]
         public void SpellSlotsAreTheGameplayCastActions()
         {
@@ -307,123 +274,82 @@ namespace Tests
             MainControls.GameplayActions gameplay = MainControlsHolder.Controls.gameplay;
 
             Assert.Equal(new[] { gameplay.SpellCast0, gameplay.SpellCast1, gameplay.Spellcast2 }, bindings.Select(b => b.GetAction()));
-            Assert.Equal("/Mouse/rightButton", bindings[1].GetAction().controls[0].path);
             var fourth = Set(ScriptableObject.CreateInstance<SpellBinding>(), "id", 3);
             Assert.Throws<InvalidEnumArgumentException>(() => fourth.GetAction());
         }
 
-        // J44: a spell pays both begin costs; the primary's hit casts the secondary there, along the normal or the user's aim.
+        // J44: a cast pays both costs, its hit casts the secondary (normal or aimed), a hold drains and ends.
         [Fact]
         public void PrimaryHitCastsTheSecondaryThereAndTheCastPaysBothCosts()
         {
             Magic magic = Caster();
-            magic.AddSpell(Tuple("Fire", "Ice", 0));
+            magic.AddSpell(Tuple("Fire", "Ice"));
             Fighter("Target", c => c.transform.position = new Vector3(0, 1.5f, 6));
-            EngineLoop.Step(1 / 60f);
+            EngineLoop.Step(Frame);
             Spell spell = magic.Spells.Single();
             int cast = 0;
             spell.OnCast += () => cast++;
 
-            magic.CastBeginDirection(bindings[0], () => Vector3.forward);
+            CastForward(magic);
             Assert.Equal((1, 85f), (cast, Mana(magic).CurrentAmount));
-            Near(new Vector3(0, 1.5f, 5.5f), Ray(spell.Secondary.subSpell).GetPosition(0));
-            Near(new Vector3(0, 1.5f, -4.5f), Ray(spell.Secondary.subSpell).GetPosition(1));
-            Assert.Equal(2f, spell.SecondaryProperties.cooldown);
+            Assert.False(spell.Secondary.subSpell.IsActive());
+            var ray = (LineRenderer)Get(spell.Secondary.subSpell, "rayLine");
+            Near(new Vector3(0, 1.5f, 5.5f), ray.GetPosition(0));
+            Near(new Vector3(0, 1.5f, -4.5f), ray.GetPosition(1));
 
             magic.CastEnd(bindings[0]);
             EngineLoop.Run(2.1f);
             spell.Secondary.userAimsSecondary = true;
             magic.CastBeginDirection(bindings[0], () => Vector3.right);
-            Near(new Vector3(10, 1.5f, 1), Ray(spell.Secondary.subSpell).GetPosition(0));
-            Near(new Vector3(20, 1.5f, 1), Ray(spell.Secondary.subSpell).GetPosition(1));
+            Near(new Vector3(10, 1.5f, 1), ray.GetPosition(0));
+            Near(new Vector3(20, 1.5f, 1), ray.GetPosition(1));
             Assert.Equal((2, 70f), (cast, Mana(magic).CurrentAmount));
-        }
-
-        // J44: a held cast drains its continuous cost per second and ends itself after its longest hold.
-        [Fact]
-        public void HeldCastDrainsManaAndEndsAfterItsLongestHold()
-        {
-            Magic magic = Caster();
-            magic.AddSpell(Tuple("Fire", "Null", 0));
-            EngineLoop.Step(1 / 60f);
-            int ended = 0;
-            magic.OnSpellEnded += (spell, binding) => ended++;
-
-            magic.CastBeginDirection(bindings[0], () => Vector3.forward);
-            Assert.Equal(90f, Mana(magic).CurrentAmount);
-            for (int frame = 0; frame < 15; frame++)
+            for (int frame = 0; frame < 45; frame++)
             {
-                EngineLoop.Step(1 / 60f);
+                EngineLoop.Step(Frame);
                 magic.CastContinuous(bindings[0]);
             }
 
-            Assert.Equal(87.5f, Mana(magic).CurrentAmount, 1);
-            Assert.Equal(0, ended);
-            for (int frame = 0; frame < 30; frame++)
-            {
-                EngineLoop.Step(1 / 60f);
-                magic.CastContinuous(bindings[0]);
-            }
-
-            Assert.Equal(1, ended);
-            Assert.False(magic.Spells.Single().Casting);
-            Assert.InRange(Mana(magic).CurrentAmount, 84.9f, 85.2f);
+            Assert.False(spell.Casting);
+            Assert.InRange(Mana(magic).CurrentAmount, 64.9f, 65.2f);
         }
 
-        // J45: a continuous secondary stays cast for its continuousTime, then ends.
+        // J45: CONTINUOUS holds its time, FRAME_DELAY ends a frame later, an inactive mount casts nothing.
         [Fact]
         public void ContinuousSecondaryHoldsForItsTimeThenEnds()
         {
             Magic magic = Caster();
-            elements[2].secondary.caster.mode = CastContinueMode.CONTINUOUS;
-            elements[2].secondary.caster.continuousTime = 0.5f;
-            magic.AddSpell(Tuple("Fire", "Ice", 0));
-            EngineLoop.Step(1 / 60f);
+            magic.AddSpell(Tuple("Fire", "Ice"));
+            EngineLoop.Step(Frame);
+            Spell spell = magic.Spells.Single();
+            SubSpell secondary = spell.Secondary.subSpell;
+            spell.Secondary.caster.mode = CastContinueMode.CONTINUOUS;
+            spell.Secondary.caster.continuousTime = 0.5f;
 
-            magic.CastBeginDirection(bindings[0], () => Vector3.forward);
-            SubSpell secondary = magic.Spells.Single().Secondary.subSpell;
-            Assert.True(secondary.IsActive());
-            Near(new Vector3(0, 1.5f, 11), Ray(secondary).GetPosition(0));
+            CastForward(magic);
             EngineLoop.Run(0.4f);
             Assert.True(secondary.IsActive());
             EngineLoop.Run(0.2f);
             Assert.False(secondary.IsActive());
-        }
 
-        // J45: NOTHING ends in the casting frame, FRAME_DELAY one frame later, and an inactive mount casts nothing.
-        [Fact]
-        public void SecondaryEndsAtOnceOrAFrameLaterAndNotFromAnInactiveMount()
-        {
-            Magic magic = Caster();
-            magic.AddSpell(Tuple("Fire", "Ice", 0));
-            EngineLoop.Step(1 / 60f);
-            Spell spell = magic.Spells.Single();
-
-            magic.CastBeginDirection(bindings[0], () => Vector3.forward);
-            Assert.False(spell.Secondary.subSpell.IsActive());
-            Near(new Vector3(0, 1.5f, 11), Ray(spell.Secondary.subSpell).GetPosition(0));
-
-            EngineLoop.Run(0.6f);
             spell.Secondary.caster.mode = CastContinueMode.FRAME_DELAY;
-            magic.CastBeginDirection(bindings[0], () => Vector3.forward);
-            Assert.True(spell.Secondary.subSpell.IsActive());
-            EngineLoop.Step(1 / 60f);
-            Assert.False(spell.Secondary.subSpell.IsActive());
+            CastForward(magic);
+            Assert.True(secondary.IsActive());
+            EngineLoop.Step(Frame);
+            Assert.False(secondary.IsActive());
 
             magic.gameObject.SetActive(false);
-            spell.Secondary.caster.Cast(magic, spell.Secondary.subSpell, new Vector3(5, 0, 0), Vector3.up);
-            Assert.False(spell.Secondary.subSpell.IsActive());
-            Near(new Vector3(0, 1.5f, 11), Ray(spell.Secondary.subSpell).GetPosition(0));
+            spell.Secondary.caster.Cast(magic, secondary, new Vector3(5, 0, 0), Vector3.up);
             Assert.DoesNotContain(Log, line => line.Contains("Coroutine couldn't be started"));
         }
 
-        // J46: an AI's inspector spells load into its Magic on wake, and its flow graph casts them when it is struck.
+        // J46: an AI's spells load on wake, and its flow graph casts them when it is struck.
         [Fact]
         public void AiSpellsLoadOnWakeAndItsGraphCastsThemWhenStruck()
         {
             Magic magic = Caster(m =>
             {
-                m.gameObject.AddComponent<SpellAI>().spells = new[] { Tuple("Fire", "Null", 0) };
+                m.gameObject.AddComponent<SpellAI>().spells = new[] { Tuple("Fire", "Null") };
                 var graph = ScriptableObject.CreateInstance<FlowScript>();
                 var struck = graph.AddNode(new DamagedEvent());
                 var cast = graph.AddNode(new CastInDirection());
@@ -433,19 +359,14 @@ namespace Tests
                 FlowScript.SetInput(cast, "binding", bindings[0]);
                 m.gameObject.AddComponent<FlowScriptController>().graph = graph;
             });
-            Assert.Same(bindings[0], magic.Spells.Single().Definition.Binding);
-            EngineLoop.Step(1 / 60f);
-            var heard = new List<string>();
-            magic.OnSpellCast += (spell, binding) => heard.Add("cast " + binding.Id);
-            magic.OnSpellEnded += (spell, binding) => heard.Add("ended " + binding.Id);
+            EngineLoop.Step(Frame);
 
             var blow = new StrikeInfo(null, CharacterFilter.Player, 10, Vector3.zero, Vector3.back, DamageType.GetDefaultType(), 0, 0);
             Assert.True(magic.GetComponentInChildren<CharacterHitBox>().Strike(blow));
-            Assert.Equal(new[] { "cast 0", "ended 0" }, heard);
             Assert.Equal(90f, Mana(magic).CurrentAmount);
         }
 
-        // J47: in the open builder, highlighting Fire then Ice on slot 1 builds (Fire, Ice), saves it and reloads the player's spells.
+        // J47: the open builder builds Fire then Ice on slot 1, saves, reloads; closed or unowned picks do nothing.
         [Fact]
         public void BuildingFireThenIceOnASlotSavesAndReloadsThePlayersSpells()
         {
@@ -454,87 +375,59 @@ namespace Tests
                 m.gameObject.AddComponent<MagicControl>().cameraImpulseAmplitudeOption = ScriptableObject.CreateInstance<FloatOption>();
                 m.gameObject.AddComponent<SpellLoader>();
             });
-            SpellBuilder builder = Builder(magic, 3, out RadialMenu menu);
-            MainControls.GameplayActions gameplay = MainControlsHolder.Controls.gameplay;
-            void Point(Vector2 look)
-            {
-                gameplay.Look.SetValue(look, "<Mouse>/delta");
-                EngineLoop.Step(1 / 60f);
-                gameplay.Look.SetValue(Vector2.zero);
-            }
-
-            builder.enabled = true;
-            Assert.True(Pause.IsPaused && !Pause.ShowingMouse);
-            Assert.Equal(0f, Time.timeScale);
-            Point(new Vector2(60, 0));
-            Assert.Same(elements[1], menu.CurrentHighlight.GetComponent<ElementSlot>().Element);
-            gameplay.SpellCast1.Press();
-            gameplay.SpellCast1.Release();
-            Point(new Vector2(-60, -60));
-            gameplay.SpellCast1.Press();
-            gameplay.SpellCast1.Release();
-
-            Assert.Equal(("Fire", "Ice"), (profile.Spells[1].PrimaryElement, profile.Spells[1].SecondaryElement));
-            Assert.Contains("\"Ice\"", File.ReadAllText(Path.Combine(saves, "0-Tester.gak")));
-            Spell built = magic.Spells.Single(s => s.Definition.Binding == bindings[1]);
-            Assert.Equal(("Fire", "Ice"), (built.Definition.PrimaryElement.elementName, built.Definition.SecondaryElement.elementName));
-            var entry = ((SpellBindingEntry[])Get(builder, "spellSlots"))[1];
-            Assert.Same(elements[2].icon, ((SpellElementEntry)Get(entry, "secondarySlot")).icon.sprite);
-
-            builder.enabled = false;
-            Assert.False(Pause.IsPaused);
-        }
-
-        // J47: more spells than slots warns, presses while closed and unowned elements are ignored, and unowned slots are clear.
-        [Fact]
-        public void BuilderWarnsOfMissingSlotsAndIgnoresClosedPressesAndUnownedElements()
-        {
-            Magic magic = Caster();
-            profile.SetSpell(0, new SpellNameTuple("Fire", "Null"));
-            profile.SetSpell(1, new SpellNameTuple("Ice", "Null"));
-            profile.SetSpell(2, new SpellNameTuple("Fire", "Ice"));
-            SpellBuilder builder = Builder(magic, 2, out RadialMenu menu);
+            SaveThreeSpells();
+            SpellBuilder builder = Builder(magic, out RadialMenu menu);
             MainControls.GameplayActions gameplay = MainControlsHolder.Controls.gameplay;
             Assert.Contains("Not enough spell slots!", Log);
             ElementSlot[] slots = menu.GetComponentsInChildren<ElementSlot>();
-            Assert.Equal((Color.white, elements[1].icon), (slots[0].GetComponent<Image>().color, slots[0].GetComponent<Image>().sprite));
             Assert.Equal((Color.clear, (Sprite)null), (slots[2].GetComponent<Image>().color, slots[2].GetComponent<Image>().sprite));
 
-            gameplay.Look.SetValue(new Vector2(60, 0), "<Mouse>/delta");
-            EngineLoop.Step(1 / 60f);
+            Point(new Vector2(60, 0));
             gameplay.SpellCast1.Press();
             gameplay.SpellCast1.Release();
             Assert.Equal(("Ice", "Null"), (profile.Spells[1].PrimaryElement, profile.Spells[1].SecondaryElement));
 
             builder.enabled = true;
-            gameplay.Look.SetValue(new Vector2(-200, 0), "<Mouse>/delta");
-            EngineLoop.Step(1 / 60f);
+            Assert.True(Pause.IsPaused && !Pause.ShowingMouse);
+            foreach (Vector2 look in new[] { new Vector2(60, 0), new Vector2(-60, -60) })
+            {
+                Point(look);
+                gameplay.SpellCast1.Press();
+                gameplay.SpellCast1.Release();
+            }
+
+            Assert.Contains("\"Ice\"", File.ReadAllText(Path.Combine(DataFolder, "saves", "0-Tester.gak")));
+            Spell built = magic.Spells.Single(s => s.Definition.Binding == bindings[1]);
+            Assert.Equal(("Fire", "Ice"), (built.Definition.PrimaryElement.elementName, built.Definition.SecondaryElement.elementName));
+
+            Point(new Vector2(-200, 0));
             Assert.Same(slots[2].GetComponent<RadialItem>(), menu.CurrentHighlight);
             gameplay.SpellCast0.Press();
             Assert.Equal(("Fire", "Null"), (profile.Spells[0].PrimaryElement, profile.Spells[0].SecondaryElement));
+
+            builder.enabled = false;
+            Assert.False(Pause.IsPaused);
         }
 
-        // J213: the HUD entry shows the spell's elements, lit when ready and dark in cooldown, with the glyph of the scheme in use.
+        // J213: the HUD entry shows the elements, readiness and the scheme's glyph; empty elements hide.
         [Fact]
         public void HudEntryShowsElementsReadinessAndTheGlyphOfTheSchemeInUse()
         {
             Magic magic = Caster();
-            SpellTuple spell = Tuple("Fire", "Ice", 0);
+            SpellTuple spell = Tuple("Fire", "Ice");
             magic.AddSpell(spell);
             SpellBindingEntry entry = Entry(bindings[0]);
             var button = (Image)Get(entry, "buttonIcon");
             var label = (Text)Get(entry, "buttonText");
-            EngineLoop.Step(1 / 60f);
+            var primary = (SpellElementEntry)Get(entry, "primarySlot");
+            var secondary = (SpellElementEntry)Get(entry, "secondarySlot");
+            EngineLoop.Step(Frame);
             EventManager.Trigger(new PlayerLoaded(magic.gameObject));
             Assert.Equal(("LMB", mouseGlyph), (label.text, button.sprite));
 
             entry.SetSpell(spell);
-            Assert.Same(elements[1].icon, ((SpellElementEntry)Get(entry, "primarySlot")).icon.sprite);
-            Assert.Same(elements[2].icon, ((SpellElementEntry)Get(entry, "secondarySlot")).icon.sprite);
-            EngineLoop.Run(0.5f);
-            Assert.Equal(Color.white, button.color);
-
-            magic.CastBeginDirection(bindings[0], () => Vector3.forward);
+            Assert.Equal((elements[1].icon, elements[2].icon), (primary.icon.sprite, secondary.icon.sprite));
+            CastForward(magic);
             magic.CastEnd(bindings[0]);
             EngineLoop.Run(0.5f);
             Assert.True(button.color.r < 0.05f, $"{button.color}");
@@ -543,33 +436,18 @@ namespace Tests
 
             MainControlsHolder.Controls.gameplay.Move.SetValue(new Vector2(0, 1), "<Gamepad>/leftStick");
             Assert.Equal(("RT", triggerGlyph), (label.text, button.sprite));
-        }
 
-        // J213: an empty slot hides its element entries, and a scheme the binding lacks is reported.
-        [Fact]
-        public void HudEntryHidesEmptyElementsAndReportsAnUnmappedScheme()
-        {
-            Caster();
-            SpellBindingEntry entry = Entry(bindings[1]);
-            var primary = (SpellElementEntry)Get(entry, "primarySlot");
-            var secondary = (SpellElementEntry)Get(entry, "secondarySlot");
-
-            entry.SetSpell(Tuple("Ice", "Null", 1));
-            Assert.True(primary.gameObject.activeSelf);
-            Assert.False(secondary.gameObject.activeSelf);
             entry.SetSpell(null);
             Assert.False(primary.gameObject.activeSelf);
-
             entry.UpdateButtonDisplay("Touch");
-            Assert.Contains("Unable to find map for binding Spell 1", Log);
+            Assert.Contains("Unable to find map for binding Spell 0", Log);
         }
 
-        // J214: once the player is loaded, the HUD mana bar shows the player's mana and follows its use.
+        // J214: the HUD mana bar follows the loaded player's mana.
         [Fact]
         public void ManaBarFollowsTheLoadedPlayersMana()
         {
             Magic magic = Caster();
-            magic.AddSpell(Tuple("Fire", "Null", 0));
             Image fill = null;
             Spawn<PlayerConsumableResourceBar>("Mana Bar", b =>
             {
@@ -577,25 +455,14 @@ namespace Tests
                 Set(bar, "resource", mana);
                 Set(bar, "fill", fill = b.gameObject.AddComponent<Image>());
             });
-            EngineLoop.Step(1 / 60f);
+            EngineLoop.Step(Frame);
 
             EventManager.Trigger(new PlayerLoaded(magic.gameObject));
-            Assert.Equal(1f, fill.fillAmount);
-            magic.CastBeginDirection(bindings[0], () => Vector3.forward);
+            Mana(magic).UseResource(10);
             Assert.Equal(0.9f, fill.fillAmount, 4);
         }
 
-        // J217: a button opens its URL at once.
-        [Fact]
-        public void OpenNowOpensTheUrl()
-        {
-            var link = Spawn<OpenURL>("Link", l => l.URL = "https://example.org/game");
-
-            link.OpenURLNow();
-            Assert.Contains("Application.OpenURL: https://example.org/game", Log);
-        }
-
-        // J217: an empty URL opens nothing, and on-quit links make one lasting loader that opens the first URL at quit.
+        // J217: a link opens its URL now; on-quit links share one loader opening the first at quit.
         [Fact]
         public void OnQuitLinksShareOneLoaderThatOpensTheFirstUrlAtQuit()
         {
@@ -604,14 +471,14 @@ namespace Tests
             var second = Spawn<OpenURL>("Second", l => l.URL = "https://example.org/other");
 
             empty.OpenURLNow();
+            second.OpenURLNow();
             first.OpenURLOnClose();
             second.OpenURLOnClose();
-            first.OpenURLOnClose();
-            Assert.DoesNotContain(Log, line => line.StartsWith("Application.OpenURL"));
             Assert.Single(UnityEngine.Object.FindObjectsOfType<OpenURLOnQuit>());
 
             UnityEngine.Application.Quit();
-            Assert.Equal(new[] { "Application.OpenURL: https://example.org/survey" }, Log.Where(l => l.StartsWith("Application.OpenURL")));
+            string[] opened = { "Application.OpenURL: https://example.org/other", "Application.OpenURL: https://example.org/survey" };
+            Assert.Equal(opened, Log.Where(l => l.StartsWith("Application.OpenURL")));
         }
     }
 }

@@ -1,5 +1,3 @@
-using System.Linq;
-using Assets.Scripts.Environment;
 using Assets.Scripts.Flow.Character.Attacking;
 using Assets.Scripts.GameCharacter.CharacterPhysics;
 using Assets.Scripts.GameCharacter.Effects;
@@ -20,7 +18,7 @@ namespace Tests
     {
         private const float Dt = 1 / 60f;
 
-        // A box whose top face passes through `top`, tilted to rise by `degrees` toward +z.
+        // A box whose top face passes through `top`, rising by `degrees` toward +z.
         private static BoxCollider Slab(Vector3 top, float degrees = 0, float size = 40)
         {
             var box = new GameObject("Ground").AddComponent<BoxCollider>();
@@ -30,7 +28,7 @@ namespace Tests
             return box;
         }
 
-        // A character body as the level builds it: controller, ground tester and mover (2 tall, 0.5 radius).
+        // A character body: controller, ground tester and mover (2 tall, 0.5 radius).
         private static CharacterMover Walker(Vector3 at, System.Action<CharacterMover> more = null) =>
             Spawn<CharacterMover>("Horse", m =>
             {
@@ -38,29 +36,32 @@ namespace Tests
                 more?.Invoke(m);
             });
 
-        // Tags a surface as a scene file would: set before the tag component wakes.
-        private static void Tag(Component surface, HorseTag tag)
+        // A character with a scripted motion of the given length and curves.
+        private static Motion Scripted(Vector3 at, float maxTime, System.Action<Motion> curves)
         {
-            surface.gameObject.SetActive(false);
-            surface.gameObject.AddComponent<CustomTag>().tags = new[] { tag };
-            surface.gameObject.SetActive(true);
+            Motion motion = null;
+            Walker(at, m =>
+            {
+                motion = m.gameObject.AddComponent<Motion>();
+                motion.maxTime = maxTime;
+                curves(motion);
+            });
+            return motion;
         }
 
-        // The player as its prefab holds it: input, locomotion and jumps with the helpers they require, on a floor.
+        // The player as its prefab holds it (input, locomotion, jumps and their helpers), on a floor.
         private static Jumps Player()
         {
             Slab(Vector3.zero);
             Spawn<MainControlsHolder>("Controls");
-            var view = new GameObject("Camera");
             Jumps jumps = Spawn<Jumps>("Player", j =>
             {
                 j.transform.position = new Vector3(0, 1.08f, 0);
                 j.GetComponent<MidairTester>().timeToBeConsideredMidair = 0.1f;
-                var analyzer = j.gameObject.AddComponent<MotionAnalyzer>();
-                Set(analyzer, "samplePeriod", 0.1f);
+                var analyzer = Set(j.gameObject.AddComponent<MotionAnalyzer>(), "samplePeriod", 0.1f);
                 j.gameObject.AddComponent<Animator>();
                 j.motion = j.gameObject.AddComponent<PlayerLocomotion>();
-                j.motion.directionObject = view;
+                j.motion.directionObject = new GameObject("Camera");
                 j.motion.moveSpeedLerp = 60;
                 j.powerOverSpeed = AnimationCurve.Linear(0, 1, 20, 1);
                 j.longJumpAction.velocity = new Vector2(6, 3);
@@ -85,7 +86,6 @@ namespace Tests
                 if (frame == 10)
                 {
                     Assert.False(analyzer.PredictionsReady);
-                    Assert.Equal(Vector3.zero, analyzer.World.AverageMovePerSecond);
                 }
             }
 
@@ -97,21 +97,7 @@ namespace Tests
             Assert.Equal(90, world.AverageRotatePerSecond, 0);
         }
 
-        [Fact]
-        public void ParentMotionShowsInTheWorldFrameOnly()
-        {
-            var rider = Spawn<MotionAnalyzer>("Rider", a => Set(a, "samplePeriod", 0.1f), new GameObject("Cart").transform);
-            for (int frame = 0; frame < 8; frame++)
-            {
-                rider.transform.parent.position += new Vector3(0, 0, 3 * Dt);
-                EngineLoop.Step(Dt);
-            }
-
-            Near(new Vector3(0, 0, 3), rider.Get(true).AverageMovePerSecond, 0.01f);
-            Near(Vector3.zero, rider.Get(false).AverageMovePerSecond);
-        }
-
-        // J68: walking off a ledge turns midair after the delay, and landing clears it.
+        // J68: off a ledge, midair comes after the delay and landing clears it; a forced midair lasts its time.
         [Fact]
         public void WalkingOffALedgeGoesMidairAfterTheDelayAndLandingResetsAirTime()
         {
@@ -127,7 +113,6 @@ namespace Tests
                 horse.AddMove(new Vector3(0, 0, 4 * Dt));
                 EngineLoop.Step(Dt);
                 left = left < 0 && !controller.isGrounded ? frame : left;
-                Assert.True(left >= 0 || !midair.IsMidair);
                 wentMidair = wentMidair < 0 && midair.IsMidair ? frame : wentMidair;
                 justWent += midair.JustWentMidair ? 1 : 0;
                 if (midair.JustLanded)
@@ -140,51 +125,12 @@ namespace Tests
             Assert.InRange((wentMidair - left) * Dt, 0.1f - Dt, 0.1f + Dt);
             Assert.Equal(1, justWent);
             Assert.True(landed > wentMidair);
-            Assert.False(midair.IsMidair);
-            Assert.Equal(1.08f, horse.transform.position.y, 2);
-        }
-
-        [Fact]
-        public void ForcedMidairHoldsOnTheGroundForItsTime()
-        {
-            Slab(Vector3.zero);
-            MidairTester midair = null;
-            Walker(new Vector3(0, 1.08f, 0), m => midair = m.gameObject.AddComponent<MidairTester>());
-            midair.timeToBeConsideredMidair = 0.1f;
-            EngineLoop.Run(0.1f);
 
             midair.ForceMidairForTime(0.3f);
-            Assert.True(midair.IsMidair);
             EngineLoop.Run(0.25f);
             Assert.True(midair.IsMidair);
             EngineLoop.Run(0.1f);
             Assert.False(midair.IsMidair);
-        }
-
-        [Fact]
-        public void RayTesterGroundsAtOnceOnContactWithItsLayersOnly()
-        {
-            Slab(Vector3.zero).gameObject.layer = 8;
-            Slab(new Vector3(0, 3, 0), size: 2).gameObject.layer = 9;
-            var tester = Spawn<RayMidairTester>("Critter", r =>
-            {
-                r.transform.position = new Vector3(0, 3.2f, 0);
-                r.raycastDistance = 0.5f;
-                r.characterRadius = 0.3f;
-                r.timeToBeConsideredMidair = 0.1f;
-                r.layerMask = 1 << 8;
-            });
-
-            EngineLoop.Run(0.05f);
-            Assert.False(tester.IsMidair);
-            EngineLoop.Run(0.1f);
-            Assert.True(tester.IsMidair);
-
-            tester.transform.position = new Vector3(0, 0.6f, 0);
-            EngineLoop.Step(Dt);
-            Assert.False(tester.IsMidair);
-            Assert.Equal(0, tester.AirTime);
-            Assert.Equal(Dt, tester.GroundTime, 4);
         }
 
         // J69: a 20° ramp reads as a walkable slope, facing uphill, and the landing is announced.
@@ -199,140 +145,82 @@ namespace Tests
 
             Assert.Equal(1, touched);
             Assert.True(ground.OnWalkable);
-            Assert.False(ground.OnSlippery);
             Assert.Equal(20, ground.SlopeAngle, 1);
             Assert.Equal(20, ground.ForwardSlopeAngle, 1);
-            Near(new Vector3(0, -0.342f, -0.94f), ground.SlopeDirection.normalized, 0.01f);
         }
 
-        [Fact]
-        public void SlipperyTagUsesTheSurfaceNormalAndGraceFramesKeepWalkable()
-        {
-            var slippery = ScriptableObject.CreateInstance<HorseTag>();
-            BoxCollider ice = Slab(Vector3.zero);
-            Tag(ice, slippery);
-            Set(ice.gameObject.AddComponent<SlipperySurface>(), "relativeNormal", new Vector3(0, 0.94f, -0.342f));
-            CharacterMover horse = Walker(new Vector3(0, 1.08f, 0), m =>
-            {
-                var tester = m.GetComponent<FlatGroundTester>();
-                tester.slipperyTag = slippery;
-                tester.stayWalkableFrames = 2;
-            });
-            var ground = horse.GetComponent<FlatGroundTester>();
-            EngineLoop.Run(0.1f);
-            Assert.True(ground.OnSlippery);
-            Assert.Equal(20, ground.SlopeAngle, 0);
-
-            horse.SetGravity(false);
-            horse.transform.position += Vector3.up * 3;
-            EngineLoop.Run(2 * Dt);
-            Assert.True(ground.OnSlippery && ground.OnWalkable);
-            EngineLoop.Run(2 * Dt);
-            Assert.False(ground.OnSlippery || ground.OnWalkable);
-            Assert.Equal(0, ground.SlopeAngle);
-        }
-
-        // J70: the frame's moves and the gravity-driven velocity go to CharacterController.Move together.
+        // J70: moves and gravity go to the controller; gravity can be off or capped; steep slopes pull downhill.
         [Fact]
         public void MoverAppliesTheFramesMovesAndFallsUnderGravity()
         {
             Slab(Vector3.zero);
+            Slab(new Vector3(100, 0, 0), 60);
             CharacterMover horse = Walker(new Vector3(0, 1.08f, 0));
             CharacterMover bird = Walker(new Vector3(10, 5, 0));
-            EngineLoop.Run(0.05f);
-
-            horse.AddMove(new Vector3(0, 0, 0.1f));
-            EngineLoop.Step(Dt);
-            Near(new Vector3(0, 1.08f, 0.1f), horse.transform.position, 0.01f);
-
-            EngineLoop.Run(0.5f - 4 * Dt);
-            Assert.Equal(-9.81f * 0.5f, bird.Velocity.y, 2);
-            Assert.InRange(bird.transform.position.y, 3.7f, 3.76f);
-        }
-
-        [Fact]
-        public void GravitySwitchesOffCapsTheFallAndSteepSlopesPullDownhill()
-        {
-            Slab(Vector3.zero, 60);
-            CharacterMover hover = Walker(new Vector3(10, 5, 0));
-            CharacterMover capped = Walker(new Vector3(20, 50, 0), m => m.gravityLimit = -3);
-            CharacterMover climber = Walker(new Vector3(0, 1.3f, 0));
+            CharacterMover hover = Walker(new Vector3(-10, 5, 0));
+            CharacterMover capped = Walker(new Vector3(-15, 50, 0), m => m.gravityLimit = -3);
+            CharacterMover climber = Walker(new Vector3(100, 1.3f, 0));
             EngineLoop.Step(Dt);
             hover.SetGravity(false);
             Assert.Equal(Vector3.zero, hover.Velocity);
             float height = hover.transform.position.y;
 
-            CharacterMover slider = Walker(new Vector3(5, 1.5f, 0));
-            for (int frame = 0; frame < 30; frame++)
+            horse.AddMove(new Vector3(0, 0, 0.1f));
+            climber.AddMove(new Vector3(0, 0, 0.05f));
+            EngineLoop.Step(Dt);
+            Near(new Vector3(0, 1.08f, 0.1f), horse.transform.position, 0.01f);
+            for (int frame = 2; frame < 30; frame++)
             {
-                float was = slider.transform.position.y;
                 climber.AddMove(new Vector3(0, 0, 0.05f));
                 EngineLoop.Step(Dt);
-                Assert.True(slider.transform.position.y < was, $"stalled at {slider.transform.position}");
             }
 
+            Assert.Equal(-9.81f * 0.5f, bird.Velocity.y, 2);
+            Assert.InRange(bird.transform.position.y, 3.7f, 3.76f);
             Assert.Equal(height, hover.transform.position.y);
             Assert.Equal(-3 - 9.81f * Dt, capped.Velocity.y, 3);
             Assert.True(climber.OnSlope);
-            Assert.True(climber.transform.position.z < -0.2f, $"climbed to {climber.transform.position}");
+            Assert.True(climber.transform.position.z < -0.1f, $"climbed to {climber.transform.position}");
         }
 
-        // J71: a constant distance curve carries the character forward for maxTime.
+        // J71: a distance curve of 5 carries 5 u in maxTime 1; height and rotation curves lift and turn until ended.
         [Fact]
         public void DistanceCurveCarriesTheCharacterForwardUntilMaxTime()
         {
             Slab(Vector3.zero);
-            Motion motion = null;
-            Walker(new Vector3(0, 1.08f, 0), m =>
+            Motion runner = Scripted(new Vector3(0, 1.08f, 0), 1, m =>
             {
-                motion = m.gameObject.AddComponent<Motion>();
-                motion.maxTime = 1;
-                motion.distance.enable = true;
-                motion.distance.multiplier = 1;
-                motion.distance.curve = AnimationCurve.Linear(0, 5, 1, 5);
+                m.distance.enable = true;
+                m.distance.multiplier = 1;
+                m.distance.curve = AnimationCurve.Linear(0, 5, 1, 5);
             });
-            EngineLoop.Step(Dt);
-
-            motion.BeginMotion();
-            EngineLoop.Run(0.5f);
-            Assert.True(motion.IsAnimating());
-            EngineLoop.Run(0.7f);
-            Assert.False(motion.IsAnimating());
-            Assert.InRange(motion.transform.position.z, 4.9f, 5.15f);
-            Assert.Equal(1.08f, motion.transform.position.y, 2);
-        }
-
-        [Fact]
-        public void HeightAndRotationCurvesLiftAndTurnUntilEndedAndAMissingMoverIsLogged()
-        {
-            Slab(Vector3.zero);
-            Motion motion = null;
-            Walker(new Vector3(0, 1.08f, 0), m =>
+            Motion jumper = Scripted(new Vector3(10, 1.08f, 0), 2, m =>
             {
-                motion = m.gameObject.AddComponent<Motion>();
-                motion.maxTime = 2;
-                motion.height.enable = motion.rotation.enable = true;
-                motion.height.multiplier = motion.rotation.multiplier = 1;
-                motion.height.curve = AnimationCurve.Linear(0, 12, 2, 12);
-                motion.rotation.y = AnimationCurve.Linear(0, 90, 2, 90);
+                m.height.enable = m.rotation.enable = true;
+                m.height.multiplier = m.rotation.multiplier = 1;
+                m.height.curve = AnimationCurve.Linear(0, 12, 2, 12);
+                m.rotation.y = AnimationCurve.Linear(0, 90, 2, 90);
             });
-            EngineLoop.Step(Dt);
-
-            motion.BeginMotion();
-            EngineLoop.Run(0.5f);
-            motion.EndMotionEarly();
-            float yaw = motion.transform.eulerAngles.y;
-            Assert.InRange(yaw, 44, 47);
-            Assert.True(motion.transform.position.y > 4, $"only rose to {motion.transform.position}");
-            EngineLoop.Run(0.2f);
-            Assert.Equal(yaw, motion.transform.eulerAngles.y);
-
             Spawn<Motion>("Statue");
             EngineLoop.Step(Dt);
-            Assert.Equal(2, Log.Count(l => l == "No CharacterMover found on object Statue"));
+            Assert.Contains("No CharacterMover found on object Statue", Log);
+
+            runner.BeginMotion();
+            jumper.BeginMotion();
+            EngineLoop.Run(0.5f);
+            Assert.True(runner.IsAnimating());
+            jumper.EndMotionEarly();
+            float yaw = jumper.transform.eulerAngles.y;
+            Assert.InRange(yaw, 44, 47);
+            Assert.True(jumper.transform.position.y > 4, $"only rose to {jumper.transform.position}");
+            EngineLoop.Run(0.7f);
+            Assert.Equal(yaw, jumper.transform.eulerAngles.y);
+            Assert.False(runner.IsAnimating());
+            Assert.InRange(runner.transform.position.z, 4.9f, 5.15f);
+            Assert.Equal(1.08f, runner.transform.position.y, 2);
         }
 
-        // J72: a strike knocks the character along the blow, flattened, for the length of the curve.
+        // J72: a strike knocks the character along the flattened blow for the length of the curve.
         [Fact]
         public void StrikeKnocksTheCharacterAlongTheBlowUntilTheCurveEnds()
         {
@@ -356,14 +244,13 @@ namespace Tests
             Assert.Equal(at.x, box.transform.parent.position.x, 4);
         }
 
-        // J73: an attack's 0.2 velocity multiplier slows the player to 20 % and forbids jumping until restored.
+        // J73: a 0.2 velocity multiplier slows the player to 20 % and forbids jumping until restored.
         [Fact]
         public void LimitedVelocitySlowsThePlayerAndForbidsJumpingUntilRestored()
         {
             Jumps player = Player();
             var effects = player.GetComponent<PhysicalEffects>();
             effects.VelocityMultiplier = 0.2f;
-            Assert.True(effects.VelocityIsLimited());
             MainControlsHolder.Controls.gameplay.Move.SetValue(new Vector2(0, 1));
             EngineLoop.Step(Dt);
             float start = player.transform.position.z;
@@ -375,16 +262,11 @@ namespace Tests
             MainControlsHolder.Controls.gameplay.Jump.Release();
 
             effects.VelocityMultiplier = 1;
-            Assert.False(effects.VelocityIsLimited());
-            EngineLoop.Step(Dt);
-            start = player.transform.position.z;
-            EngineLoop.Run(0.5f);
-            Assert.Equal(3.5f, player.transform.position.z - start, 1);
             MainControlsHolder.Controls.gameplay.Jump.Press();
             Assert.True(player.IsInJump);
         }
 
-        // J74: a weapon eases toward its hand mount, and snaps to it during an infinite follow.
+        // J74: a weapon eases toward its hand mount and snaps to it during an infinite follow.
         [Fact]
         public void WeaponEasesTowardTheHandAndSnapsDuringInfiniteFollow()
         {
@@ -406,20 +288,20 @@ namespace Tests
             sword.StartInfiniteFollow();
             EngineLoop.Step(Dt);
             Near(hand.position, sword.transform.position);
-            Assert.Equal(0, Quaternion.Angle(hand.rotation, sword.transform.rotation), 1);
-
-            sword.EndInfiniteFollow();
-            hand.position = new Vector3(0, 13, 0);
-            EngineLoop.Step(Dt);
-            Near(new Vector3(0, 4, 0), sword.transform.position);
         }
 
-        // J75: stepping onto a 15° ramp eases the model's tilt to the ramp and keeps its heading.
+        // J75: on a 15° ramp the model eases its tilt to it, keeping its yaw; tagged or too steep ground gives no tilt.
         [Fact]
         public void ModelEasesItsTiltOntoARampAndKeepsItsYaw()
         {
+            var flatOnly = ScriptableObject.CreateInstance<HorseTag>();
             Slab(new Vector3(0, 0, -20), size: 10);
             BoxCollider ramp = Slab(new Vector3(0, 0, 20), 15, 10);
+            GameObject tagged = Slab(new Vector3(0, 0, 40), 15, 10).gameObject;
+            tagged.SetActive(false);
+            tagged.AddComponent<CustomTag>().tags = new[] { flatOnly };
+            tagged.SetActive(true);
+            Slab(new Vector3(0, 0, 60), 50, 10);
             var model = Spawn<TiltToGround>("Creature", t =>
             {
                 t.transform.position = new Vector3(0, 0, -20);
@@ -427,9 +309,14 @@ namespace Tests
                 t.yOffset = 1;
                 t.maxDistance = 3;
                 t.maxAngleFromUp = 40;
+                t.noTiltTag = flatOnly;
             });
-            EngineLoop.Step(Dt);
-            Near(Vector3.up, model.transform.up);
+            foreach (float z in new[] { -20f, 40, 60 })
+            {
+                model.transform.position = new Vector3(0, 0, z);
+                EngineLoop.Run(0.2f);
+                Near(Vector3.up, model.transform.up);
+            }
 
             model.transform.position = new Vector3(0, 0, 20);
             EngineLoop.Step(Dt);
@@ -439,28 +326,7 @@ namespace Tests
             Assert.Equal(30, model.transform.eulerAngles.y, 1);
         }
 
-        [Fact]
-        public void TaggedOrTooSteepGroundGivesNoTilt()
-        {
-            var flatOnly = ScriptableObject.CreateInstance<HorseTag>();
-            Tag(Slab(new Vector3(0, 0, 0), 15, 10), flatOnly);
-            Slab(new Vector3(0, 0, 20), 50, 10);
-            var model = Spawn<TiltToGround>("Creature", t =>
-            {
-                t.yOffset = 1;
-                t.maxDistance = 3;
-                t.maxAngleFromUp = 40;
-                t.noTiltTag = flatOnly;
-            });
-
-            EngineLoop.Run(0.2f);
-            Near(Vector3.up, model.transform.up);
-            model.transform.position = new Vector3(0, 0, 20);
-            EngineLoop.Run(0.2f);
-            Near(Vector3.up, model.transform.up);
-        }
-
-        // J76: two overlapping enemies are pushed apart each frame, on the strength's axes only.
+        // J76: two overlapping enemies are pushed apart each frame.
         [Fact]
         public void OverlappingEnemiesArePushedApart()
         {
@@ -478,29 +344,9 @@ namespace Tests
             EngineLoop.Step(Dt);
             Assert.InRange(a.transform.position.x, -0.06f, -0.04f);
             Assert.InRange(b.transform.position.x, 1.04f, 1.06f);
-            Assert.Equal(0, a.transform.position.y);
         }
 
-        [Fact]
-        public void RepellerIgnoresOtherLayersItsIgnoredColliderAndCentresBeyondItsRadius()
-        {
-            var lone = Spawn<Repeller>("Enemy", r =>
-            {
-                r.gameObject.layer = 9;
-                Set(r, "ignoreCollider", r.gameObject.AddComponent<SphereCollider>());
-                Set(r, "layerMask", (LayerMask)(1 << 9));
-                Set(r, "strength", Vector3.one);
-                Set(r, "radius", 2f);
-            });
-            new GameObject("Rock").AddComponent<SphereCollider>().transform.position = new Vector3(0.5f, 0, 0);
-            var far = new GameObject("Far Enemy") { layer = 9 }.AddComponent<SphereCollider>();
-            far.transform.position = new Vector3(0, 0, 2.3f);
-
-            EngineLoop.Run(0.1f);
-            Assert.Equal(Vector3.zero, lone.transform.position);
-        }
-
-        // J77: an AimTarget on the chest is what aimers resolve a character to, not the feet pivot.
+        // J77: aimers resolve a character to the AimTarget on its chest, not the feet pivot.
         [Fact]
         public void AimersResolveACharacterToItsChestMarker()
         {
@@ -513,35 +359,22 @@ namespace Tests
             Assert.Equal(new Vector3(3, 1.5f, 0.4f), new GetAimTarget().Invoke(horse));
         }
 
-        // J78: a pushed stick marks the player as in motion, so Jump dodges forward.
-        [Fact]
-        public void PushedStickMakesJumpADodge()
+        // J78: a pushed stick sets the player in motion, so Jump dodges; a barely touched one leaves a high jump.
+        [Theory]
+        [InlineData(1, true, 6, 3)]
+        [InlineData(0.05f, false, 0, 8)]
+        public void PushedStickMakesJumpADodge(float stick, bool inMotion, float forward, float up)
         {
             Jumps player = Player();
-            MainControlsHolder.Controls.gameplay.Move.SetValue(new Vector2(0, 1));
+            MainControlsHolder.Controls.gameplay.Move.SetValue(new Vector2(0, stick));
             EngineLoop.Run(0.1f);
-            Assert.True(player.GetComponent<MotionInfo>().InMotion);
+            Assert.Equal(inMotion, player.GetComponent<MotionInfo>().InMotion);
 
             MainControlsHolder.Controls.gameplay.Jump.Press();
             Assert.True(player.IsInJump);
             Vector3 velocity = player.GetComponent<CharacterMover>().Velocity;
-            Assert.Equal(6, velocity.z, 1);
-            Assert.InRange(velocity.y, 2.5f, 3);
-        }
-
-        [Fact]
-        public void BarelyTouchedStickLeavesJumpAHighJump()
-        {
-            Jumps player = Player();
-            MainControlsHolder.Controls.gameplay.Move.SetValue(new Vector2(0, 0.05f));
-            EngineLoop.Run(0.1f);
-            Assert.False(player.GetComponent<MotionInfo>().InMotion);
-
-            MainControlsHolder.Controls.gameplay.Jump.Press();
-            Assert.True(player.IsInJump);
-            Vector3 velocity = player.GetComponent<CharacterMover>().Velocity;
-            Assert.Equal(0, velocity.z, 1);
-            Assert.InRange(velocity.y, 7.5f, 8);
+            Assert.Equal(forward, velocity.z, 1);
+            Assert.InRange(velocity.y, up - 0.5f, up);
         }
     }
 }

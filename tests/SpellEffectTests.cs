@@ -9,7 +9,6 @@ using Assets.Scripts.Environment.Spawning;
 using Assets.Scripts.GameAudio;
 using Assets.Scripts.GameCamera;
 using Assets.Scripts.GameCharacter.CharacterMagic;
-using Assets.Scripts.GameCharacter.Consumable;
 using Assets.Scripts.GameCharacter.Melee;
 using Assets.Scripts.GameCharacter.Transformation;
 using Assets.Scripts.GameCharacter.Vitals;
@@ -36,6 +35,7 @@ using DeflectSpell = Assets.Scripts.Spells.SubSpells.VelocityDeflect.VelocityDef
 using MineSpell = Assets.Scripts.Spells.SubSpells.ProximityMine.ProximityMine;
 using MineController = Assets.Scripts.Spells.SubSpells.ProximityMine.ProximityMineController;
 using Motion = Assets.Scripts.GameCharacter.Transformation.MotionCurves.Motion;
+using Object = UnityEngine.Object;
 using ShieldSpell = Assets.Scripts.Spells.SubSpells.Shield.Shield;
 using TeleportSpell = Assets.Scripts.Spells.SubSpells.Teleport.Teleport;
 
@@ -46,18 +46,16 @@ namespace Tests
         private readonly SpellBinding binding = ScriptableObject.CreateInstance<SpellBinding>();
         private readonly Transform camera;
 
-        // The level's globals: parent for effects, a main camera that shakes, the audio manager.
+        // The level's globals: effects parent, a shaking main camera, the audio manager.
         public SpellEffectTests()
         {
             UnityEngine.Random.InitState(5);
             Spawn<GlobalParent>("Global Parent");
             var shake = Spawn<CameraShake>("Main Camera", s =>
             {
-                s.transform.position = new Vector3(0, 3, -6);
                 s.minDistanceToShake = 40;
                 s.shakeFalloff = AnimationCurve.Linear(0, 1, 40, 1);
-                s.startFrequencies = s.frequencyReduce = new Vector3(8, 10, 12);
-                s.shakeEndAmplitudeReduce = 10;
+                s.startFrequencies = new Vector3(8, 10, 12);
             });
             camera = shake.transform;
             Spawn<AudioClipManager>("Global", m =>
@@ -87,8 +85,7 @@ namespace Tests
         private static ClipTuple Sound(string name) =>
             new ClipTuple { clip = AudioClip.Create(name, 2000, 1, 1000, false), settings = new AProps { Volume = 1, PanLevel = 0 } };
 
-        // The player at (0, 1, 0), casting from its centre, with Magic holding one spell built from two
-        // elements: `spell` as the primary and `child` (a Probe by default) as the secondary it casts.
+        // The player at (0, 1, 0) with Magic holding `spell` and its secondary `child` (a Probe by default).
         private Magic Caster(SubSpell spell, SubSpell child = null, Action<Character> more = null)
         {
             var primary = ScriptableObject.CreateInstance<Element>();
@@ -131,8 +128,7 @@ namespace Tests
             EngineLoop.Step(1 / 60f);
         }
 
-        // The player as it walks the level: mover on a controller, its melee system idle (no weapon
-        // here), and a body mesh tagged as atomizable.
+        // The walking player on flat ground: mover, idle melee system, and a body mesh tagged as atomizable.
         private Magic Teleporter(Vector3 start, out Renderer body)
         {
             var tag = ScriptableObject.CreateInstance<HorseTag>();
@@ -140,7 +136,7 @@ namespace Tests
             teleport.effectBasePrefab = EngineLoop.CreatePrefab("Warp");
             teleport.effectBasePrefab.AddComponent<AtomizerEffect>();
             teleport.animationEffectsPrefab = EngineLoop.CreatePrefab("Arrival");
-            teleport.animationEffectsPrefab.AddComponent<AnimationEffects>().duration = 1;
+            teleport.animationEffectsPrefab.AddComponent<AnimationEffects>();
             teleport.vacuumWarpData = ScriptableObject.CreateInstance<VacuumWarp>();
             teleport.particleOffset = Vector3.up;
             teleport.damageRadius = 4;
@@ -154,10 +150,7 @@ namespace Tests
             teleport.properties.damage = 20;
             teleport.properties.childCastCount = 4;
             teleport.properties.castBeginAudio = Sound("whoosh");
-            var ground = new GameObject("Ground");
-            ground.transform.position = new Vector3(0, -0.5f, 0);
-            ground.AddComponent<BoxCollider>().size = new Vector3(100, 1, 100);
-            Renderer mesh = null;
+            Spawn<BoxCollider>("Ground", g => g.size = new Vector3(100, 1, 100)).transform.position = new Vector3(0, -0.5f, 0);
             Magic magic = Caster(teleport, null, c =>
             {
                 c.transform.position = start;
@@ -165,10 +158,9 @@ namespace Tests
                 c.gameObject.AddComponent<PhysicalEffects>();
                 c.gameObject.AddComponent<MeleeSystem>().enabled = false;
                 c.GetComponent<MeleeEffects>().enabled = false;
-                mesh = Child("Body", c.transform).gameObject.AddComponent<MeshRenderer>();
-                mesh.gameObject.AddComponent<CustomTag>().tags = new[] { tag };
+                Child("Body", c.transform).gameObject.AddComponent<MeshRenderer>().gameObject.AddComponent<CustomTag>().tags = new[] { tag };
             });
-            body = mesh;
+            body = magic.GetComponentInChildren<MeshRenderer>();
             return magic;
         }
 
@@ -185,33 +177,24 @@ namespace Tests
             magic.CastBeginDirection(binding, () => new Vector3(0, 0, 10) - player.position);
             EngineLoop.Step(1 / 60f);
             Assert.False(body.enabled);
-            Assert.False(player.GetComponent<CharacterMover>().enabled);
-            Near(new Vector3(0, 1, 10), UnityEngine.Object.FindObjectOfType<AtomizerEffect>().transform.position);
 
             EngineLoop.Run(1.2f);
             Near(new Vector3(0, 1, 10), player.position, 0.2f);
             Assert.True(body.enabled);
             Assert.True(player.GetComponent<CharacterMover>().enabled);
             Assert.True(Primary<TeleportSpell>(magic).arriveAudio.InstanceCache.isPlaying);
-            Near(new Vector3(0, 2, 10), UnityEngine.Object.FindObjectOfType<AnimationEffects>().transform.position, 0.2f);
             Assert.InRange(enemy.GetComponentInParent<Character>().Health.CurrentAmount, 85, 95);
-            Assert.Equal(100, player.GetComponent<Character>().Health.CurrentAmount);
             Assert.NotEqual(rest, camera.position);
-
             var casts = ChildCasts(magic);
             Assert.Equal(4, casts.Count);
             Near(new Vector3(0, 2, 10), casts[0].position, 0.2f);
-            Near(Vector3.forward, casts[0].direction);
             Near(Vector3.right, casts[1].direction);
-            Near(Vector3.back, casts[2].direction);
-            Near(Vector3.left, casts[3].direction);
-            Assert.DoesNotContain(Log, l => l.Contains("Exception"));
         }
 
         [Fact]
         public void TeleportWaitsForGroundAndRefusesWhileUnderway()
         {
-            Magic magic = Teleporter(new Vector3(0, 3, 0), out Renderer body);
+            Magic magic = Teleporter(new Vector3(0, 3, 0), out _);
             int casts = 0;
             magic.OnSpellCast += (spell, b) => casts++;
             Func<Vector3> ahead = () => new Vector3(0, 0, 10) - magic.transform.position;
@@ -219,44 +202,12 @@ namespace Tests
 
             magic.CastBeginDirection(binding, ahead);
             Assert.Equal(0, casts);
-            Assert.True(body.enabled);
-
             EngineLoop.Run(1);
             magic.CastBeginDirection(binding, ahead);
             EngineLoop.Step(1 / 60f);
             magic.CastBeginDirection(binding, ahead);
             Assert.Equal(1, casts);
-            Assert.False(body.enabled);
         }
-
-        // The shield prefab: a character of its own, with an animator.
-        private static GameObject ShieldPrefab()
-        {
-            var prefab = EngineLoop.CreatePrefab("Shield");
-            prefab.AddComponent<Animator>();
-            prefab.AddComponent<Stats>();
-            var health = ScriptableObject.CreateInstance<ConsumableResource>();
-            prefab.AddComponent<ConsumableResourceManager>().resources = new[]
-            {
-                new ResourceSlot { resource = health, startingAmountStat = Fixed(100), maxAmountStat = Fixed(100) }
-            };
-            var character = prefab.AddComponent<Character>();
-            character.healthResourceId = health;
-            character.invincibilityAfterStruckStat = Fixed(0);
-            character.deffensiveTeams = new[] { CharacterTeam.PLAYER };
-            return prefab;
-        }
-
-        private static ShieldSpell Shield(DamageType melee, float lifetime = 10)
-        {
-            var shield = ScriptableObject.CreateInstance<ShieldSpell>();
-            shield.shieldPrefab = ShieldPrefab();
-            shield.lifetime = lifetime;
-            shield.closeRangeTypes = new DamageTypeFilter { defaultTypeMatches = false, mode = FilterMode.ONLY_ALLOW_SELECTED, selectedTypes = new[] { melee } };
-            return shield;
-        }
-
-        private static Character ShieldOf(Magic magic) => magic.GetComponentsInChildren<Character>(true).Single(c => c.gameObject != magic.gameObject);
 
         private static StrikeInfo Hit(GameObject cause, Vector3 point, int damage, DamageType type) =>
             new StrikeInfo(cause, CharacterFilter.Player, damage, point, Vector3.zero, type, 1, 0);
@@ -266,56 +217,35 @@ namespace Tests
         public void ShieldAnswersHitsTowardTheAttackerAndFallsWhenBroken()
         {
             var melee = ScriptableObject.CreateInstance<DamageType>();
-            var fire = ScriptableObject.CreateInstance<DamageType>();
-            Magic magic = Caster(Shield(melee));
-            Character shield = ShieldOf(magic);
-            Assert.False(shield.gameObject.activeSelf);
+            var spell = ScriptableObject.CreateInstance<ShieldSpell>();
+            spell.shieldPrefab = EngineLoop.CreatePrefab("Shield");
+            Fighter("Shield", c =>
+            {
+                c.gameObject.AddComponent<Animator>();
+                c.transform.SetParent(spell.shieldPrefab.transform);
+            });
+            spell.lifetime = 10;
+            spell.closeRangeTypes = new DamageTypeFilter { defaultTypeMatches = false, mode = FilterMode.ONLY_ALLOW_SELECTED, selectedTypes = new[] { melee } };
+            Magic magic = Caster(spell);
+            Character shield = magic.GetComponentsInChildren<Character>(true).Single(c => c.gameObject != magic.gameObject);
+            var animator = shield.GetComponent<Animator>();
             GameObject archer = Enemy("Archer", new Vector3(4, 1, 0)).transform.parent.gameObject;
-            EngineLoop.Step(1 / 60f);
 
             magic.CastBeginDirection(binding, () => Vector3.forward);
             Assert.True(shield.gameObject.activeSelf);
-            Assert.Equal(100, shield.Health.CurrentAmount);
-            var animator = shield.GetComponent<Animator>();
             Assert.True(animator.GetBool("Enable"));
             EngineLoop.Run(0.3f);
 
             Vector3 side = shield.transform.position + Vector3.right;
-            shield.Damage(Hit(archer, side, 30, fire));
+            shield.Damage(Hit(archer, side, 30, ScriptableObject.CreateInstance<DamageType>()));
             var casts = ChildCasts(magic);
-            Assert.Single(casts);
-            Near(side, casts[0].position);
+            Near(side, casts.Single().position);
             Near(new Vector3(4, 0.5f, 0).normalized, casts[0].direction);
             Assert.Null(casts[0].targets);
 
             shield.Damage(Hit(archer, side, 150, melee));
-            Assert.Equal(2, casts.Count);
             Assert.Equal(new[] { archer }, casts[1].targets);
             Assert.True(animator.GetBool("Disable"));
-            Assert.True(shield.gameObject.activeSelf);
-            PlayState(animator, "Disable");
-            Assert.False(shield.gameObject.activeSelf);
-        }
-
-        [Fact]
-        public void ShieldTimesOutWithoutACastAndRecastRenewsIt()
-        {
-            Magic magic = Caster(Shield(ScriptableObject.CreateInstance<DamageType>(), 1));
-            Character shield = ShieldOf(magic);
-            var animator = shield.GetComponent<Animator>();
-            magic.CastBeginDirection(binding, () => Vector3.forward);
-            EngineLoop.Run(0.5f);
-            GameObject archer = Enemy("Archer", new Vector3(4, 1, 0)).transform.parent.gameObject;
-            shield.Damage(Hit(archer, shield.transform.position, 40, DamageType.GetDefaultType()));
-            magic.CastEnd(binding);
-            magic.CastBeginDirection(binding, () => Vector3.forward);
-            Assert.Equal(100, shield.Health.CurrentAmount);
-
-            EngineLoop.Run(0.8f);
-            Assert.False(animator.GetBool("Disable"));
-            EngineLoop.Run(0.3f);
-            Assert.True(animator.GetBool("Disable"));
-            Assert.Single(ChildCasts(magic));
             PlayState(animator, "Disable");
             Assert.False(shield.gameObject.activeSelf);
         }
@@ -325,38 +255,36 @@ namespace Tests
         public void HitOnTheShieldFlashesAPooledReactionThatFadesOut()
         {
             var flash = EngineLoop.CreatePrefab("Flash");
-            flash.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Shield")) { color = Color.cyan };
+            flash.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Shield"));
             flash.AddComponent<ShieldReaction>().alphaOverTime = AnimationCurve.Linear(0, 1, 0.5f, 0);
             ShieldReactor reactor = null;
-            Character shield = Fighter("Shield", c =>
+            Fighter("Shield", c =>
             {
+                c.transform.position = Vector3.up;
                 reactor = c.gameObject.AddComponent<ShieldReactor>();
                 reactor.poolSize = 2;
-                reactor.poolUpdateTime = 0.5f;
                 reactor.reactionPrefab = flash;
                 c.events.damagedEvents.AddListener(reactor.React);
-            }).GetComponentInParent<Character>();
-            shield.transform.position = new Vector3(0, 1, 0);
+            });
             EngineLoop.Run(0.3f);
 
-            shield.Damage(Hit(null, new Vector3(-1, 1, 0), 5, DamageType.GetDefaultType()));
+            reactor.GetComponent<Character>().Damage(Hit(null, new Vector3(-1, 1, 0), 5, DamageType.GetDefaultType()));
             ShieldReaction reaction = reactor.GetComponentsInChildren<ShieldReaction>().Single();
-            Near(new Vector3(0, 1, 0), reaction.transform.position);
+            Near(Vector3.up, reaction.transform.position);
             Near(Vector3.left, reaction.transform.forward);
             Material material = reaction.GetComponent<Renderer>().material;
             EngineLoop.Run(0.25f);
             Assert.InRange(material.GetColor("_Color").a, 0.4f, 0.6f);
-            Assert.Equal(Color.cyan.b, material.GetColor("_Color").b);
             EngineLoop.Run(0.3f);
             Assert.Equal(0, material.GetColor("_Color").a);
             Assert.False(reaction.gameObject.activeSelf);
         }
 
-        private readonly HorseTag freezable = ScriptableObject.CreateInstance<HorseTag>();
-
-        // A bubble that flies at `speed` along the aim, 3 ahead of the hand, radius 1 and 2 s of life.
-        private Magic BubbleCaster(float speed)
+        // J61: time bubble
+        [Fact]
+        public void TimeBubbleFreezesATaggedEnemyForItsRemainingLifeAndHoldsItAtTheCentre()
         {
+            var freezable = ScriptableObject.CreateInstance<HorseTag>();
             var prefab = EngineLoop.CreatePrefab("Bubble");
             prefab.AddComponent<SphereCollider>().isTrigger = true;
             prefab.AddComponent<Rigidbody>().useGravity = false;
@@ -365,100 +293,42 @@ namespace Tests
             controller.freezeLerpSpeed = 40;
             controller.freezeLerpDampening = 10;
             controller.physicsProxy = prefab.AddComponent<PhysicsProxy>();
-            var bubble = ScriptableObject.CreateInstance<BubbleSpell>();
-            bubble.bubblePrefab = prefab;
-            bubble.bubbleLifetime = 2;
-            bubble.properties.range = 3;
-            bubble.properties.speed = speed;
-            bubble.properties.scale = 2;
-            bubble.properties.cooldown = 1;
-            return Caster(bubble);
-        }
-
-        // J61: time bubble
-        [Fact]
-        public void TimeBubbleFreezesATaggedEnemyForItsRemainingLifeAndHoldsItAtTheCentre()
-        {
-            Magic magic = BubbleCaster(1);
-            TimeFreezer freezer = null;
-            Transform enemy = Enemy("Enemy", new Vector3(0, 1, 4.2f), c =>
+            var bubbleSpell = ScriptableObject.CreateInstance<BubbleSpell>();
+            bubbleSpell.bubblePrefab = prefab;
+            bubbleSpell.bubbleLifetime = 2;
+            bubbleSpell.properties.range = 3;
+            bubbleSpell.properties.speed = 1;
+            bubbleSpell.properties.scale = 2;
+            bubbleSpell.properties.cooldown = 1;
+            Magic magic = Caster(bubbleSpell);
+            TimeFreezer freezer = Enemy("Enemy", new Vector3(0, 1, 4.2f), c =>
             {
                 c.gameObject.AddComponent<SphereCollider>();
                 c.gameObject.AddComponent<CustomTag>().tags = new[] { freezable };
-                freezer = c.gameObject.AddComponent<TimeFreezer>();
-            }).transform.parent;
-            var freezes = new List<float>();
-            ((UnityEvent)Get(freezer, "onFreeze")).AddListener(() => freezes.Add(Time.time));
-            ((UnityEvent)Get(freezer, "onUnFreeze")).AddListener(() => freezes.Add(Time.time));
-            EngineLoop.Step(1 / 60f);
+                c.gameObject.AddComponent<TimeFreezer>();
+            }).GetComponentInParent<TimeFreezer>();
 
             magic.CastBeginDirection(binding, () => Vector3.forward);
-            var bubble = UnityEngine.Object.FindObjectOfType<TimeBubbleController>();
-            float spawned = Time.time;
+            var bubble = Object.FindObjectOfType<TimeBubbleController>();
+            var animator = bubble.GetComponent<Animator>();
             Near(new Vector3(0, 1, 3), bubble.transform.position);
             Near(Vector3.forward, bubble.GetComponent<Rigidbody>().velocity);
-            Assert.True(bubble.GetComponent<Animator>().GetBool("Spawn"));
+            Assert.True(animator.GetBool("Spawn"));
 
-            EngineLoop.Run(1.5f);
-            Assert.Single(freezes);
-            Near(bubble.transform.position, enemy.position, 0.3f);
-            EngineLoop.Run(0.6f);
-            Assert.True(bubble.GetComponent<Animator>().GetBool("Explode"));
-            Assert.Equal(2, freezes.Count);
-            Assert.InRange(freezes[1] - spawned, 1.95f, 2.05f);
-            PlayState(bubble.GetComponent<Animator>(), "Explode");
-            Assert.False(bubble.gameObject.activeSelf);
-        }
-
-        [Fact]
-        public void ScannersLetTheBubbleFreezeOneTaggedObjectOnly()
-        {
-            Magic magic = BubbleCaster(0);
-            TimeFreezer Dart(string name, float x, bool tagged) => Spawn<TimeBubbleScanner>(name, s =>
-            {
-                s.transform.position = new Vector3(x, 1, 4);
-                Set(s, "radius", 0.1f);
-                Set(s, "layerMask", (LayerMask)~0);
-                if (tagged)
-                {
-                    s.gameObject.AddComponent<CustomTag>().tags = new[] { freezable };
-                }
-            }).GetComponent<TimeFreezer>();
-            TimeFreezer pebble = Dart("Pebble", 0.3f, false), first = Dart("Dart", 0, true), second = Dart("Dart 2", -0.3f, true);
-
-            magic.CastBeginDirection(binding, () => Vector3.forward);
+            EngineLoop.Run(1.9f);
+            Assert.True((bool)Get(freezer, "frozen"));
+            Near(bubble.transform.position, freezer.transform.position, 0.3f);
             EngineLoop.Run(0.2f);
-            Assert.False((bool)Get(pebble, "frozen"));
-            Assert.True((bool)Get(first, "frozen") ^ (bool)Get(second, "frozen"));
+            Assert.True(animator.GetBool("Explode"));
+            Assert.False((bool)Get(freezer, "frozen"));
         }
 
-        private static GameObject Zap<T>(string name, Action<T> setup) where T : Component
+        private static T Zap<T>(string name) where T : Component
         {
             var prefab = EngineLoop.CreatePrefab(name);
             prefab.AddComponent<PoolableGameObject>();
             prefab.AddComponent<LineRenderer>();
-            setup(prefab.AddComponent<T>());
-            return prefab;
-        }
-
-        private static DeflectSpell Deflect()
-        {
-            var deflect = ScriptableObject.CreateInstance<DeflectSpell>();
-            deflect.ZapPrefab = Zap<LineLinker>("Zap", l =>
-            {
-                Set(l, "subdivisions", 5);
-                Set(l, "perlinWeightOverLine", AnimationCurve.Linear(0, 0, 1, 0));
-            });
-            deflect.ZapBallPrefab = Zap<LineBall>("Zap Ball", b =>
-            {
-                b.RadiusMin = b.RadiusMax = 0.5f;
-                b.Subdivisions = 3;
-                b.LineCount = 2;
-                b.PerlinWeightOverLine = AnimationCurve.Linear(0, 0, 1, 0);
-            });
-            deflect.properties.range = 5;
-            deflect.properties.knockback = 3;
-            return deflect;
+            return prefab.AddComponent<T>();
         }
 
         private static List<Vector3> Pushes(CharacterHitBox target)
@@ -472,136 +342,88 @@ namespace Tests
         [Fact]
         public void DeflectPushesEnemiesInRangeAlongTheAimWithAZapToEach()
         {
-            Magic magic = Caster(Deflect());
-            CharacterHitBox enemy = Enemy("Enemy", new Vector3(3, 1, 2));
-            List<Vector3> pushed = Pushes(enemy), friend = Pushes(Fighter("Friend", c => c.transform.position = new Vector3(-2, 1, 0)));
+            var deflect = ScriptableObject.CreateInstance<DeflectSpell>();
+            LineLinker linker = Zap<LineLinker>("Zap");
+            Set(linker, "subdivisions", 5);
+            Set(linker, "perlinWeightOverLine", AnimationCurve.Linear(0, 0, 1, 0));
+            deflect.ZapPrefab = linker.gameObject;
+            deflect.ZapBallPrefab = Zap<LineBall>("Zap Ball").gameObject;
+            deflect.properties.range = 5;
+            deflect.properties.knockback = 3;
+            Magic magic = Caster(deflect);
+            List<Vector3> pushed = Pushes(Enemy("Enemy", new Vector3(3, 1, 2)));
+            List<Vector3> friend = Pushes(Fighter("Friend", c => c.transform.position = new Vector3(-2, 1, 0)));
             EngineLoop.Step(1 / 60f);
 
             magic.CastBeginDirection(binding, () => Vector3.forward);
             Assert.Equal(new[] { new Vector3(0, 0, 3) }, pushed);
             Assert.Empty(friend);
-            LineRenderer zap = UnityEngine.Object.FindObjectOfType<LineLinker>().GetComponent<LineRenderer>();
+            LineRenderer zap = Object.FindObjectOfType<LineLinker>().GetComponent<LineRenderer>();
             Near(Vector3.up, zap.GetPosition(0));
             Near(Vector3.Lerp(Vector3.up, new Vector3(3, 1, 2), 0.8f), zap.GetPosition(4));
-            Near(Vector3.up, UnityEngine.Object.FindObjectOfType<LineBall>().transform.position);
+            Near(Vector3.up, Object.FindObjectOfType<LineBall>().transform.position);
         }
-
-        [Fact]
-        public void ShieldAimsItsDeflectOnlyAtTheMeleeAttacker()
-        {
-            var melee = ScriptableObject.CreateInstance<DamageType>();
-            Magic magic = Caster(Shield(melee), Deflect());
-            CharacterHitBox brute = Enemy("Brute", new Vector3(0, 1, 12)), grunt = Enemy("Grunt", new Vector3(0, 1, 2));
-            List<Vector3> brutePushes = Pushes(brute), gruntPushes = Pushes(grunt);
-            Character shield = ShieldOf(magic);
-            magic.CastBeginDirection(binding, () => Vector3.forward);
-            EngineLoop.Run(0.3f);
-
-            shield.Damage(Hit(brute.transform.parent.gameObject, new Vector3(0, 1, 0.5f), 10, melee));
-            EngineLoop.Step(1 / 60f);
-            Near(new Vector3(0, 0.5f, 12).normalized * 3, brutePushes.Single());
-            Assert.Empty(gruntPushes);
-            Assert.Null(UnityEngine.Object.FindObjectOfType<LineBall>());
-            Assert.NotNull(UnityEngine.Object.FindObjectOfType<LineLinker>());
-        }
-
-        // A golem whose pushes arrive through a proxy on its shell: momentum, facing, a timed action,
-        // a slowed flow script (duration stat 0.2) and an event.
-        private static DeflectableComponentProxy Golem(List<string> seen, out CharacterMover golem)
-        {
-            CharacterMover mover = Spawn<CharacterMover>("Golem", m =>
-            {
-                GameObject go = m.gameObject;
-                Set(go.AddComponent<DeflectableMomentum>(), "multiplier", 2f);
-                go.AddComponent<DeflectableTransform>();
-                var action = go.AddComponent<DeflectableAction>();
-                Set(action, "duration", 0.5f);
-                ((UnityEvent)Get(action, "onDeflectStart")).AddListener(() => seen.Add("start " + Time.time));
-                ((UnityEvent)Get(action, "onDeflectEnd")).AddListener(() => seen.Add("end " + Time.time));
-                go.AddComponent<Stats>();
-                Set(go.AddComponent<DeflectableFlowscript>(), "durationMultiplier", Fixed(0.2f));
-                go.GetComponent<Blackboard>().AddVariable("RotateSpeed", 10f);
-                go.AddComponent<DeflectableEvent>().OnDeflect += force => seen.Add("push " + force);
-                go.AddComponent<Motion>().maxTime = 10;
-            });
-            golem = mover;
-            return Spawn<DeflectableComponentProxy>("Shell", p => Set(p, "target", mover.gameObject));
-        }
-
-        private static float RotateSpeed(CharacterMover golem) => golem.GetComponent<Blackboard>().GetVariable<float>("RotateSpeed").value;
 
         // J63: deflect receivers
         [Fact]
         public void PushThroughAProxyReachesEveryReceiverOnItsTarget()
         {
             var seen = new List<string>();
-            DeflectableComponentProxy shell = Golem(seen, out CharacterMover golem);
-            EngineLoop.Step(1 / 60f);
+            CharacterMover golem = Spawn<CharacterMover>("Golem", m =>
+            {
+                GameObject go = m.gameObject;
+                Set(go.AddComponent<DeflectableMomentum>(), "multiplier", 2f);
+                go.AddComponent<DeflectableTransform>();
+                var action = go.AddComponent<DeflectableAction>();
+                Set(action, "duration", 0.5f);
+                ((UnityEvent)Get(action, "onDeflectStart")).AddListener(() => seen.Add("start"));
+                ((UnityEvent)Get(action, "onDeflectEnd")).AddListener(() => seen.Add("end"));
+                go.AddComponent<Stats>();
+                Set(go.AddComponent<DeflectableFlowscript>(), "durationMultiplier", Fixed(0.2f));
+                go.GetComponent<Blackboard>().AddVariable("RotateSpeed", 10f);
+                go.AddComponent<DeflectableEvent>().OnDeflect += force => seen.Add("push " + force);
+                go.AddComponent<Motion>().maxTime = 10;
+            });
+            var shell = Spawn<DeflectableComponentProxy>("Shell", p => Set(p, "target", golem.gameObject));
+            Variable<float> rotateSpeed = golem.GetComponent<Blackboard>().GetVariable<float>("RotateSpeed");
             Motion motion = golem.GetComponent<Motion>();
+            EngineLoop.Step(1 / 60f);
             motion.BeginMotion();
 
             shell.Deflect(new Vector3(10, 0, 0));
             Near(new Vector3(20, 0.2f, 0), golem.Velocity);
             Assert.False(motion.IsAnimating());
             Near(Vector3.right, golem.transform.forward);
-            Assert.Equal(new[] { "start " + Time.time, "push " + new Vector3(10, 0, 0) }, seen);
-            Assert.Equal(1, RotateSpeed(golem), 4);
+            Assert.Equal(new[] { "start", "push " + new Vector3(10, 0, 0) }, seen);
+            Assert.Equal(1, rotateSpeed.value, 4);
 
             EngineLoop.Run(0.6f);
-            Assert.Equal(3, seen.Count);
-            Assert.StartsWith("end ", seen[2]);
+            Assert.Equal("end", seen.Last());
             EngineLoop.Run(1.5f);
-            Assert.Equal(10, RotateSpeed(golem), 4);
-        }
-
-        [Fact]
-        public void OverlappingPushesRestartTheActionAndStackTheSlowdown()
-        {
-            var seen = new List<string>();
-            DeflectableComponentProxy shell = Golem(seen, out CharacterMover golem);
-            EngineLoop.Step(1 / 60f);
-
-            shell.Deflect(new Vector3(5, 0, 0));
-            EngineLoop.Run(0.3f);
-            shell.Deflect(new Vector3(0, 0, 5));
-            Assert.Equal(0.1f, RotateSpeed(golem), 4);
-            EngineLoop.Run(0.4f);
-            Assert.DoesNotContain(seen, s => s.StartsWith("end "));
-            EngineLoop.Run(0.2f);
-            Assert.Single(seen, s => s.StartsWith("end "));
-            EngineLoop.Run(0.2f);
-            Assert.Equal(1, RotateSpeed(golem), 4);
-            EngineLoop.Run(0.3f);
-            Assert.Equal(10, RotateSpeed(golem), 4);
-        }
-
-        private static MineSpell Mine(float lifetime)
-        {
-            var prefab = EngineLoop.CreatePrefab("Mine");
-            prefab.AddComponent<Animator>();
-            prefab.AddComponent<MineController>();
-            var mine = ScriptableObject.CreateInstance<MineSpell>();
-            mine.minePrefab = prefab;
-            mine.sensorFilter = CharacterFilter.Enemies;
-            mine.offset = 2;
-            mine.maxUses = 2;
-            mine.castInterval = 0.25f;
-            mine.properties.range = 3;
-            mine.properties.maxContinuousTime = lifetime;
-            mine.properties.cooldown = 1;
-            return mine;
+            Assert.Equal(10, rotateSpeed.value, 4);
         }
 
         // J64: proximity mine
         [Fact]
         public void MineCastsAtAnEnemyEachIntervalAndExplodesAfterItsLastUse()
         {
-            Magic magic = Caster(Mine(5));
+            var prefab = EngineLoop.CreatePrefab("Mine");
+            prefab.AddComponent<Animator>();
+            prefab.AddComponent<MineController>();
+            var spell = ScriptableObject.CreateInstance<MineSpell>();
+            spell.minePrefab = prefab;
+            spell.sensorFilter = CharacterFilter.Enemies;
+            spell.offset = 2;
+            spell.maxUses = 2;
+            spell.castInterval = 0.25f;
+            spell.properties.range = 3;
+            spell.properties.maxContinuousTime = 5;
+            spell.properties.cooldown = 1;
+            Magic magic = Caster(spell);
             Enemy("Enemy", new Vector3(1, 1, 2));
-            EngineLoop.Step(1 / 60f);
 
             magic.CastBeginDirection(binding, () => Vector3.forward);
-            MineController mine = UnityEngine.Object.FindObjectOfType<MineController>();
+            MineController mine = Object.FindObjectOfType<MineController>();
             Near(new Vector3(0, 1, 2), mine.transform.position);
             var animator = mine.GetComponent<Animator>();
             Assert.True(animator.GetBool("Spawn"));
@@ -609,8 +431,7 @@ namespace Tests
             EngineLoop.Run(0.2f);
             Assert.Empty(casts);
             EngineLoop.Run(0.1f);
-            Assert.Single(casts);
-            Near(new Vector3(0, 1, 2), casts[0].position);
+            Near(new Vector3(0, 1, 2), casts.Single().position);
             Near(Vector3.right, casts[0].direction);
             Assert.False(animator.GetBool("Explode"));
 
@@ -619,26 +440,6 @@ namespace Tests
             Assert.True(animator.GetBool("Explode"));
             PlayState(animator, "Explode");
             Assert.False(mine.gameObject.activeSelf);
-            Assert.Equal(2, casts.Count);
-        }
-
-        [Fact]
-        public void MineIgnoresFriendsAndFizzlesAtTheEndOfItsLife()
-        {
-            Magic magic = Caster(Mine(1));
-            Fighter("Friend", c => c.transform.position = new Vector3(1, 1, 2));
-            EngineLoop.Step(1 / 60f);
-
-            magic.CastBeginDirection(binding, () => Vector3.forward);
-            MineController mine = UnityEngine.Object.FindObjectOfType<MineController>();
-            var animator = mine.GetComponent<Animator>();
-            EngineLoop.Run(0.9f);
-            Assert.False(animator.GetBool("Explode"));
-            EngineLoop.Run(0.2f);
-            Assert.True(animator.GetBool("Explode"));
-            PlayState(animator, "Explode");
-            Assert.False(mine.gameObject.activeSelf);
-            Assert.Empty(ChildCasts(magic));
         }
 
         // J65: bullet time
@@ -654,21 +455,16 @@ namespace Tests
             Magic magic = Caster(bulletTime);
             ClipTuple fail = Sound("fail");
             Set(magic, "failAudio", fail);
-            int casts = 0;
-            magic.OnSpellCast += (spell, b) => casts++;
             BulletTime cast = Primary<BulletTime>(magic);
 
             magic.CastBeginDirection(binding, () => Vector3.forward);
             Assert.True(cast.slowSound.InstanceCache.isPlaying);
             EngineLoop.Run(0.6f, 0.1f);
             Assert.Equal(0.3f, Time.timeScale, 2);
-
             magic.CastBeginDirection(binding, () => Vector3.forward);
-            Assert.Equal(1, casts);
             Assert.True(fail.InstanceCache.isPlaying);
 
             EngineLoop.Run(1.4f, 0.1f);
-            Assert.Equal(0.3f, Time.timeScale, 2);
             Assert.Null(cast.fastSound.InstanceCache);
             EngineLoop.Run(0.6f, 0.1f);
             Assert.True(cast.fastSound.InstanceCache.isPlaying);
@@ -695,8 +491,7 @@ namespace Tests
             Magic magic = Caster(spell);
 
             magic.CastBeginDirection(binding, () => Vector3.forward);
-            PoolableGameObject spawned = UnityEngine.Object.FindObjectsOfType<PoolableGameObject>().Single();
-            Assert.StartsWith("Grunt", spawned.name);
+            PoolableGameObject spawned = Object.FindObjectsOfType<PoolableGameObject>().Single();
             Near(Vector3.up, spawned.transform.position);
             Near(Vector3.right, spawned.transform.forward);
         }

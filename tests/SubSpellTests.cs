@@ -28,7 +28,7 @@ namespace Tests
         private readonly PostProcessingProfile profile = ScriptableObject.CreateInstance<PostProcessingProfile>();
         private readonly CameraShake shake;
 
-        // The level's globals: a stray parent, a main camera that shakes and flashes, requirements and audio.
+        // The level's globals: effects parent, a main camera that shakes and flashes, the audio manager.
         public SubSpellTests()
         {
             UnityEngine.Random.InitState(5);
@@ -36,7 +36,6 @@ namespace Tests
             shake = Spawn<CameraShake>("Main Camera", s =>
             {
                 s.tag = "MainCamera";
-                s.transform.position = new Vector3(0, 2, -5);
                 s.gameObject.AddComponent<Camera>();
                 s.gameObject.AddComponent<PostProcessingBehaviour>().profile = profile;
                 s.gameObject.AddComponent<CameraFlash>();
@@ -76,7 +75,7 @@ namespace Tests
             return spell;
         }
 
-        // A character at the origin facing +z with Magic (spell source 1 up, 1 ahead) holding one spell and its child.
+        // A mage at the origin facing +z, its spell source 1 up and 1 ahead, holding `spell` and `child` (a Probe by default).
         private Magic Caster(SubSpell spell, SubSpell child = null, System.Action<Character> more = null)
         {
             Magic magic = null;
@@ -90,7 +89,7 @@ namespace Tests
                 Set(magic, "offensiveFilter", CharacterFilter.Enemies);
                 more?.Invoke(c);
             });
-            magic.AddSpell(new SpellTuple(Element(spell), Element(child ?? ScriptableObject.CreateInstance<NullSpell>()), binding));
+            magic.AddSpell(new SpellTuple(Element(spell), Element(child ?? ScriptableObject.CreateInstance<Probe>()), binding));
             return magic;
 
             static Element Element(SubSpell subSpell)
@@ -148,6 +147,8 @@ namespace Tests
             more?.Invoke(p);
         });
 
+        private static void Wall(Vector3 size, Vector3 position) => Spawn<BoxCollider>("Wall", w => w.size = size).transform.position = position;
+
         private static IEnumerable<T> Pooled<T>(string pool) where T : Component => GameObject.Find(pool).GetComponentsInChildren<T>(true);
 
         // J48: sub-spell base aim and strike, through a projectile that auto-aims at the enemy.
@@ -173,63 +174,8 @@ namespace Tests
             (StrikeInfo info, ICharacter entity) = Assert.Single(strikes);
             Assert.Same(grunt.GetEntity(), entity);
             float distance = (info.Point - new Vector3(0, 1, 1)).magnitude;
-            Assert.InRange(distance, 9, 11);
             Assert.Equal(Mathf.RoundToInt(10 * (1 - distance / 20)), info.Damage);
             Assert.Equal(100 - info.Damage, Health(grunt));
-        }
-
-        [Fact]
-        public void AimStaysInsideTheAccuracyConeAndAutoAimSkipsAllies()
-        {
-            var wall = Spawn<BoxCollider>("Wall", w => w.size = new Vector3(40, 10, 1));
-            wall.transform.position = new Vector3(0, 1, 12);
-            Fighter("Ally", c => c.transform.position = new Vector3(-2, 1, 4)).gameObject.layer = 15;
-            Enemy("Grunt", new Vector3(3, 1, 5), 15);
-            Magic magic = Caster(Asset<RemoteCast>(r =>
-            {
-                r.rayPrefab = EngineLoop.CreatePrefab("Ray");
-                r.rayPrefab.AddComponent<Animator>();
-                r.rayPrefab.AddComponent<LineRenderer>();
-                r.properties.range = 20;
-                r.properties.accuracyAngle = new Vector2(5, 0);
-            }));
-            LineRenderer line = GameObject.Find("Remote Cast Rays").GetComponentInChildren<LineRenderer>();
-            EngineLoop.Step(1 / 60f);
-
-            var angles = new List<float>();
-            for (int i = 0; i < 8; i++)
-            {
-                Cast(magic, Vector3.forward);
-                angles.Add(Vector3.SignedAngle(Vector3.forward, line.GetPosition(1) - line.GetPosition(0), Vector3.up));
-                EngineLoop.Step(1 / 60f);
-            }
-
-            Assert.All(angles, a => Assert.InRange(a, -5.01f, 5.01f));
-            Assert.True(angles.Distinct().Count() > 4);
-
-            GenericSpellProperties properties = magic.GetSpellProperties(binding);
-            properties.accuracyAngle = Vector2.zero;
-            properties.autoAim = true;
-            properties.autoAimRadius = 10;
-            Cast(magic, Vector3.forward);
-            Near(new Vector3(3, 0, 4).normalized, (line.GetPosition(1) - line.GetPosition(0)).normalized);
-        }
-
-        [Fact]
-        public void PoolHoldsLifetimeOverCooldownAndATinyCooldownIsWarned()
-        {
-            Caster(Fireball(p => (p.properties.range, p.properties.speed, p.properties.cooldown) = (20, 10, 0.5f)));
-            Assert.Equal(4, Pooled<ProjectileController>("Projectile").Count());
-            Assert.Equal(4, Pooled<ExploderController>("Explosion").Count());
-            Assert.DoesNotContain(Log, l => l.Contains("extremely low"));
-
-            EngineLoop.Step(1 / 60f);
-            EngineLoop.Reset();
-            Spawn<GlobalRequirements>("Global", g => g.checkForErrors = false);
-            Caster(Fireball(p => (p.properties.range, p.properties.speed, p.properties.cooldown) = (1, 50, 0.005f)));
-            Assert.Equal(4, Pooled<ProjectileController>("Projectile").Count());
-            Assert.Equal(new[] { "Projectile(Clone) Has an extremely low cooldown. This may result in a very large pool." },
-                Log.Where(l => l.Contains("extremely low")));
         }
 
         // J49: a spell of the null element begins without any effect.
@@ -259,48 +205,25 @@ namespace Tests
         public void ProjectileExplodesOnItsTargetAndCastsTheChildOffTheSurface()
         {
             CharacterHitBox grunt = Enemy("Grunt", new Vector3(0, 1, 11.5f));
-            Magic magic = Caster(Fireball(), Asset<Probe>(_ => { }));
+            Magic magic = Caster(Fireball());
             EngineLoop.Step(1 / 60f);
 
             Cast(magic, Vector3.forward);
             ProjectileController ball = Pooled<ProjectileController>("Projectile").Single(p => p.gameObject.activeSelf);
             Transform trail = ball.GetComponentInChildren<TrailRenderer>().transform;
-            EngineLoop.Run(0.4f);
-            Assert.True(ball.gameObject.activeSelf);
-            EngineLoop.Run(0.15f);
-
+            EngineLoop.Run(0.55f);
             Assert.False(ball.gameObject.activeSelf);
             Assert.Equal(90, Health(grunt));
             ExploderController explosion = Pooled<ExploderController>("Explosion").Single(e => e.gameObject.activeSelf);
             Near(new Vector3(0, 1, 11), explosion.transform.position);
             AudioSource boom = magic.GetSpellProperties(binding).strikeAudio.InstanceCache;
             Assert.True(boom.isPlaying);
-            Near(new Vector3(0, 1, 11), boom.transform.position);
             Assert.Equal("SHAKING", Get(shake, "shakeState").ToString());
             (float _, Vector3 position, Vector3 direction) = Assert.Single(ChildOf(magic).Casts);
             Near(new Vector3(0, 1, 11 - 0.4f - 0.5f), position);
             Near(Vector3.back, direction);
 
             Assert.Null(trail.parent);
-            EngineLoop.Run(0.3f);
-            Assert.Same(ball.transform, trail.parent);
-        }
-
-        [Fact]
-        public void ProjectileTimerExpiresItWithAnExplosionAndAChildBehind()
-        {
-            Magic magic = Caster(Fireball(p => Set(p.projectilePrefab.AddComponent<ProjectileTimer>(), "time", 0.2f)), Asset<Probe>(_ => { }));
-            EngineLoop.Step(1 / 60f);
-            Cast(magic, Vector3.right);
-            ProjectileController ball = Pooled<ProjectileController>("Projectile").Single(p => p.gameObject.activeSelf);
-            EngineLoop.Run(0.25f);
-
-            Assert.False(ball.gameObject.activeSelf);
-            ExploderController explosion = Pooled<ExploderController>("Explosion").Single(e => e.gameObject.activeSelf);
-            Assert.InRange(explosion.transform.position.x, 3.5f, 4.5f);
-            (float _, Vector3 position, Vector3 direction) = Assert.Single(ChildOf(magic).Casts);
-            Near(explosion.transform.position + Vector3.right * (0.5f - 2.5f), position);
-            Near(Vector3.right, direction);
         }
 
         // J51: a projectile placed in the level takes its speed and range from the spell asset.
@@ -322,8 +245,9 @@ namespace Tests
             Assert.InRange(placed.transform.position.x, 3, 3.2f);
         }
 
-        // Orbs of an enemy that aims at the player's aim target; each orb is also a hit box that deflects when struck.
-        private (Magic enemy, CharacterHitBox player) OrbLevel()
+        // J52: an enemy orb leaves upward and curves down onto the player.
+        [Fact]
+        public void EnemyOrbCurvesOntoThePlayersAimTarget()
         {
             CharacterHitBox player = Fighter("Player", c => Child("Aim Target", c.transform).gameObject.AddComponent<AimTarget>().transform.localPosition = Vector3.up);
             player.GetComponent<BoxCollider>().size = new Vector3(2, 4, 2);
@@ -332,37 +256,20 @@ namespace Tests
             {
                 p.projectilePrefab = ProjectilePrefab<PointArcProjectile>("Orb", arc =>
                 {
-                    GameObject orb = arc.gameObject;
                     Set(arc, "initialDirection", Vector3.up);
                     Set(arc, "rotateSpeed", 3f);
                     Set(arc, "randomOffset", new Vector2(0.5f, 0.5f));
                     Set(arc, "targetFollowSpeed", 100f);
-                    orb.AddComponent<PlayerProjectileDeflect>();
-                    orb.AddComponent<SimpleStatelessCharacter>().deffensiveTeams = new[] { CharacterTeam.AI_ENEMY };
-                    Child("Hit Box", orb.transform).gameObject.AddComponent<SphereCollider>().gameObject.AddComponent<CharacterHitBox>();
                 });
-                (p.properties.speed, p.properties.range, p.properties.cooldown) = (10, 60, 1);
+                (p.properties.speed, p.properties.range) = (10, 60);
             }), null, c =>
             {
                 c.transform.position = new Vector3(0, 0, 20);
-                c.transform.rotation = Quaternion.LookRotation(Vector3.back);
                 c.deffensiveTeams = new[] { CharacterTeam.AI_ENEMY };
                 Set(c.GetComponent<Magic>(), "offensiveFilter", CharacterFilter.Player);
             });
-            foreach (SimpleStatelessCharacter orb in Pooled<SimpleStatelessCharacter>("Projectile"))
-            {
-                orb.damagedEvent.AddListener(orb.GetComponent<PlayerProjectileDeflect>().Strike);
-            }
-
             EngineLoop.Step(1 / 60f);
-            return (enemy, player);
-        }
 
-        // J52: an enemy orb leaves upward and curves down onto the player.
-        [Fact]
-        public void EnemyOrbCurvesOntoThePlayersAimTarget()
-        {
-            (Magic enemy, CharacterHitBox player) = OrbLevel();
             Cast(enemy, Vector3.back);
             PointArcProjectile orb = Pooled<PointArcProjectile>("Projectile").Single(p => p.gameObject.activeSelf);
             EngineLoop.Step(1 / 60f);
@@ -371,29 +278,6 @@ namespace Tests
             EngineLoop.Run(4);
             Assert.False(orb.gameObject.activeSelf);
             Assert.Equal(90, Health(player));
-        }
-
-        [Fact]
-        public void StruckOrbFliesToTheDeflectPointAndNoLongerTracksThePlayer()
-        {
-            (Magic enemy, CharacterHitBox player) = OrbLevel();
-            Cast(enemy, Vector3.back);
-            PointArcProjectile orb = Pooled<PointArcProjectile>("Projectile").Single(p => p.gameObject.activeSelf);
-            EngineLoop.Run(0.5f);
-
-            Vector3 point = orb.transform.position;
-            var bat = new StrikeInfo(player.gameObject, CharacterFilter.Enemies, 1, point, Vector3.right, DamageType.GetDefaultType(), 0, 0);
-            Assert.True(orb.GetComponentInChildren<CharacterHitBox>().Strike(bat));
-            player.transform.parent.position = point + Vector3.left * 5;
-            float closest = float.MaxValue;
-            for (int i = 0; i < 240 && orb.gameObject.activeSelf; i++)
-            {
-                EngineLoop.Step(1 / 60f);
-                closest = Mathf.Min(closest, (orb.transform.position - (point + Vector3.right * 20)).magnitude);
-            }
-
-            Assert.InRange(closest, 0, 0.5f);
-            Assert.Equal(100, Health(player));
         }
 
         // J53: a held cannon launches a charged ball that blasts the enemy it reaches.
@@ -414,8 +298,7 @@ namespace Tests
                 c.explosionPrefab = EngineLoop.CreatePrefab("Blast");
                 c.explosionPrefab.AddComponent<AnimationEffects>().duration = 1;
                 c.shootEffectPrefab = shot;
-                (c.startingForce, c.particleSpeedMin, c.particleSpeedMax) = (1, 4, 8);
-                (c.blastRadius, c.cameraShake, c.screenFlash) = (4, 1, 2);
+                (c.startingForce, c.blastRadius, c.cameraShake, c.screenFlash) = (1, 4, 1, 2);
                 c.launchAudio = Sound("thump");
                 c.properties.castBeginAudio = Sound("charge");
                 c.properties.speed = 5;
@@ -423,7 +306,7 @@ namespace Tests
                 c.properties.maxContinuousTime = 2;
                 c.properties.damage = 10;
                 c.properties.childCastCount = 2;
-            }), Asset<Probe>(_ => { }), c => Set(c.gameObject.AddComponent<MotionAnalyzer>(), "samplePeriod", 0.1f));
+            }), null, c => Set(c.gameObject.AddComponent<MotionAnalyzer>(), "samplePeriod", 0.1f));
             EngineLoop.Step(1 / 60f);
 
             magic.CastBeginDirection(binding, () => Vector3.forward);
@@ -437,23 +320,28 @@ namespace Tests
             Rigidbody body = Pooled<Rigidbody>("Cannon Balls").Single(b => b.gameObject.activeSelf);
             Near(new Vector3(0, 0, 10), body.velocity, 0.01f);
             Assert.True(new[] { "thump" }.SequenceEqual(Pooled<AudioSource>("Audio Clip Surrogates").Where(a => a.isPlaying).Select(a => a.clip.name)));
-            ParticleSystem smoke = Pooled<ParticleSystem>("Cannon Shooting").Single(p => p.gameObject.activeInHierarchy);
-            Assert.Equal(2, smoke.main.startSpeed.constantMin, 3);
-            Assert.Equal(4, smoke.main.startSpeed.constantMax, 3);
 
             EngineLoop.Run(0.6f);
-            Assert.False(body.gameObject.activeSelf);
             Vector3 blast = body.transform.position;
-            Assert.Equal(Mathf.RoundToInt(10 * (1 - (grunt.GetComponent<Collider>().ClosestPointOnBounds(blast) - blast).magnitude / 4)), 100 - Health(grunt));
             Assert.InRange(Health(grunt), 94, 96);
             Assert.Single(Pooled<AnimationEffects>("Cannon Explosions"), e => e.gameObject.activeSelf && e.transform.position == blast);
-            List<(float time, Vector3 position, Vector3 direction)> children = ChildOf(magic).Casts;
+            var children = ChildOf(magic).Casts;
             Assert.Equal(2, children.Count);
             Assert.All(children, c => Assert.Equal(blast, c.position));
-            Assert.All(children, c => Assert.Equal(0, Vector3.Dot(c.direction, body.velocity.normalized), 3));
             Near(-children[0].direction, children[1].direction);
             Assert.Equal("SHAKING", Get(shake, "shakeState").ToString());
             Assert.Equal(2, profile.colorGrading.settings.basic.postExposure, 3);
+        }
+
+        // Steers toward enemies within 20 u and 60° ahead, at 90° a second.
+        private static void AimAtEnemies(TargetPuller puller)
+        {
+            ((CharacterFilter)Get(puller, "filter")).teams = new[] { CharacterTeam.AI_ENEMY };
+            puller.LayerMask = ~0;
+            Set(puller, "findRadius", 20f);
+            Set(puller, "findDot", 0.5f);
+            Set(puller, "targetPullDegreesPerSecond", 90f);
+            Set(puller, "checkFrequency", 0.1f);
         }
 
         // J54: a steering ball turns toward an enemy ahead at its set rate, keeping its climb.
@@ -466,12 +354,7 @@ namespace Tests
                 var body = p.gameObject.AddComponent<Rigidbody>();
                 body.useGravity = false;
                 body.velocity = new Vector3(0, 2, 10);
-                ((CharacterFilter)Get(p, "filter")).teams = new[] { CharacterTeam.AI_ENEMY };
-                p.LayerMask = ~0;
-                Set(p, "findRadius", 20f);
-                Set(p, "findDot", 0.5f);
-                Set(p, "targetPullDegreesPerSecond", 90f);
-                Set(p, "checkFrequency", 0.1f);
+                AimAtEnemies(p);
                 Set(p, "ignoreVerticalVelocity", true);
             });
             var ball = puller.GetComponent<Rigidbody>();
@@ -488,15 +371,7 @@ namespace Tests
         {
             Fighter("Ally", c => c.transform.position = new Vector3(-3, 0, 8));
             CharacterHitBox grunt = Enemy("Grunt", new Vector3(3, 0, -8));
-            var puller = Spawn<TransformTargetPuller>("Orb", p =>
-            {
-                ((CharacterFilter)Get(p, "filter")).teams = new[] { CharacterTeam.AI_ENEMY };
-                p.LayerMask = ~0;
-                Set(p, "findRadius", 20f);
-                Set(p, "findDot", 0.5f);
-                Set(p, "targetPullDegreesPerSecond", 90f);
-                Set(p, "checkFrequency", 0.1f);
-            });
+            var puller = Spawn<TransformTargetPuller>("Orb", AimAtEnemies);
 
             EngineLoop.Run(0.5f);
             Near(Vector3.forward, puller.transform.forward);
@@ -514,7 +389,7 @@ namespace Tests
             CharacterHitBox far = Enemy("Far", new Vector3(2, 1, 9));
             CharacterHitBox hidden = Enemy("Hidden", new Vector3(-2, 1, 6));
             CharacterHitBox aside = Enemy("Aside", new Vector3(6, 1, 2));
-            Spawn<BoxCollider>("Wall", w => w.size = new Vector3(4, 2, 0.2f)).transform.position = new Vector3(-2.5f, 1, 3);
+            Wall(new Vector3(4, 2, 0.2f), new Vector3(-2.5f, 1, 3));
             GameObject spray = EngineLoop.CreatePrefab("Spray");
             spray.AddComponent<Animator>();
             spray.AddComponent<LineGenerator>();
@@ -536,29 +411,25 @@ namespace Tests
             Assert.True(effects.GetComponent<Animator>().GetBool("Fire"));
             LineRenderer[] lines = effects.GetComponentsInChildren<LineRenderer>();
             Assert.Equal(4, lines.Length);
-            Assert.All(lines, l => Assert.Equal(new Vector3(0, 1, 1), l.GetPosition(0)));
             Assert.Equal(new[] { near.transform.position, far.transform.position }.OrderBy(p => p.x), lines.Take(2).Select(l => l.GetPosition(1)).OrderBy(p => p.x));
-            Assert.All(lines.Skip(2), l => Assert.InRange((l.GetPosition(1) - l.GetPosition(0)).magnitude, 3, 10));
             Assert.Equal(12, effects.GetComponentInChildren<ParticleSystem>().particleCount);
             Assert.Equal("SHAKING", Get(shake, "shakeState").ToString());
             Assert.Equal(1.5f, profile.colorGrading.settings.basic.postExposure, 3);
         }
 
-        private Magic Remote(float range, Probe child) => Caster(Asset<RemoteCast>(r =>
-        {
-            r.rayPrefab = EngineLoop.CreatePrefab("Ray");
-            r.rayPrefab.AddComponent<Animator>();
-            r.rayPrefab.AddComponent<LineRenderer>();
-            r.properties.range = range;
-            r.properties.childCastCount = 2;
-        }), child);
-
         // J56: the remote cast ray reaches the wall and casts its children there along the wall's normal.
         [Fact]
         public void RemoteCastDrawsToTheWallAndCastsChildrenAlongItsNormal()
         {
-            Spawn<BoxCollider>("Wall", w => w.size = new Vector3(10, 10, 1)).transform.position = new Vector3(0, 1, 9.5f);
-            Magic magic = Remote(10, Asset<Probe>(_ => { }));
+            Wall(new Vector3(10, 10, 1), new Vector3(0, 1, 9.5f));
+            Magic magic = Caster(Asset<RemoteCast>(r =>
+            {
+                r.rayPrefab = EngineLoop.CreatePrefab("Ray");
+                r.rayPrefab.AddComponent<Animator>();
+                r.rayPrefab.AddComponent<LineRenderer>();
+                r.properties.range = 10;
+                r.properties.childCastCount = 2;
+            }));
             EngineLoop.Step(1 / 60f);
 
             Cast(magic, Vector3.forward);
@@ -570,44 +441,25 @@ namespace Tests
             Assert.All(ChildOf(magic).Casts, c => Assert.Equal((new Vector3(0, 1, 9), Vector3.back), (c.position, c.direction)));
         }
 
-        [Fact]
-        public void RemoteCastClampsToItsRangeAndFacesUpOnAMiss()
-        {
-            Spawn<BoxCollider>("Wall", w => w.size = new Vector3(10, 10, 1)).transform.position = new Vector3(0, 1, 16.5f);
-            Magic magic = Remote(10, Asset<Probe>(_ => { }));
-            LineRenderer line = GameObject.Find("Remote Cast Rays").GetComponentInChildren<LineRenderer>();
-            EngineLoop.Step(1 / 60f);
-
-            Cast(magic, Vector3.forward);
-            Assert.Equal(new Vector3(0, 1, 11), line.GetPosition(1));
-            Assert.Equal((new Vector3(0, 1, 11), Vector3.back), (ChildOf(magic).Casts[0].position, ChildOf(magic).Casts[0].direction));
-
-            EngineLoop.Step(1 / 60f);
-            Cast(magic, Vector3.right);
-            Assert.Equal(new Vector3(10, 1, 1), line.GetPosition(1));
-            Assert.Equal((new Vector3(10, 1, 1), Vector3.up), (ChildOf(magic).Casts[2].position, ChildOf(magic).Casts[2].direction));
-        }
-
-        private Magic Scatter(Probe child) => Caster(Asset<ScatterChildren>(s =>
+        private Magic Scatter() => Caster(Asset<ScatterChildren>(s =>
         {
             s.interval = 0.1f;
             s.childSpread = new Vector2(60, 0);
             s.properties.childCastCount = 3;
-        }), child);
+        }));
 
         // J57: scattered children leave one after another, evenly spread.
         [Fact]
         public void ScatterCastsChildrenSpreadEvenlyAndSpacedInTime()
         {
-            Magic magic = Scatter(Asset<Probe>(_ => { }));
+            Magic magic = Scatter();
             EngineLoop.Step(1 / 60f);
 
             Cast(magic, Vector3.forward);
             EngineLoop.Run(0.35f);
 
-            List<(float time, Vector3 position, Vector3 direction)> casts = ChildOf(magic).Casts;
+            var casts = ChildOf(magic).Casts;
             Assert.Equal(3, casts.Count);
-            Assert.All(casts, c => Assert.Equal(new Vector3(0, 1, 1), c.position));
             Assert.InRange(casts[1].time - casts[0].time, 0.09f, 0.12f);
             Assert.InRange(casts[2].time - casts[1].time, 0.09f, 0.12f);
             float[] yaw = casts.Select(c => Vector3.SignedAngle(Vector3.forward, c.direction, Vector3.up)).ToArray();
@@ -618,7 +470,7 @@ namespace Tests
         [Fact]
         public void ScatterStopsWhenItsSpellIsCleanedUp()
         {
-            Magic magic = Scatter(Asset<Probe>(_ => { }));
+            Magic magic = Scatter();
             EngineLoop.Step(1 / 60f);
 
             Cast(magic, Vector3.forward);

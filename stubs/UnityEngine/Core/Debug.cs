@@ -1,5 +1,7 @@
-// Stand-in for UnityEngine.Debug and StackTraceUtility: writes to the console and raises Application.logMessageReceived.
+// Stand-in for UnityEngine.Debug and StackTraceUtility: writes to the console and raises Application.logMessageReceived;
+// Break pauses the editor (EngineLoop.EditorPaused) and the scene view keeps drawn lines for their duration.
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Text;
@@ -17,7 +19,22 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static bool isDebugBuild => true;
+        private static readonly List<(Vector3 start, Vector3 end, float until)> drawn = new List<(Vector3, Vector3, float)>();
+
+        static Debug()
+        {
+            EngineLoop.Resetting += () =>
+            {
+                drawn.Clear();
+                isDebugBuild = true;
+            };
+        }
+
+        // A development build unless the host builds a release (set false).
+        public static bool isDebugBuild { get; set; } = true;
+
+        // Host side: the lines the scene view shows now; a duration of 0 shows for the frame it was drawn in.
+        public static IEnumerable<(Vector3 start, Vector3 end)> lines => drawn.Where(l => l.until >= Time.time).Select(l => (l.start, l.end)).ToList();
 
         public static void Log(object message) => Write(LogType.Log, message);
 
@@ -41,17 +58,16 @@ namespace UnityEngine
 
         public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
 
-        public static void Break()
-        {
-        }
+        public static void Break() => EngineLoop.EditorPaused = true;
 
         public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0, bool depthTest = true)
         {
+            drawn.RemoveAll(l => l.until < Time.time);
+            drawn.Add((start, end, Time.time + duration));
         }
 
-        public static void DrawRay(Vector3 start, Vector3 direction, Color color = default, float duration = 0, bool depthTest = true)
-        {
-        }
+        public static void DrawRay(Vector3 start, Vector3 direction, Color color = default, float duration = 0, bool depthTest = true) =>
+            DrawLine(start, start + direction, color, duration, depthTest);
 
         private static void Write(LogType type, object message, string trace = null)
         {

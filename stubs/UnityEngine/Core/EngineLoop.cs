@@ -49,8 +49,16 @@ namespace UnityEngine
             }
         }
 
+        // The editor's pause button (Debug.Break presses it): while paused, Step runs no frame; the host clears it to resume.
+        public static bool EditorPaused { get; set; }
+
         public static void Step(float deltaTime)
         {
+            if (EditorPaused)
+            {
+                return;
+            }
+
             Time.frameCount++;
             Time.unscaledDeltaTime = deltaTime;
             Time.unscaledTime += deltaTime;
@@ -115,6 +123,7 @@ namespace UnityEngine
             pendingSceneLoad = null;
             fixedSteps = 0;
             levelLoadTime = 0;
+            EditorPaused = false;
             Time.time = Time.deltaTime = Time.unscaledTime = Time.unscaledDeltaTime = Time.fixedTime = 0;
             Time.timeScale = 1;
             Time.fixedDeltaTime = 0.02f;

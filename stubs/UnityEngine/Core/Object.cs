@@ -76,11 +76,10 @@ namespace UnityEngine
                 return EngineLoop.SceneObjects().Where(g => g.activeInHierarchy).Cast<T>().ToArray();
             }
 
-            return EngineLoop.Live<Component>().Where(c => c is T && Enabled(c)).Cast<T>().ToArray();
+            // As in Unity, components on active objects are found whether or not they are enabled.
+            return EngineLoop.Live<Component>().Where(c => c is T).Cast<T>().ToArray();
         }
 
-        public static Object FindObjectOfType(Type type) => EngineLoop.Live<Component>().FirstOrDefault(c => type.IsInstanceOfType(c) && Enabled(c));
-
-        private static bool Enabled(Component c) => !(c is Behaviour b) || b.enabled;
+        public static Object FindObjectOfType(Type type) => EngineLoop.Live<Component>().FirstOrDefault(c => type.IsInstanceOfType(c));
     }
 }

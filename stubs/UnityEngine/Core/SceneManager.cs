@@ -25,6 +25,15 @@ namespace UnityEngine.SceneManagement
         private static readonly List<(string name, Action loader)> scenes = new List<(string, Action)>();
         private static Scene active = new Scene("Main", 0);
 
+        static SceneManager()
+        {
+            EngineLoop.Resetting += () =>
+            {
+                scenes.Clear();
+                active = new Scene("Main", 0);
+            };
+        }
+
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
 
         // Host side: registers a scene by name; its build index is its place in the list.
