@@ -65,6 +65,10 @@ namespace UnityEngine
             Time.realtimeSinceStartup += deltaTime;
             float scaled = Mathf.Min(deltaTime, Time.maximumDeltaTime) * Time.timeScale;
             float frameEnd = Time.time + scaled;
+            // As in the engine, what woke since the last frame starts, at this frame's time, before this frame's physics.
+            Time.time = frameEnd;
+            Time.deltaTime = scaled;
+            RunStarts();
             while (Time.fixedTime + Time.fixedDeltaTime <= frameEnd + 1e-5f)
             {
                 Time.fixedTime += Time.fixedDeltaTime;
