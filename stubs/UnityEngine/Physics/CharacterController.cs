@@ -58,7 +58,8 @@ namespace UnityEngine
                 return CollisionFlags.None;
             }
 
-            Collider[] solids = EngineLoop.Live<Collider>().Where(c => c.enabled && !c.isTrigger && !c.transform.IsChildOf(transform)).ToArray();
+            Collider[] solids = EngineLoop.Live<Collider>().Where(c => c.enabled && !c.isTrigger && !c.transform.IsChildOf(transform)
+                && !Physics.GetIgnoreLayerCollision(c.gameObject.layer, gameObject.layer)).ToArray();
             var hits = new List<ControllerColliderHit>();
             CollisionFlags flags = CollisionFlags.None;
             Physics.Shape me = Capsule(skinWidth);

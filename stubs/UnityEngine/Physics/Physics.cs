@@ -36,12 +36,31 @@ namespace UnityEngine
 
         public static bool queriesHitTriggers { get; set; } = true;
 
+        // The project's layer collision matrix: pairs of layers whose colliders neither touch nor trigger each other.
+        private static readonly HashSet<(int, int)> ignoredLayers = new HashSet<(int, int)>();
+
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        {
+            var pair = (Math.Min(layer1, layer2), Math.Max(layer1, layer2));
+            if (ignore)
+            {
+                ignoredLayers.Add(pair);
+            }
+            else
+            {
+                ignoredLayers.Remove(pair);
+            }
+        }
+
+        public static bool GetIgnoreLayerCollision(int layer1, int layer2) => ignoredLayers.Contains((Math.Min(layer1, layer2), Math.Max(layer1, layer2)));
+
         static Physics()
         {
             EngineLoop.FixedStepped += Step;
             EngineLoop.Resetting += () =>
             {
                 pairs.Clear();
+                ignoredLayers.Clear();
                 gravity = new Vector3(0, -9.81f, 0);
                 queriesHitTriggers = true;
             };
@@ -254,7 +273,7 @@ namespace UnityEngine
                 {
                     Collider a = cols[i], b = cols[j];
                     Rigidbody ra = bodies[i], rb = bodies[j];
-                    if (a.gameObject == b.gameObject || (ra != null && ra == rb))
+                    if (a.gameObject == b.gameObject || (ra != null && ra == rb) || GetIgnoreLayerCollision(a.gameObject.layer, b.gameObject.layer))
                     {
                         continue;
                     }
