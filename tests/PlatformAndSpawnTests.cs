@@ -385,6 +385,36 @@ namespace Tests
             Assert.All(spawned, g => Assert.InRange(Vector3.Distance(new Vector3(10, 2, 0), g.transform.position), 0.01f, 5));
         }
 
+        // J154: a point spawner spawns on each of its points; round robin cycles them with their facing.
+        [Fact]
+        public void PointSpawnsOnePerPointAndRoundRobinCyclesThePointsWithTheirFacing()
+        {
+            Spawner onPoints = Spawner("Goblin", 3, s =>
+            {
+                for (int i = 0; i < 3; i++)
+                {
+                    Transform point = Child("Point " + i, s.transform);
+                    point.position = new Vector3(3 * i, 0, 0);
+                    point.rotation = Quaternion.Euler(0, 90 * i, 0);
+                }
+
+                Set(s.gameObject.AddComponent<SpawnOnPoints>(), "onStart", true);
+            });
+            List<GameObject> goblins = Watch(onPoints);
+            Spawner robin = Spawner("Orc", 4, s => s.gameObject.AddComponent<SpawnOnPointsConfigurator>().SetParent(onPoints.transform));
+            List<GameObject> orcs = Watch(robin);
+            EngineLoop.Step(Dt);
+            Assert.Equal(new[] { 0f, 3, 6 }, goblins.Select(g => g.transform.position.x).OrderBy(x => x));
+
+            for (int i = 0; i < 4; i++)
+            {
+                robin.Spawn();
+                Transform point = onPoints.transform.GetChild((i + 1) % 3);
+                Near(point.position, orcs[i].transform.position);
+                Near(point.forward, orcs[i].transform.forward);
+            }
+        }
+
         private static float Port(MacroNodeWrapper wrapper, string port) =>
             ((ValueInput<float>)wrapper.macro.allNodes.OfType<WaitRepeating>().Single().GetInputPort(port)).value;
 

@@ -128,13 +128,14 @@ namespace Tests
                 j.longJumpAction = new JumpAction
                 {
                     jumpMecanimName = "Dodge", landMecanimName = "Land", minimumTime = 0.2f, maxFloatTime = 0.5f, velocity = new Vector2(6, 3),
-                    onActivate = Note("dodge"), onLand = Note("land")
+                    jumpVelocityDecay = AnimationCurve.Linear(0, 1, 1, 0.5f), decayPerJump = 0.5f, onActivate = Note("dodge"), onLand = Note("land")
                 };
                 j.highJumpAction = new JumpAction
                 {
                     jumpMecanimName = "Jump", landMecanimName = "Land", minimumTime = 0.2f, maxFloatTime = 0.3f, velocity = new Vector2(0, 4),
                     onActivate = Note("jump"), onLand = Note("land")
                 };
+                j.fallAction = new JumpAction { jumpMecanimName = "Fall", landMecanimName = "Land", onActivate = Note("fall"), onLand = Note("land") };
                 Set(Child("Body", j.transform).gameObject.AddComponent<TiltByVerticalVelocity>(), "motion", analyzer);
 
                 var gallop = j.gameObject.AddComponent<Gallop>();
@@ -475,6 +476,41 @@ namespace Tests
             EngineLoop.Run(1.2f);
             Assert.True(animator.GetBool("Land"));
             Assert.Equal(new[] { "jump", "land" }, heard);
+
+            // Each dodge soon after a landing is weaker.
+            var forward = new List<float>();
+            for (int i = 0; i < 2; i++)
+            {
+                player.DodgeJump();
+                player.EndJumpPower();
+                forward.Add(mover.Velocity.z);
+                EngineLoop.Run(1);
+            }
+
+            Assert.InRange(forward[0], 5.3f, 5.5f);
+            Assert.InRange(forward[1], 3.8f, 4.2f);
+        }
+
+        // J98: walking off a 5 u ledge starts the fall; a 1 u step down does not.
+        [Fact]
+        public void WalkingOffAHighLedgeFallsButAStepDownDoesNot()
+        {
+            Level();
+            foreach (float top in new[] { 5f, 1f })
+            {
+                var ledge = new GameObject("Ledge").AddComponent<BoxCollider>();
+                ledge.size = new Vector3(2, top, 2);
+                ledge.transform.position = new Vector3(top, top / 2, 0);
+            }
+
+            Jumps high = Horse(new Vector3(5, 5, 0));
+            Jumps low = Horse(new Vector3(1, 1, 0));
+            Gameplay.Move.SetValue(new Vector2(0, 1));
+            EngineLoop.Run(0.4f);
+
+            Assert.True(high.GetComponent<Animator>().GetBool("Fall"));
+            Assert.False(low.GetComponent<Animator>().GetBool("Fall"));
+            Assert.Equal(new[] { "fall" }, heard);
         }
 
         // J99: saved spells load and reload, and a cast kicks the camera back by pulse times option.

@@ -280,11 +280,11 @@ namespace Tests
             Assert.False(reaction.gameObject.activeSelf);
         }
 
-        // J61: time bubble
-        [Fact]
-        public void TimeBubbleFreezesATaggedEnemyForItsRemainingLifeAndHoldsItAtTheCentre()
+        private readonly HorseTag freezable = ScriptableObject.CreateInstance<HorseTag>();
+
+        // A bubble flying at 1 u/s along the aim, 3 ahead of the hand, radius 1 and 2 s of life.
+        private Magic BubbleCaster()
         {
-            var freezable = ScriptableObject.CreateInstance<HorseTag>();
             var prefab = EngineLoop.CreatePrefab("Bubble");
             prefab.AddComponent<SphereCollider>().isTrigger = true;
             prefab.AddComponent<Rigidbody>().useGravity = false;
@@ -300,7 +300,14 @@ namespace Tests
             bubbleSpell.properties.speed = 1;
             bubbleSpell.properties.scale = 2;
             bubbleSpell.properties.cooldown = 1;
-            Magic magic = Caster(bubbleSpell);
+            return Caster(bubbleSpell);
+        }
+
+        // J61: time bubble
+        [Fact]
+        public void TimeBubbleFreezesATaggedEnemyForItsRemainingLifeAndHoldsItAtTheCentre()
+        {
+            Magic magic = BubbleCaster();
             TimeFreezer freezer = Enemy("Enemy", new Vector3(0, 1, 4.2f), c =>
             {
                 c.gameObject.AddComponent<SphereCollider>();
@@ -321,6 +328,29 @@ namespace Tests
             EngineLoop.Run(0.2f);
             Assert.True(animator.GetBool("Explode"));
             Assert.False((bool)Get(freezer, "frozen"));
+        }
+
+        // J61: scanners let the bubble freeze a tagged object without a collider, and only one.
+        [Fact]
+        public void ScannersLetTheBubbleFreezeOneTaggedObjectOnly()
+        {
+            Magic magic = BubbleCaster();
+            TimeFreezer Dart(string name, float x, bool tagged) => Spawn<TimeBubbleScanner>(name, s =>
+            {
+                s.transform.position = new Vector3(x, 1, 4);
+                Set(s, "radius", 0.1f);
+                Set(s, "layerMask", (LayerMask)~0);
+                if (tagged)
+                {
+                    s.gameObject.AddComponent<CustomTag>().tags = new[] { freezable };
+                }
+            }).GetComponent<TimeFreezer>();
+            TimeFreezer pebble = Dart("Pebble", 0.3f, false), first = Dart("Dart", 0, true), second = Dart("Dart 2", -0.3f, true);
+
+            magic.CastBeginDirection(binding, () => Vector3.forward);
+            EngineLoop.Run(0.2f);
+            Assert.False((bool)Get(pebble, "frozen"));
+            Assert.True((bool)Get(first, "frozen") ^ (bool)Get(second, "frozen"));
         }
 
         private static T Zap<T>(string name) where T : Component

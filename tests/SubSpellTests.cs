@@ -260,6 +260,7 @@ namespace Tests
                     Set(arc, "rotateSpeed", 3f);
                     Set(arc, "randomOffset", new Vector2(0.5f, 0.5f));
                     Set(arc, "targetFollowSpeed", 100f);
+                    arc.gameObject.AddComponent<PlayerProjectileDeflect>();
                 });
                 (p.properties.speed, p.properties.range) = (10, 60);
             }), null, c =>
@@ -278,6 +279,22 @@ namespace Tests
             EngineLoop.Run(4);
             Assert.False(orb.gameObject.activeSelf);
             Assert.Equal(90, Health(player));
+
+            // A struck orb flies to the deflect point, no longer following the player.
+            Cast(enemy, Vector3.back);
+            orb = Pooled<PointArcProjectile>("Projectile").Single(p => p.gameObject.activeSelf);
+            EngineLoop.Run(0.5f);
+            Vector3 point = orb.transform.position;
+            orb.GetComponent<PlayerProjectileDeflect>().Strike(new StrikeInfo(player.gameObject, CharacterFilter.Enemies, 1, point, Vector3.right, DamageType.GetDefaultType(), 0, 0));
+            player.transform.parent.position = point + Vector3.left * 5;
+            float closest = float.MaxValue;
+            for (int i = 0; i < 240 && orb.gameObject.activeSelf; i++)
+            {
+                EngineLoop.Step(1 / 60f);
+                closest = Mathf.Min(closest, (orb.transform.position - (point + Vector3.right * 20)).magnitude);
+            }
+
+            Assert.InRange(closest, 0, 0.5f);
         }
 
         // J53: a held cannon launches a charged ball that blasts the enemy it reaches.
