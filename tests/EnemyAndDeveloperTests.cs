@@ -45,7 +45,7 @@ using Motion = Assets.Scripts.GameCharacter.Transformation.MotionCurves.Motion;
 
 namespace Tests
 {
-    public class EnemyAndDeveloperTests : EngineTest, IDisposable
+    public class EnemyAndDeveloperTests : EngineTest
     {
         private const float Dt = 1 / 60f;
 
@@ -58,11 +58,11 @@ namespace Tests
         }
 
         // The dev-keys switch and the loaded config are statics: reset them.
-        void IDisposable.Dispose()
+        public override void Dispose()
         {
             DevKeys.KeysEnabled = false;
             ConfigFile(null);
-            Dispose();
+            base.Dispose();
         }
 
         private static T With<T>(T component, params (string field, object value)[] fields)

@@ -173,19 +173,10 @@ namespace Tests
 
             var cast = new CastAtPosition();
             Probe trigger = Trigger(cast);
-            Magic magic = null;
-            Fighter("Mage", c =>
+            Magic magic = Mage(mana, (m, hand) =>
             {
-                var resources = c.GetComponent<ConsumableResourceManager>();
-                resources.resources = resources.resources
-                    .Append(new ResourceSlot { resource = mana, startingAmountStat = Fixed(100), maxAmountStat = Fixed(100) }).ToArray();
-                Transform hand = Child("Hand", c.transform);
-                hand.position = new Vector3(0, 1.5f, 1);
-                magic = c.gameObject.AddComponent<Magic>();
-                Set(magic, "spellSourcePosition", hand);
-                Set(magic, "resource", mana);
-                c.gameObject.AddComponent<SpellAI>().spells = new[] { new SpellTuple(fire, none, binding) };
-                Graph(c.gameObject, With(cast, ("magic", magic), ("target", target), ("binding", binding)));
+                m.gameObject.AddComponent<SpellAI>().spells = new[] { new SpellTuple(fire, none, binding) };
+                Graph(m.gameObject, With(cast, ("magic", m), ("target", target), ("binding", binding)));
             });
             EngineLoop.Step(Dt);
             var heard = new List<string>();

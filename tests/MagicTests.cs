@@ -110,22 +110,12 @@ namespace Tests
             PlayerProfileManager.Instance.SelectCurrentProfile(profile);
             profile.AcquiredElements.AddRange(new[] { "Fire", "Ice" });
 
-            Magic magic = null;
-            Fighter("Mage", c =>
+            return Mage(mana, (magic, hand) =>
             {
-                var resources = c.GetComponent<ConsumableResourceManager>();
-                resources.resources = resources.resources
-                    .Append(new ResourceSlot { resource = mana, startingAmountStat = Fixed(100), maxAmountStat = Fixed(100) }).ToArray();
-                Transform hand = Child("Hand", c.transform);
-                hand.position = new Vector3(0, 1.5f, 1);
-                magic = c.gameObject.AddComponent<Magic>();
-                Set(magic, "spellSourcePosition", hand);
                 Set(magic, "safeSourcePosition", hand);
-                Set(magic, "resource", mana);
                 Set(magic, "failAudio", new ClipTuple { clip = fizzle, settings = new AProps() });
                 more?.Invoke(magic);
             });
-            return magic;
         }
 
         // A spell of two elements on binding 0.

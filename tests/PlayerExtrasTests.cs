@@ -522,18 +522,11 @@ namespace Tests
                 }).ToArray();
             });
             var mana = ScriptableObject.CreateInstance<ConsumableResource>();
-            Magic magic = null;
-            Fighter("Mage", c =>
+            Magic magic = Mage(mana, (m, hand) =>
             {
-                var resources = c.GetComponent<ConsumableResourceManager>();
-                resources.resources = resources.resources
-                    .Append(new ResourceSlot { resource = mana, startingAmountStat = Fixed(100), maxAmountStat = Fixed(100) }).ToArray();
-                magic = c.gameObject.AddComponent<Magic>();
-                Set(magic, "spellSourcePosition", Child("Hand", c.transform));
-                Set(magic, "resource", mana);
-                c.gameObject.AddComponent<MagicControl>().cameraImpulseAmplitudeOption = ScriptableObject.CreateInstance<FloatOption>();
-                c.gameObject.AddComponent<SpellLoader>();
-                c.gameObject.AddComponent<SpellAnalytics>();
+                m.gameObject.AddComponent<MagicControl>().cameraImpulseAmplitudeOption = ScriptableObject.CreateInstance<FloatOption>();
+                m.gameObject.AddComponent<SpellLoader>();
+                m.gameObject.AddComponent<SpellAnalytics>();
             });
             EngineLoop.Step(0.25f);
 

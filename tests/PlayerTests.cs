@@ -200,23 +200,14 @@ namespace Tests
                 Set(b, "elementMenu", Spawn<RadialMenu>("Element Menu"));
             });
 
-            Magic magic = null;
-            Fighter("Mage", c =>
+            Magic magic = Mage(mana, (m, hand) =>
             {
-                var resources = c.GetComponent<ConsumableResourceManager>();
-                resources.resources = resources.resources
-                    .Append(new ResourceSlot { resource = mana, startingAmountStat = Fixed(100), maxAmountStat = Fixed(100) }).ToArray();
-                Transform hand = Child("Hand", c.transform);
-                hand.position = new Vector3(0, 1.5f, 1);
-                magic = c.gameObject.AddComponent<Magic>();
-                Set(magic, "spellSourcePosition", hand);
-                Set(magic, "resource", mana);
                 var pulse = Set(ScriptableObject.CreateInstance<FloatOption>(), "defaultValue", 0.5f);
-                var control = c.gameObject.AddComponent<MagicControl>();
+                var control = m.gameObject.AddComponent<MagicControl>();
                 control.cameraImpulseAmplitudeOption = pulse;
                 control.speed = 60;
-                c.gameObject.AddComponent<SpellLoader>();
-                var input = c.gameObject.AddComponent<MagicUserInput>();
+                m.gameObject.AddComponent<SpellLoader>();
+                var input = m.gameObject.AddComponent<MagicUserInput>();
                 input.spellBindings = bindings;
                 input.castPosition = hand;
             });
