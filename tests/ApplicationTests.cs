@@ -59,6 +59,16 @@ namespace Tests
         }
 
         [Fact]
+        public void ClickedFrameOfALoggedWarningOpensTheScriptEditor()
+        {
+            Spawn<LoggerGUI>("Log");
+            LoggerSingleton.GetInstance().Log("y", LogSeverity.WARNING, "Foo:Bar () (at Assets/Scripts/Foo.cs:12)", 0);
+            GUILayout.Click("at Assets/Scripts/Foo.cs -- Line 12");
+            EngineLoop.Step(0.1f);
+            Assert.Contains(Log, l => l.StartsWith("Unable to open script editor: code"));
+        }
+
+        [Fact]
         public void EventsReachListenersByContext()
         {
             Spawn<EventManager>("Events");

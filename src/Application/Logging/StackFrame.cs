@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Globalization;
+using System.IO;
 using System.Text.RegularExpressions;
 using UnityEngine;
 
@@ -90,14 +91,13 @@ namespace Assets.Scripts.Application.Logging
         }
 
         /// <summary>
-        /// Takes the parent of dataPath with backslash separators and appends the path taken from
-        /// the frame, e.g. "C:/Game/Assets" becomes "C:\Game" + "\" + "Assets/Scripts/Foo.cs".
+        /// Joins the parent of dataPath and the path taken from the frame with the platform's path
+        /// functions, e.g. "/Game/Assets" and "Assets/Scripts/Foo.cs" give "/Game/Assets/Scripts/Foo.cs";
+        /// a frame that names a full path keeps it.
         /// </summary>
         private string MakeScriptPath()
         {
-            string assetDataPath = UnityEngine.Application.dataPath.Replace("/", "\\");
-	        int fileNameLength = assetDataPath.LastIndexOf("\\", StringComparison.Ordinal);
-            return assetDataPath.Substring(0, fileNameLength) + "\\" + file;
+            return Path.Combine(Path.GetDirectoryName(UnityEngine.Application.dataPath), file);
         }
 
         private static string RegexGet(string s, string regex)

@@ -100,6 +100,11 @@ namespace UnityEngine
                 Message(behaviour, "LateUpdate", null);
             }
 
+            foreach (MonoBehaviour behaviour in Running())
+            {
+                Message(behaviour, "OnGUI", null);
+            }
+
             ResumeCoroutines(Phase.EndOfFrame);
             foreach (var pending in pendingDestroys.Where(p => p.time <= Time.time).ToList())
             {

@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine IMGUI (GUI, GUILayout, GUIStyle, GUISkin) and Gizmos: settings held, nothing is drawn, no button is ever clicked.
+// Stand-in for UnityEngine IMGUI (GUI, GUILayout, GUIStyle, GUISkin) and Gizmos: settings held, nothing is drawn; a button
+// the host clicks (GUILayout.Click) answers true once.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -55,7 +56,17 @@ namespace UnityEngine
 
     public static class GUILayout
     {
-        public static bool Button(string text, GUIStyle style) => false;
+        private static readonly HashSet<string> clicked = new HashSet<string>();
+
+        static GUILayout()
+        {
+            EngineLoop.Resetting += clicked.Clear;
+        }
+
+        // Host side: the next button drawn with this label answers true, once.
+        public static void Click(string text) => clicked.Add(text);
+
+        public static bool Button(string text, GUIStyle style) => clicked.Remove(text);
 
         public static void Label(string text)
         {
