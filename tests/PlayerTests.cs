@@ -378,6 +378,7 @@ namespace Tests
             var wall = new GameObject("Wall").AddComponent<BoxCollider>();
             wall.size = new Vector3(20, 20, 1);
             wall.transform.position = new Vector3(0, 2, 15.5f);
+            magic.GetComponentInChildren<BoxCollider>().size = new Vector3(1, 5, 1); // own hit box on the aim ray, nearer than the wall
             Probe first = Cast(magic, bindings[0]), second = Cast(magic, bindings[1]);
 
             Gameplay.SpellCast0.Press();

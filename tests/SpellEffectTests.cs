@@ -381,7 +381,9 @@ namespace Tests
             deflect.properties.range = 5;
             deflect.properties.knockback = 3;
             Magic magic = Caster(deflect);
-            List<Vector3> pushed = Pushes(Enemy("Enemy", new Vector3(3, 1, 2)));
+            CharacterHitBox enemy = Enemy("Enemy", new Vector3(3, 1, 2));
+            Object.Instantiate(enemy.gameObject, enemy.transform.parent); // a second hit box
+            List<Vector3> pushed = Pushes(enemy);
             List<Vector3> friend = Pushes(Fighter("Friend", c => c.transform.position = new Vector3(-2, 1, 0)));
             EngineLoop.Step(1 / 60f);
 

@@ -211,8 +211,10 @@ namespace Tests
             Cast(magic, Vector3.forward);
             ProjectileController ball = Pooled<ProjectileController>("Projectile").Single(p => p.gameObject.activeSelf);
             Transform trail = ball.GetComponentInChildren<TrailRenderer>().transform;
+            var bare = Spawn<ProjectileController>("No Trail", p => (p.Properties, p.transform.position) = (magic.GetSpellProperties(binding), new Vector3(0, 1, 10)));
             EngineLoop.Run(0.55f);
             Assert.False(ball.gameObject.activeSelf);
+            Assert.False(bare.gameObject.activeSelf);
             Assert.Equal(90, Health(grunt));
             ExploderController explosion = Pooled<ExploderController>("Explosion").Single(e => e.gameObject.activeSelf);
             Near(new Vector3(0, 1, 11), explosion.transform.position);
@@ -234,12 +236,13 @@ namespace Tests
             var placed = Spawn<ProjectileController>("Placed Fireball", p =>
             {
                 p.transform.rotation = Quaternion.LookRotation(Vector3.right);
+                p.transform.position = new Vector3(0, 0, 5);
                 Child("Trail", p.transform).gameObject.AddComponent<TrailRenderer>();
                 Set(p.gameObject.AddComponent<StandaloneSpellPropertySetter>(), "spell", asset);
             });
 
             EngineLoop.Run(0.2f);
-            Near(new Vector3(2, 0, 0), placed.transform.position, 0.01f);
+            Near(new Vector3(2, 0, 5), placed.transform.position, 0.01f);
             EngineLoop.Run(0.15f);
             Assert.False(placed.gameObject.activeSelf);
             Assert.InRange(placed.transform.position.x, 3, 3.2f);
@@ -304,7 +307,7 @@ namespace Tests
             CharacterHitBox grunt = Enemy("Grunt", new Vector3(0, 1, 8));
             GameObject ball = EngineLoop.CreatePrefab("Ball");
             ball.AddComponent<CannonballContoller>().maxTime = 3;
-            ball.AddComponent<Rigidbody>();
+            ball.AddComponent<Rigidbody>().useGravity = false;
             ball.AddComponent<RigidbodyTargetPuller>();
             GameObject shot = EngineLoop.CreatePrefab("Shot");
             shot.AddComponent<AnimationEffects>();
@@ -346,6 +349,7 @@ namespace Tests
             Assert.Equal(2, children.Count);
             Assert.All(children, c => Assert.Equal(blast, c.position));
             Near(-children[0].direction, children[1].direction);
+            Assert.All(children, c => Assert.Equal(1, c.direction.magnitude, 3));
             Assert.Equal("SHAKING", Get(shake, "shakeState").ToString());
             Assert.Equal(2, profile.colorGrading.settings.basic.postExposure, 3);
         }
@@ -480,6 +484,7 @@ namespace Tests
             Assert.InRange(casts[1].time - casts[0].time, 0.09f, 0.12f);
             Assert.InRange(casts[2].time - casts[1].time, 0.09f, 0.12f);
             float[] yaw = casts.Select(c => Vector3.SignedAngle(Vector3.forward, c.direction, Vector3.up)).ToArray();
+            Assert.Equal(-20, yaw[0], 3);
             Assert.Equal(20, yaw[1] - yaw[0], 3);
             Assert.Equal(20, yaw[2] - yaw[1], 3);
         }

@@ -108,9 +108,7 @@ namespace Assets.Scripts.Player.Input
 
             if (hits.Any() && hits.Where(h => !cullColliders.Contains(h.collider)).Any())
             {
-                // The nearest hit can still be one of the player's own colliders; the filter above
-                // only checks that some other collider was also hit.
-                var nearest = hits.MinBy(h => h.distance);
+                var nearest = hits.Where(h => !cullColliders.Contains(h.collider)).MinBy(h => h.distance);
 
                 var dist = (nearest.point - castPosition.position).normalized;
 

@@ -39,9 +39,9 @@ namespace Assets.Scripts.Spells.SubSpells
         {
             // Splits the spread evenly; with a spread of 60 and 3 children the step is 20.
             Vector2 anglePerChild = new Vector2(childSpread.x / properties.childCastCount, childSpread.y / properties.childCastCount);
-            // Starts at minus half the spread; adding the step before the first cast gives offsets
-            // -10, 10 and 30 for that example.
-            Vector2 angleOffset = -childSpread / 2;
+            // Starts half a step below minus half the spread, as the step is added before each cast;
+            // the offsets are -20, 0 and 20 for that example.
+            Vector2 angleOffset = -(childSpread + anglePerChild) / 2;
 
             if (onlyFlashOnce)
             {

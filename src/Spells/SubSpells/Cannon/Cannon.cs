@@ -196,9 +196,8 @@ namespace Assets.Scripts.Spells.SubSpells.Cannon
             // A childCastCount of zero makes this step infinite, but the loop then doesn't run.
             float angleStep = 360f / properties.childCastCount;
 
-            // A direction parallel to forward gives a zero cross product, so every child is cast
-            // with a zero direction.
-            Vector3 initialDirection = Vector3.Cross(direction, Vector3.forward);
+            // A direction near forward is crossed with up instead, so the cross product is never zero.
+            Vector3 initialDirection = Vector3.Cross(direction, Mathf.Abs(direction.z) > .9f ? Vector3.up : Vector3.forward);
 
             Debug.DrawRay(position, direction, Color.red, 5);
             Debug.DrawRay(position, initialDirection, Color.green, 5);

@@ -38,6 +38,7 @@ namespace Assets.Scripts.Spells.SubSpells.Projectile
         private void Start()
         {
             previousPos = transform.position;
+            origin = transform.position;
 
             particles = GetComponentsInChildren<ParticleSystem>();
             trail = GetComponentInChildren<TrailRenderer>();
@@ -157,10 +158,10 @@ namespace Assets.Scripts.Spells.SubSpells.Projectile
                     t.Target.transform.parent = transform;
                     t.Target.transform.localPosition = Vector3.zero;
                 },
-                Target = trailOverride == null ? trail.gameObject : trailOverride
+                Target = trailOverride == null ? (trail == null ? null : trail.gameObject) : trailOverride
             };
 
-            Surrogator.Instance.GiveSurrogate(tuple);
+            if (tuple.Target != null) Surrogator.Instance.GiveSurrogate(tuple);
 
             Deactivate();
         }

@@ -74,7 +74,8 @@ namespace Assets.Scripts.Spells.SubSpells.VelocityDeflect
 			{
 				if (!CanStrikeObject(target)) continue;
 
-				var entity = target.gameObject; //All entities have their base transform at their root
+				CharacterHitBox hitBox = target.GetComponent<CharacterHitBox>();
+				var entity = hitBox != null ? hitBox.Body.gameObject : target.gameObject; //All entities have their base transform at their root
 
 				if (alreadyDone.Contains(entity)) continue;
 				alreadyDone.Add(entity);
