@@ -183,6 +183,7 @@ namespace Tests
             {
                 p.enable = true;
                 p.playChance = 0;
+                p.playNextClip = PlayMode.WHEN_CLIP_ENDS;
                 p.clips = new[] { hit };
             });
             EngineLoop.Step(1 / 60f);
@@ -191,6 +192,9 @@ namespace Tests
             player.playChance = 1;
             player.Play();
             Assert.Null(player.GetComponent<AudioSource>());
+            player.enable = true;
+            EngineLoop.Step(1 / 60f);
+            Assert.NotNull(player.GetComponent<AudioSource>());
         }
 
         [Fact]

@@ -99,7 +99,9 @@ namespace Tests
                 l.gameObject.AddComponent<LensFlare>();
             });
             var light = torch.GetComponent<Light>();
+            Light lamp = Spawn<LightController>("Lamp", l => l.GetComponent<Light>().intensity = 1.5f).GetComponent<Light>();
             EngineLoop.Run(2.5f);
+            Assert.Equal(1.5f, lamp.intensity);
 
             var seen = new List<float>();
             for (int i = 0; i < 30; i++)
@@ -113,10 +115,11 @@ namespace Tests
             Assert.True(seen.Distinct().Count() > 10);
 
             torch.SwitchOff();
+            lamp.GetComponent<LightController>().SwitchOff();
             EngineLoop.Step(1 / 60f);
-            Assert.True(torch.gameObject.activeSelf && light.intensity > 0);
+            Assert.True(torch.gameObject.activeSelf && light.intensity > 0 && lamp.intensity > 1.4f);
             EngineLoop.Run(2.5f);
-            Assert.False(torch.gameObject.activeSelf);
+            Assert.False(torch.gameObject.activeSelf || lamp.gameObject.activeSelf);
             Assert.Equal(0, light.intensity);
         }
 
@@ -176,6 +179,17 @@ namespace Tests
                 Assert.Equal(Vector3.zero, lines.GetPosition(strand * 4));
                 Near(new Vector3(0, 0, 4), lines.GetPosition(strand * 4 + 2), 0.2f);
             }
+
+            // Each strand wobbles on its own, about the line.
+            Assert.NotEqual(lines.GetPosition(2).y, lines.GetPosition(6).y);
+            Vector3 sum = Vector3.zero;
+            for (int frame = 0; frame < 600; frame++)
+            {
+                EngineLoop.Step(1 / 60f);
+                sum += lines.GetPosition(2) + lines.GetPosition(6) - new Vector3(0, 0, 8);
+            }
+
+            Near(Vector3.zero, sum / 1200, 0.02f);
         }
 
         [Fact]
@@ -212,6 +226,11 @@ namespace Tests
             Assert.Equal(5, cloud.transform.position.y);
             Assert.InRange(glow.intensity, 1.9f, 2);
             Assert.Equal((sky, Color.green, Color.black), (RenderSettings.ambientSkyColor, RenderSettings.ambientEquatorColor, RenderSettings.ambientGroundColor));
+
+            deny.SetActive(false);
+            glow.intensity = 0;
+            poison.InstantPoison();
+            Assert.True(deny.activeSelf && glow.intensity == 2);
         }
 
         [Fact]
@@ -268,6 +287,9 @@ namespace Tests
             EngineLoop.Step(1 / 60f);
             Assert.Equal(new Vector2(4, 4), material.mainTextureScale);
             Assert.Equal(-1, material.mainTextureOffset.y, 3);
+            slider.propertyName = "_DetailTex";
+            EngineLoop.Step(1 / 60f);
+            Assert.Equal(new Vector2(4, 4), material.GetTextureScale("_DetailTex"));
         }
 
         [Fact]

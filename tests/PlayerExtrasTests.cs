@@ -130,6 +130,7 @@ namespace Tests
             var reloads = new Reloads();
             Element fire = NewElement("Fire");
             fire.icon = new Sprite();
+            fire.name = "Element_Fire";
             ElementPickup pickup = Spawn<ElementPickup>("Fire Pickup", p =>
             {
                 p.element = fire;
@@ -159,7 +160,7 @@ namespace Tests
             string folder = Directory.CreateDirectory(Path.Combine(DataFolder, "Intro")).FullName;
             foreach (string file in new[] { "b.png", "notes.txt", "c.jpg", "a.png" })
             {
-                File.WriteAllBytes(Path.Combine(folder, file), new byte[0]);
+                File.WriteAllBytes(Path.Combine(folder, file), new[] { (byte)file[0] });
             }
 
             VideoPlayer screen = Spawn<VideoPlayer>("Screen", s => s.gameObject.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Unlit/Texture")));
@@ -177,6 +178,7 @@ namespace Tests
             foreach (string frame in new[] { "a.png", "b.png", "c.jpg", "c.jpg", "c.jpg" })
             {
                 Assert.Equal(frame, material.mainTexture.name);
+                Assert.Equal(new[] { (byte)frame[0] }, (byte[])Get(material.mainTexture, "data"));
                 EngineLoop.Step(0.12f);
             }
         }

@@ -275,6 +275,9 @@ namespace Tests
             Assert.Equal(1, releases);
             jump.Press();
             Assert.Equal(1, presses);
+            holder.enabled = true;
+            jump.Press();
+            Assert.Equal(2, presses);
 
             UnityEngine.Object.Destroy(holder.gameObject);
             EngineLoop.Run(2 * Dt);
@@ -425,6 +428,8 @@ namespace Tests
             var locomotion = player.GetComponent<PlayerLocomotion>();
             var look = player.GetComponent<LookManager>();
 
+            var gallop = player.GetComponent<Gallop>();
+            gallop.EndGallop();
             Gameplay.Move.SetValue(new Vector2(0, 0.4f));
             Gameplay.Gallop.Press();
             EngineLoop.Run(0.3f);
@@ -441,6 +446,7 @@ namespace Tests
             Assert.Equal(7, locomotion.currentTargetMoveSpeed, 2);
             Assert.Equal(60, camera.fieldOfView, 1);
             Assert.Equal(new[] { "gallop", "fast", "gallop end", "slow" }, heard);
+            Assert.Equal(GallopState.Idle, Get(gallop, "state"));
             EngineLoop.Run(0.25f);
             Assert.Equal(0, Get(look, "disableStack"));
         }

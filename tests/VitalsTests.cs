@@ -331,6 +331,9 @@ namespace Tests
             Owner(box).Heal(25);
             Assert.Equal(1, fill.fillAmount);
             Assert.Equal(0, group.alpha);
+            group.gameObject.SetActive(false);
+            EngineLoop.Run(0.6f);
+            Assert.Equal((1f, 0f), (fill.fillAmount, group.alpha));
         }
     }
 }

@@ -29,6 +29,7 @@ namespace Assets.Scripts.Effects
         private bool lightOn = true;
         private float switchMultiplier;
         private Light pointLight;
+        private float steadyIntensity;
 
         //lens flare
         public float flareMultiplier;
@@ -39,6 +40,7 @@ namespace Assets.Scripts.Effects
         void Start()
         {
             pointLight = GetComponent<Light>();
+            steadyIntensity = pointLight.intensity;
             flare = GetComponent<LensFlare>();
             // Each light starts at a different point on the noise so lights do not flicker
             // together.
@@ -47,9 +49,7 @@ namespace Assets.Scripts.Effects
 
         void Update()
         {
-            // With shouldFlicker off the intensity stays 0, so a light that does not flicker is
-            // dark.
-            float intensity = 0; //Zero light intensity by default, add in intensity at a layer below
+            float intensity = steadyIntensity; //The light's own intensity by default, flicker replaces it below
             if (shouldFlicker) //There's not really any point TO perlin noise if we won't be using it
             {
                 //Map and grab the current perlin noise to use it as the intensity of the light source

@@ -87,9 +87,9 @@ public class LineLinker : HorseBehaviour
                 //Get a perlin noise offset per line to simulate a wire coming from a particular origin
                 float perlinOffset = perlin + i * 100;
                 //Generate a sample of perlin noise, and allow it to move with the time
-                Vector3 generalMoveout = new Vector3(Mathf.PerlinNoise(0, perlinOffset + lerp * perlinSeparation),
-                    Mathf.PerlinNoise(0, perlin + lerp * perlinSeparation + 1000),
-                    Mathf.PerlinNoise(0, perlin + lerp * perlinSeparation + 2000) ) * perlinMagnitude;
+                Vector3 generalMoveout = new Vector3(Mathf.PerlinNoise(0, perlinOffset + lerp * perlinSeparation) - 0.5f,
+                    Mathf.PerlinNoise(0, perlinOffset + lerp * perlinSeparation + 1000) - 0.5f,
+                    Mathf.PerlinNoise(0, perlinOffset + lerp * perlinSeparation + 2000) - 0.5f) * perlinMagnitude;
 
                 //How far along this vertex we want to use noise to shake it
                 float noiseWeight = perlinWeightOverLine.Evaluate(lerp);

@@ -48,12 +48,18 @@ namespace Assets.Scripts.Effects
         {
             //Enable the effect
             poisonCloud.SetActive(true);
-            // Jumps straight to the final height, with no light ramp and no pathfinding change.
+            // Jumps straight to the final height, lights and pathfinding state that Poison ends in.
             poisonCloud.transform.position = poisonCloud.transform.position.SetY(posonCloudHeight); //Directly position it
             //Change the ambient
             RenderSettings.ambientSkyColor = poisonSky;
             RenderSettings.ambientEquatorColor = poisonEquator;
             RenderSettings.ambientGroundColor = poisonGround;
+            foreach (Light light in lights)
+            {
+                light.intensity = lightIntensity;
+            }
+            pathfindingDeny.SetActive(true);
+            AstarPath.active.Scan();
         }
 
         //Trigger the poison to move up, block pathfinding and nav mesh, then light up the ground

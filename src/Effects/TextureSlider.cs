@@ -47,7 +47,7 @@ namespace Assets.Scripts.Effects
             //Get a value that compensates for tiling changes
             Vector2 tilingCompensation = previousTiling - newTiling;
             //Apply new tiling
-            textureRenderer.material.mainTextureScale = newTiling;
+            textureRenderer.material.SetTextureScale(propertyName, newTiling);
             //Step through the tiling
             previousTiling = newTiling;
 

@@ -110,8 +110,9 @@ namespace Assets.Scripts.GameAudio
         }
         else
         {
-          // WHEN_CLIP_ENDS waits for the clip to finish before picking the next one.
-          yield return new WaitForSeconds(currentClip.length);
+          // WHEN_CLIP_ENDS waits for the clip to finish before picking the next one, or a frame
+          // while no clip has played yet.
+          yield return currentClip == null ? null : new WaitForSeconds(currentClip.length);
         }
       }
     }

@@ -36,7 +36,9 @@ namespace Assets.Scripts.Utilities
         private void Show(string file)
         {
             Renderer screen = GetComponent<Renderer>();
-            if (screen != null) screen.material.mainTexture = new Texture2D(2, 2) { name = Path.GetFileName(file) };
+            var frame = new Texture2D(2, 2) { name = Path.GetFileName(file) };
+            frame.LoadImage(File.ReadAllBytes(file));
+            if (screen != null) screen.material.mainTexture = frame;
         }
     }
 }

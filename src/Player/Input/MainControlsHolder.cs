@@ -10,9 +10,9 @@ namespace Assets.Scripts.Player.Input
 
         private void OnEnable()
         {
-            // A new MainControls is built on every enable, and the static Controls and Displays
-            // are shared by every other script that reads input.
-            Controls = new MainControls();
+            // MainControls is built once, so handlers subscribed to it stay on it across a disable,
+            // and the static Controls and Displays are shared by every other script that reads input.
+            Controls ??= new MainControls();
             Controls.Enable();
             Displays = displays;
         }

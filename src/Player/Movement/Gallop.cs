@@ -176,9 +176,8 @@ namespace Assets.Scripts.Player.Movement
 			// positive; e.g. double speed with effect 0.5 gives 0.5.
 			locomotion.rotateMultiplier = 1 + (1 - speedDelta) * rotationSpeedEffect;
 
-			// Compares absolute speed with a multiplier, so this only goes Idle when they happen
-			// to be within 0.05 of each other.
-			if (Mathf.Abs(locomotion.currentTargetMoveSpeed - speedTarget) < 0.05f)
+			// A released gallop goes Idle once its speed multiplier is back within 0.05 of the target.
+			if (state == GallopState.Decelerating && Mathf.Abs(speedDelta - speedTarget) < 0.05f)
 			{
 				state = GallopState.Idle;
 			}
@@ -244,7 +243,7 @@ namespace Assets.Scripts.Player.Movement
 
 		public void EndGallop()
 		{
-			if (state == GallopState.Decelerating)
+			if (state != GallopState.Accelerating)
 			{
 				return;
 			}

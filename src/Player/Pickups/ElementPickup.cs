@@ -28,9 +28,8 @@ namespace Assets.Scripts.Player.Pickups
 		private void OnEnable()
 		{
 			profile = PlayerProfileManager.Instance.CurrentProfile;
-			// Hides the pickup if the element is already owned. Note this checks element.name
-			// while other lookups use elementName, so the two must match for the check to work.
-			if (profile.AcquiredElements.Contains(element.name))
+			// Hides the pickup if the element is already owned.
+			if (profile.AcquiredElements.Contains(element.elementName))
 			{
 				this.gameObject.SetActive(false);
 			}
@@ -43,7 +42,7 @@ namespace Assets.Scripts.Player.Pickups
 			{
 				img.sprite = element.icon;
 			}
-			GetComponent<UseableObject>().useVerb = "to grab the " + element.name + " Element";
+			GetComponent<UseableObject>().useVerb = "to grab the " + element.elementName + " Element";
 		}
 		
 		public void Trigger()
@@ -55,7 +54,7 @@ namespace Assets.Scripts.Player.Pickups
 
 			// No duplicate check here; OnEnable hiding the pickup is what keeps the same element
 			// from being added twice.
-			profile.AcquiredElements.Add(element.name);
+			profile.AcquiredElements.Add(element.elementName);
 			Application.Event.EventManager.Trigger(new ReloadElements());
 			// Saved immediately so the grant survives a quit before any other save.
 			PlayerProfileManager.Instance.SaveProfilesToDisk();

@@ -133,10 +133,19 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
+        private byte[] data = new byte[0];
+
         public Texture2D(int width, int height)
         {
             this.width = width;
             this.height = height;
+        }
+
+        // Keeps the file's bytes as they are; nothing is decoded.
+        public bool LoadImage(byte[] data)
+        {
+            this.data = data;
+            return true;
         }
     }
 

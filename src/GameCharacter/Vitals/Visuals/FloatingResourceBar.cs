@@ -28,12 +28,11 @@ namespace Assets.Scripts.GameCharacter.Vitals.Visuals
         }
 
         /// <summary>
-        /// Reports a value of 1 as the current amount. This hides the bar only when MaxAmount is
-        /// about 1 or less.
+        /// Reports a full resource, which hides the bar.
         /// </summary>
         void OnDisable()
         {
-            OnChange(1f);
+            OnChange(resource == null ? 0f : resource.MaxAmount);
         }
 
         void OnChange(float current)
