@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -7,6 +8,7 @@ using Assets.Scripts.GameCharacter.Clothing;
 using Assets.Scripts.GameCharacter.Clothing.Applicators;
 using Assets.Scripts.GameCharacter.Clothing.ArticleTypes;
 using Assets.Scripts.GameCharacter.Outfit;
+using Assets.Scripts.GameCharacter.Ragdoll;
 using Assets.Scripts.Utilities;
 using Assets.Scripts.Utilities.Colors;
 using Assets.Scripts.Utilities.HorseTags;
@@ -64,9 +66,21 @@ namespace Tests
             skin.sharedMesh = new Mesh();
             skin.sharedMaterials = new[] { new Material((Shader)null) };
             GameObject hat = Hat("Straw Hat").gameObject;
+            ClothingManager doll = Knight(); // the ragdoll, inactive until death
+            doll.onClothingAdded = new ClothingLoadedEvent();
+            doll.gameObject.SetActive(false);
+            var keeper = new GameObject("Keeper");
+            keeper.SetActive(false);
+            var ragdoll = Set(Set(keeper.AddComponent<RagdollOnDeath>(), "started", true), "ragdoll", doll.gameObject);
 
-            Knight(m => m.gameObject.AddComponent<DefaultClothing>().clothing = new[] { hat, shirt });
+            Knight(m =>
+            {
+                m.gameObject.AddComponent<DefaultClothing>().clothing = new[] { hat, shirt };
+                m.ragdollController = ragdoll;
+            });
             EngineLoop.Step(1 / 60f);
+            Assert.Equal(2, ((IDictionary)Get(doll, "clothing")).Count);
+            Assert.Null(GameObject.FindObjectOfType<SkinnedMeshClothing>());
 
             Assert.Equal(2, added.Count);
             Assert.Same(head, added[0].transform.parent);

@@ -156,6 +156,11 @@ namespace Tests
 
             Assert.Equal((85f, 100f), (Health(first), Health(second)));
             Assert.Equal(1, strikes);
+            CharacterHitBox third = Enemy("Third", new Vector3(0, 0, 7));
+            EngineLoop.Run(1);
+            spear.transform.position += new Vector3(0, 0, 0.2f);
+            EngineLoop.Step(Frame); // stops short of the third, so it is not struck
+            Assert.Equal(100f, Health(third));
         }
 
         // A combo attack: strike window 0.1-0.3 s, 0.3 s freeze at 0.2.
@@ -317,6 +322,13 @@ namespace Tests
             melee.Attack(); // inside B's combo window, yet the combo starts over
             Assert.True(animator.GetBool("SlashA"));
             Assert.False(animator.GetBool("SlashC"));
+            melee.attackProperties[0].character.freezeDuration = 0.1f;
+            Consume(animator, "SlashA");
+            EngineLoop.Run(0.2f);
+            melee.Attack(); // B starts while A's strike window is still open; both strike
+            Consume(animator, "SlashB");
+            EngineLoop.Run(0.35f);
+            Assert.Equal(60f, Health(grunt));
         }
 
         [Fact]

@@ -77,11 +77,12 @@ namespace Tests
         [Fact]
         public void AnalyzerReportsVelocityAndTurnRateOnceAPeriodHasPassed()
         {
-            var analyzer = Spawn<MotionAnalyzer>("Platform", a => Set(a, "samplePeriod", 0.25f));
+            Transform deck = null;
+            var analyzer = Spawn<MotionAnalyzer>("Platform", a => Set(Set(a, "samplePeriod", 0.25f), "targetTransform", deck = Child("Deck", a.transform)));
             for (int frame = 1; frame <= 20; frame++)
             {
-                analyzer.transform.position += new Vector3(2 * Dt, 0, 0);
-                analyzer.transform.Rotate(0, 90 * Dt, 0);
+                deck.position += new Vector3(2 * Dt, 0, 0);
+                deck.Rotate(0, 90 * Dt, 0);
                 EngineLoop.Step(Dt);
                 if (frame == 10)
                 {
@@ -95,6 +96,10 @@ namespace Tests
             Assert.Equal(2, world.AverageFlatMovePerSecond.x, 2);
             Near(Vector3.up, world.AverageRotateAxis, 0.01f);
             Assert.Equal(90, world.AverageRotatePerSecond, 0);
+            Time.timeScale = 0; // paused, a zero period gives zero intervals, which are skipped
+            var paused = Spawn<MotionAnalyzer>("Paused");
+            EngineLoop.Step(Dt);
+            Near(Vector3.zero, paused.World.AverageMovePerSecond);
         }
 
         // J68: off a ledge, midair comes after the delay and landing clears it; a forced midair lasts its time.

@@ -105,8 +105,10 @@ namespace Tests
             Assert.False(walk.enabled);
             Assert.Equal("[Enableable]-Part", frozenPart.ToString());
             EngineLoop.Run(1.9f);
-            Assert.Equal(0, thawed);
+            freezer.Freeze(1); // the later end wins
             EngineLoop.Run(0.2f);
+            Assert.Equal(0, thawed);
+            EngineLoop.Run(0.9f);
             Assert.True(frozenPart.gameObject.activeSelf);
             Assert.True(walk.enabled);
             Assert.Equal((1, 1), (froze, thawed));

@@ -57,6 +57,7 @@ namespace Tests
             Assert.True(Vector3.Distance(to, landing) < 1e-3f);
             Assert.Equal(0.5f, 5f.Map(0, 10, 0, 1));
             Assert.Equal(new Vector3(1, 0, 3), new Vector3(1, 2, 3).SetY(0));
+            Assert.Equal(315, GameMath.Slerp(Quaternion.identity, Quaternion.Euler(0, 270, 0), 0.5f).eulerAngles.y, 2);
         }
 
         [Fact]

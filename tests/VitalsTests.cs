@@ -88,6 +88,7 @@ namespace Tests
             Assert.Equal(new[] { 90 }, killed);
             Assert.Single(damaged);
             Assert.True(player.Dead);
+            Assert.False(box.Strike(Hit(10)));
         }
 
         [Fact]

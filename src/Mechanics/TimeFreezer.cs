@@ -12,20 +12,26 @@ namespace Assets.Scripts.Mechanics
     [SerializeField] private UnityEvent onFreeze;
     [SerializeField] private UnityEvent onUnFreeze;
     private bool frozen;
+    private float unfreezeTime;
 
     /// <summary>
-    /// Freezes, then schedules an unfreeze; calling Freeze(time) while frozen still starts another
-    /// timer.
+    /// Freezes, then schedules an unfreeze; calling Freeze(time) while a timer runs moves its end
+    /// to the later of the two.
     /// </summary>
     public void Freeze(float time)
     {
+      bool timing = frozen && Time.time < unfreezeTime;
+      unfreezeTime = timing ? Mathf.Max(unfreezeTime, Time.time + time) : Time.time + time;
       Freeze();
-      StartCoroutine(UnfreezeTimer(time));
+      if (!timing)
+      {
+        StartCoroutine(UnfreezeTimer());
+      }
     }
 
-    private IEnumerator UnfreezeTimer(float time)
+    private IEnumerator UnfreezeTimer()
     {
-      yield return new WaitForSeconds(time);
+      yield return new WaitUntil(() => Time.time >= unfreezeTime);
       UnFreeze();
     }
 

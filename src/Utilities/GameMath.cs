@@ -279,6 +279,12 @@ namespace Assets.Scripts.Utilities
 
 			float cos = Quaternion.Dot(p, q);
 
+			if (cos < 0.0f)
+			{
+				q = new Quaternion(-q.x, -q.y, -q.z, -q.w);
+				cos = -cos;
+			}
+
 			if (1.0f + cos > 0.00001)
 			{
 				float beta, alpha;

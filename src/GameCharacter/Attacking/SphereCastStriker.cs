@@ -51,6 +51,7 @@ namespace Assets.Scripts.GameCharacter.Attacking
         {
             // Sweep covers this frame's motion so fast swings cannot tunnel past targets.
             var trueDisplacement = Position - previousPosition;
+            var sweepStart = previousPosition;
             previousPosition = Position;
             if (hitDelayRemaining > 0f)
             {
@@ -62,9 +63,9 @@ namespace Assets.Scripts.GameCharacter.Attacking
 
             // No layer mask; hits are sorted farthest first using only their x/y distance, since
             // Vector2 drops z.
-            foreach (var hit in Physics.SphereCastAll(previousPosition, sphereCastRadius, trueDisplacement, trueDisplacement.magnitude).OrderByDescending(
+            foreach (var hit in Physics.SphereCastAll(sweepStart, sphereCastRadius, trueDisplacement, trueDisplacement.magnitude).OrderByDescending(
                          h => 
-                             Vector2.SqrMagnitude(previousPosition - h.point)
+                             Vector2.SqrMagnitude(sweepStart - h.point)
                          )
                     )
             {

@@ -79,7 +79,7 @@ namespace Assets.Scripts.GameCharacter.Clothing
             {
                 // The ragdoll's own ClothingManager receives the same prefab and modifier so its
                 // look matches the character.
-                var ragDollClothing = ragdollController.GetRagdoll().GetComponentInChildren<ClothingManager>();
+                var ragDollClothing = ragdollController.GetRagdoll().GetComponentInChildren<ClothingManager>(true);
                 if (ragDollClothing != null)
                 {
                     ragDollClothing.SetClothing(articlePrefab, modifyInstance);

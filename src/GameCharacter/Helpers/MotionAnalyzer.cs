@@ -40,15 +40,13 @@ namespace Assets.Scripts.GameCharacter.Helpers
             Local = frame;
             World = frame;
 
-            // Both samplers read this component's own transform, not targetTransform, so the
-            // fallback above does not change what is measured.
             StartCoroutine(Sample(
-                () => transform.position,
-                () => transform.rotation, f => World = f));
+                () => targetTransform.position,
+                () => targetTransform.rotation, f => World = f));
 
             StartCoroutine(Sample(
-                () => transform.localPosition,
-                () => transform.localRotation, f => Local = f));
+                () => targetTransform.localPosition,
+                () => targetTransform.localRotation, f => Local = f));
         }
 
         private IEnumerator Sample(
@@ -70,8 +68,12 @@ namespace Assets.Scripts.GameCharacter.Helpers
                 // resumes on a frame boundary.
                 float interval = Time.time - start;
 
-                // Velocity in units per second; e.g. 0.5 units moved over 0.25 s gives 2. A zero
-                // samplePeriod with a paused clock gives a zero interval here.
+                // A zero samplePeriod with a paused clock gives a zero interval; such a sample is
+                // skipped.
+                if (interval <= 0f)
+                    continue;
+
+                // Velocity in units per second; e.g. 0.5 units moved over 0.25 s gives 2.
                 Vector3 position3 = (position() - startPosition) / interval;
                 Vector2 position2 = new Vector2(position3.x, position3.z);
 

@@ -115,12 +115,13 @@ namespace Assets.Scripts.GameCharacter.Melee {
 		public void StartAttack(MeleeAttackProperties attack, Action onEnd) {
             currentAttackProperties = attack;
 			// Only one coroutine handle is kept. Starting a second attack before the first ends
-			// overwrites it, though End stops all coroutines on this component.
+			// overwrites it.
 			currentAttack = StartCoroutine(StartAttackSequence(attack, onEnd));
         }
 
 		public void EndAttackEarly() {
 			if(currentAttack != null) {
+				StopAllCoroutines();
 				End();
 			}
 		}
@@ -167,11 +168,10 @@ namespace Assets.Scripts.GameCharacter.Melee {
             End();
 		}
 		/// <summary>
-		/// StopAllCoroutines runs first, so End also kills StartAttackSequence when called from
-		/// EndAttackEarly. The callback must be set, which only StartAttackSequence does.
+		/// EndAttackEarly stops all coroutines before calling End; a window that closes normally
+		/// leaves a next attack running. The callback must be set, which only StartAttackSequence does.
 		/// </summary>
 		private void End() {
-			StopAllCoroutines();
 			currentCallback();
 			currentAttack = null;
 			follow.EndInfiniteFollow();

@@ -133,7 +133,7 @@ namespace Assets.Scripts.GameCharacter.Vitals
         return false;
       }
 
-      if (invincible)
+      if (invincible || Dead)
       {
         return false;
       }

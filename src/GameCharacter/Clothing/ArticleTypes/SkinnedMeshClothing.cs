@@ -27,6 +27,7 @@ namespace Assets.Scripts.GameCharacter.Clothing.ArticleTypes
 
             clothing.AddComponent<MaterialSharer>();
             
+            Destroy(gameObject);
             return clothing;
         }
     }
