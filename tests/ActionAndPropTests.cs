@@ -319,7 +319,7 @@ namespace Tests
         {
             var prefab = EngineLoop.CreatePrefab("Crate Debris");
             var broken = prefab.AddComponent<FracturedObject>();
-            broken.forceDistance = 4;
+            broken.forceDistance = 1;
             broken.forceMax = 1;
             broken.hideSpeed = 2;
             broken.hideDistance = 1;
@@ -363,7 +363,7 @@ namespace Tests
             var debris = Object.FindObjectsOfType<FracturedObject>().Single();
             Assert.Equal((crate.transform.position, crate.transform.rotation), (debris.transform.position, debris.transform.rotation));
             var shards = debris.GetComponentsInChildren<Rigidbody>().OrderBy(b => b.transform.position.x).ToArray();
-            Assert.True(shards[0].velocity.x > shards[1].velocity.x && shards[1].velocity.x > 0);
+            Assert.True(shards[0].velocity.x > 0 && shards[1].velocity.x == 0);
 
             EngineLoop.Run(1.1f);
             Assert.True(shards.All(s => s.transform.position.y < 0));
@@ -444,6 +444,10 @@ namespace Tests
             EngineLoop.Run(3);
             Assert.Equal(Enumerable.Repeat(player.gameObject, spawned.Count), acquired);
             Assert.All(spawned, g => Assert.False(g.activeSelf));
+
+            // A striker without the resource drops as usual.
+            drops.Spawn(Blow(Fighter("Brute").transform.parent.gameObject, Vector3.right));
+            Assert.InRange(spawned.Count, 4, 8);
 
             // A striker with full mana, or a filtered damage type, drops nothing.
             int dropped = spawned.Count;

@@ -107,7 +107,8 @@ namespace Tests
                 Set(m, "filter", CharacterFilter.Enemies);
                 m.OnCollide += touched.Add;
             });
-            Body("Crate");
+            Zone<ColliderTrigger>("Vault", z => z.OnCollide += g => heard.Add("vault " + g.name));
+            Body("Crate", 31);
             GameObject player = Body("Player", PlayerLayer);
             EngineLoop.Run(0.1f);
             player.transform.position = new Vector3(5, 0, 0);
@@ -116,6 +117,7 @@ namespace Tests
             Assert.Equal(new[] { player }, entered);
             Assert.Equal(new[] { player }, exited);
             Assert.Contains("Crate", heard);
+            Assert.Contains("vault Crate", heard);
             Assert.Equal(new[] { enemy.gameObject, enemy.gameObject }, touched);
         }
 
@@ -350,6 +352,7 @@ namespace Tests
             {
                 s.damage = 10;
                 s.filter = CharacterFilter.Player;
+                s.eventSettings.maxTriggers = 2;
                 s.gameObject.AddComponent<ColliderTrigger>().OnCollide += s.Trigger;
             });
             Body("Crate");
@@ -363,11 +366,14 @@ namespace Tests
                 f.delay = 1;
             });
             fire.StartDamage(player);
+            fire.StartDamage(player);
             Assert.Equal(80, player.Health.CurrentAmount);
             EngineLoop.Run(2.05f);
             fire.EndDamage(player);
+            fire.StartDamage(player);
+            fire.EndDamage(player);
             EngineLoop.Run(2f);
-            Assert.Equal(60, player.Health.CurrentAmount);
+            Assert.Equal(50, player.Health.CurrentAmount);
         }
 
         // J125: a heal adds health and a resource grant fills its slot.
@@ -435,6 +441,7 @@ namespace Tests
                 s.position = Vector3.up;
                 s.size = new Vector3(4, 0, 4);
             });
+            player.transform.SetParent(portal.transform);
             for (int i = 0; i < 10; i++)
             {
                 drop.SetRandomPosition(player);

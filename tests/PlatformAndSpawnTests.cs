@@ -194,7 +194,7 @@ namespace Tests
             player.gameObject.layer = 8;
             EngineLoop.Run(1.5f);
             float stopped = cart.transform.position.x;
-            Assert.InRange(stopped, 0.5f, 2.5f);
+            Assert.InRange(stopped, 2f, 2.5f);
             EngineLoop.Run(0.5f);
             Assert.Equal(stopped, cart.transform.position.x);
 
@@ -299,6 +299,38 @@ namespace Tests
                 GameObject.Find("2D Audio Player").GetComponents<AudioSource>().Select(s => s.clip.name));
         }
 
+        // J152: a bell without an aura completes its use; a crate carried away is dropped by the next interact.
+        [Fact]
+        public void UseWithoutAuraCompletesAndACarriedCrateIsDroppedAway()
+        {
+            var heard = new Heard();
+            ObjectUser user = User(heard);
+            foreach (var (name, x, type) in new[] { ("Bell", 10, UseageTypeName.TAP), ("Crate", 20, UseageTypeName.TOGGLE) })
+            {
+                Spawn<UseableObject>(name, o =>
+                {
+                    o.transform.position = new Vector3(x, 0, 0);
+                    o.gameObject.AddComponent<BoxCollider>();
+                    o.useageType = type;
+                    o.events.onUseCompleted.AddListener(g => heard.Events.Add("completed " + name));
+                });
+            }
+
+            EngineLoop.Step(Dt);
+            Transform player = user.transform.parent;
+            Walk(player, new Vector3(9, 0, 0));
+            user.Use();
+            EngineLoop.Step(Dt);
+            Walk(player, Vector3.zero);
+            EngineLoop.Run(0.6f);
+            Walk(player, new Vector3(19, 0, 0));
+            user.Use();
+            Walk(player, Vector3.zero);
+            user.Use();
+            Assert.Equal(new[] { "select Bell", "use Bell by Player", "completed Bell", "deselect Bell",
+                "select Crate", "use Crate by Player", "use Crate by Player", "deselect Crate" }, heard.Events);
+        }
+
         private sealed class Seen : SpawnConfigurator
         {
             public readonly List<GameObject> Targets = new List<GameObject>();
@@ -355,6 +387,7 @@ namespace Tests
             spawner.Spawn(new Vector3(3, 0, 4), Vector3.left, config);
             GameObject goblin = spawned.Single();
             Assert.Equal(new Vector3(3, 0, 4), goblin.transform.position);
+            Near(Vector3.left, goblin.transform.forward);
             Assert.Same(goblin, config.Targets.Single());
             Transform effect = GameObject.Find("GameObject Pool - Puff - Puff Pool").transform.Cast<Transform>().Single(t => t.gameObject.activeSelf);
             Assert.Equal(new Vector3(3, 1, 4), effect.position);
@@ -503,6 +536,11 @@ namespace Tests
             Assert.Equal(new Vector3(0, 0, 10), waves.transform.Find("Buttons").position);
             Assert.Equal(1, PlayerPrefs.GetInt("wave-checkpoint"));
             Assert.Contains(Log, l => l.StartsWith("Analytics: WaveFinished {Wave=Wave0, Duration="));
+
+            waves.AdvanceWave();
+            EngineLoop.Run(0.3f);
+            KillAll(spawned);
+            Assert.Equal((false, "finished 1"), (WaveSpawner.WaveActive, heard.Last()));
         }
 
         // J157: wave index 2 shows "3" and the enemies left.

@@ -525,7 +525,7 @@ namespace Tests
             magic.CastBeginDirection(binding, () => Vector3.forward);
             PoolableGameObject spawned = Object.FindObjectsOfType<PoolableGameObject>().Single();
             Near(Vector3.up, spawned.transform.position);
-            Near(Vector3.right, spawned.transform.forward);
+            Near(Vector3.forward, spawned.transform.forward);
         }
     }
 }

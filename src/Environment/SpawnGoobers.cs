@@ -77,7 +77,7 @@ namespace Assets.Scripts.Environment
 				return false;
 			}
 
-			var slot = resourceManager.GetSlot(disableWhenResourceFull, false);
+			var slot = resourceManager.GetSlot(disableWhenResourceFull, true);
 			if (slot == null)
 			{
 				return false;
@@ -101,7 +101,7 @@ namespace Assets.Scripts.Environment
 			var count = UnityEngine.Random.Range(min, max);
 			for (var i = 0; i < count; i++)
 			{
-				var spawned = spawner.SpawnNow(transform.position + UnityEngine.Random.insideUnitSphere * spawnRadius);
+				var spawned = spawner.SpawnNow(transform.position + UnityEngine.Random.insideUnitSphere * spawnRadius, spawner.transform.forward);
 				// The speed along the strike is force regardless of accuracy, plus an upward boost
 				// added separately.
 				var direction = (force * strike.Direction.RandomizeDirection(forceAccuracy).normalized) + transform.up * upForce;

@@ -76,7 +76,7 @@ namespace Assets.Scripts.Utilities
 			if (boxCollider != null)
 			{
 				return Physics.OverlapBox(boxCollider.transform.position + boxCollider.center + offset,
-				                          boxCollider.size * size, boxCollider.transform.rotation, mask);
+				                          boxCollider.size * size / 2, boxCollider.transform.rotation, mask);
 			}
 
 			var sphereCollider = collider as SphereCollider;

@@ -45,8 +45,8 @@ namespace Assets.Scripts.Environment.Fracture
         public void Force(Vector3 point, Vector3 force)
         {
             // Force falls off linearly with distance: with forceDistance 4 and forceMax 10, a
-            // shard 1 unit from the point gets 7.5, and one at 4 gets 0.
-            float percentage = GameMath.Map(Vector3.Distance(transform.position, point), 0, forceDistance, forceMax, 0);
+            // shard 1 unit from the point gets 7.5, and one at 4 or beyond gets 0.
+            float percentage = Mathf.Max(0, GameMath.Map(Vector3.Distance(transform.position, point), 0, forceDistance, forceMax, 0));
             // Impulse mode applies the whole push in one step, so mass matters but the frame time
             // does not.
             body.AddForce(force * percentage, ForceMode.Impulse);

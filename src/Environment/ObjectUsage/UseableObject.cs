@@ -91,15 +91,15 @@ namespace Assets.Scripts.Environment.ObjectUsage
         }
 
         /// <summary>
-        /// Curves are bound only when an aura exists; without one, SetTimes leaves times unset and
-        /// Update only advances the clock.
+        /// Curves are bound in any case but built on an aura only when one exists; without one,
+        /// SetTimes leaves times unset, so a use completes on the next Update.
         /// </summary>
         public void SetCurves(UsageCurves selection, UsageCurves usage)
         {
+            selectionCurve = selection;
+            usageCurve = usage;
             if(aura)
             {
-                selectionCurve = selection;
-                usageCurve = usage;
                 selectionCurve.Constructor(aura, auraMaterials, shaderColours, normalAlphas);
                 usageCurve.Constructor(aura, auraMaterials, shaderColours, normalAlphas);
             }

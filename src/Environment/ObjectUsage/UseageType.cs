@@ -41,7 +41,7 @@ namespace Assets.Scripts.Environment.ObjectUsage
         {
             this.DeSelect();
             this.exited = true;
-            CurrentUseableObject = null;
+            if(ReadyForNewObject()) CurrentUseableObject = null;
         }
 
         public void DoInteract()

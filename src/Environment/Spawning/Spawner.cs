@@ -42,12 +42,12 @@ namespace Assets.Scripts.Environment.Spawning {
         }
 
         public void Spawn(Vector3 position, Vector3 direction, params SpawnConfigurator[] extraConfigs) {
-            StartCoroutine(SpawnSequence(position, extraConfigs));
+            StartCoroutine(SpawnSequence(position, direction, extraConfigs));
         }
 
-        private IEnumerator SpawnSequence(Vector3 position, params SpawnConfigurator[] extraConfigs) {
+        private IEnumerator SpawnSequence(Vector3 position, Vector3 direction, params SpawnConfigurator[] extraConfigs) {
             // The enemy is spawned right away. The effect is placed relative to where it appeared.
-            GameObject spawned = SpawnNow(position, true, extraConfigs);
+            GameObject spawned = SpawnNow(position, direction, true, extraConfigs);
 
             // Spawn effect
             SpawnEffect event_delay = Prefab.GetComponent<SpawnEffect>();
@@ -62,9 +62,9 @@ namespace Assets.Scripts.Environment.Spawning {
             }
         }
 
-        public GameObject SpawnNow(Vector3 position, bool active = true, params SpawnConfigurator[] extraConfigs) {
+        public GameObject SpawnNow(Vector3 position, Vector3 direction, bool active = true, params SpawnConfigurator[] extraConfigs) {
             // Spawn
-            GameObject spawned = Pool.LoadGameObject(position, active, transform.forward);
+            GameObject spawned = Pool.LoadGameObject(position, active, direction);
 
             // Counts are raised before configurators run, so listeners see the new enemy during
             // setup.

@@ -29,14 +29,14 @@ namespace Assets.Scripts.Environment.Interaction.Actions
                 CharacterHitBox hitbox = target.GetComponent<CharacterHitBox>();
                 if (hitbox)
                 {
-                    Trigger(hitbox);
+                    hitbox.Strike(MakeInfo());
                     return;
                 }
 
                 Character entity = target.GetComponent<Character>();
                 if (entity)
                 {
-                    Trigger(entity);
+                    entity.DirectDamage(MakeInfo());
                     return;
                 }
 

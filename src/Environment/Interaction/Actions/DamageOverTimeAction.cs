@@ -34,9 +34,9 @@ namespace Assets.Scripts.Environment.Interaction.Actions
 
         public void StartDamage(Character target)
         {
-            // Starting again for a character already being damaged overwrites the stored
-            // coroutine, and the earlier one keeps running untracked.
-            damages[target] = StartCoroutine(DamageSequence(target));
+            // A character already being damaged keeps its one running coroutine.
+            if(!damages.ContainsKey(target))
+                damages[target] = StartCoroutine(DamageSequence(target));
         }
 
         public void EndDamage(GameObject target)
@@ -46,8 +46,8 @@ namespace Assets.Scripts.Environment.Interaction.Actions
 
         public void EndDamage(Character target)
         {
-            // The entry stays in the dictionary after stopping.
-            if(damages.TryGetValue(target, out UnityEngine.Coroutine coroutine))
+            // The entry leaves the dictionary on stopping, so the character can be damaged again.
+            if(damages.Remove(target, out UnityEngine.Coroutine coroutine))
                 StopCoroutine(coroutine);
         }
 

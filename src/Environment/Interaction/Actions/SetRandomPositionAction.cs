@@ -35,9 +35,7 @@ namespace Assets.Scripts.Environment.Interaction.Actions
             {
                 actualPos = transform.position + position;
 
-                // The point is computed in world space but written to localPosition, which is the
-                // same only for unparented objects.
-                obj.localPosition = new Vector3(
+                obj.position = new Vector3(
                     Random.Range(actualPos.x - size.x / 2, actualPos.x + size.x / 2),
                     Random.Range(actualPos.y - size.y / 2, actualPos.y + size.y / 2),
                     Random.Range(actualPos.z - size.z / 2, actualPos.z + size.z / 2));

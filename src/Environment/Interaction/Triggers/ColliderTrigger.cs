@@ -64,7 +64,7 @@ namespace Assets.Scripts.Environment.Interaction.Triggers
             // Turns a layer index into its mask bit. Layer 8 becomes 256. The default mask of -1
             // accepts every layer.
             layer = 1 << layer;
-            return (triggers.value & layer) > 0;
+            return (triggers.value & layer) != 0;
         }
 
         private void OnDrawGizmosSelected() => unityActions.DrawLinks(transform, Color.blue);

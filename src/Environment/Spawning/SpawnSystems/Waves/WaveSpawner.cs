@@ -56,6 +56,9 @@ namespace Assets.Scripts.Environment.Spawning.SpawnSystems.Waves {
         }
 
         private void PrepareNextWave() {
+            if (waves.Count == 0) {
+                return;
+            }
             SpawnWave next = waves.Peek();
             // The buttons move to the next wave's position so they can be used to start it.
             buttons.transform.position = next.transform.position;
