@@ -15,6 +15,7 @@ using Assets.Scripts.Environment;
 using Assets.Scripts.Environment.MovementMarkers;
 using Assets.Scripts.Flow.Character.Attacking;
 using Assets.Scripts.Flow.Environment.Events;
+using Assets.Scripts.GameAudio;
 using Assets.Scripts.GameCamera;
 using Assets.Scripts.GameCharacter.Attacking;
 using Assets.Scripts.GameCharacter.Checkpoints;
@@ -156,7 +157,8 @@ namespace Tests
         [Fact]
         public void BossAlternatesPopupsWithARiseAndTwoOrbitAttacks()
         {
-            MistwraithBossFight boss = Mistwraith(new GameObject("Player").transform);
+            Spawn<GlobalRequirements>("Global", g => g.checkForErrors = false).Player = new GameObject("Player");
+            MistwraithBossFight boss = Mistwraith(null);
             var popups = boss.GetComponent<RandomPathPopups>();
             var orbiter = boss.GetComponent<PlayerOrbiter>();
             var phases = new List<(string phase, float at)>();
@@ -311,6 +313,7 @@ namespace Tests
         public void LevelEdgeHitRaisesTheSerpentAndPullsTheCameraBackOnce()
         {
             Spawn<GlobalParent>("Global Parent");
+            Spawn<AudioClipManager>("Global", m => m.gameObject.AddComponent<GlobalRequirements>().checkForErrors = false);
             CameraOrbit orbit = Spawn<CameraOrbit>("Main Camera", o =>
             {
                 o.tag = "MainCamera";
@@ -326,8 +329,11 @@ namespace Tests
                 s.serpentPrefab = prefab;
                 s.cameraDistanceMultiplier = 2;
                 s.cameraDistanceSpeedMultipler = 0.5f;
+                s.eatClip = AudioClip.Create("eat", 1000, 1, 1000, false);
+                s.clipSettings = new AProps();
             });
-            var player = new GameObject("Player").AddComponent<CharacterController>();
+            Character eaten = Fighter("Player").GetComponentInParent<Character>();
+            var player = eaten.gameObject.AddComponent<CharacterController>();
             EngineLoop.Step(Dt);
             GameObject serpent = GlobalParent.GetMiscellaneousParent().GetChild(0).gameObject;
             Assert.False(serpent.activeSelf);
@@ -341,6 +347,8 @@ namespace Tests
             Assert.True(serpent.activeSelf);
             Near(new Vector3(-5, -2, 40), serpent.transform.position);
             Assert.True(serpent.GetComponentInChildren<Animator>().GetBool("Open"));
+            EngineLoop.Run(3);
+            Assert.True(eaten.Dead);
         }
 
         // A spear in hand, a reach trigger and the graph: enter -> draw -> attack, exit -> retract.
@@ -512,7 +520,7 @@ namespace Tests
             TorTurretAim aim = With(body.AddComponent<TorTurretAim>(), ("xAxis", yaw), ("yAxis", pitch), ("gear", Child("Gear", yaw)),
                 ("spinner", Child("Spinner", pitch)), ("root", body), ("acceleration", 20f), ("damping", 5f), ("maxSpeed", 360f), ("gearRatio", 2f),
                 ("yMin", -10f), ("yMax", 30f), ("spinSpeed", 720f), ("spinSpeedAcceleration", 1440f),
-                ("recoilCurve", AnimationCurve.Linear(0, -10, 0.25f, 0)), ("failCurve", AnimationCurve.Linear(0, 0, 0.5f, 0)));
+                ("recoilCurve", AnimationCurve.Linear(0, -10, 0.25f, 0)), ("failCurve", AnimationCurve.Linear(0, 20, 0.5f, 0)));
             body.SetActive(true);
             return aim;
         }
@@ -544,7 +552,10 @@ namespace Tests
             Assert.Equal(720f, (float)Get(turret, "currentSpinSpeed"));
             turret.Recoil();
             EngineLoop.Run(0.1f);
-            Assert.InRange(pitch.localEulerAngles.x, 300, 347);
+            Assert.Equal(344, pitch.localEulerAngles.x, 0);
+            turret.SetFail();
+            EngineLoop.Step(Dt);
+            Assert.InRange(((Transform)Get(turret, "xAxis")).localEulerAngles.y, 64, 66);
 
             GameObject corpse = box.GetComponentInParent<RagdollOnDeath>().GetRagdoll();
             box.GetComponentInParent<Character>().KillSelf();
@@ -761,15 +772,18 @@ namespace Tests
 
             Target("Far", -8);
             GameObject near = Target("Near", 3);
-            Spawn<DeveloperLockTarget>("Developer", d => d.targetTag = lockable);
+            var developer = Spawn<DeveloperLockTarget>("Developer", d => d.targetTag = lockable);
             var heard = new LockHeard();
+            var here = new LockHeard();
             EventManager.RegisterListener(heard);
+            EventManager.RegisterListener(here, developer.gameObject);
             EngineLoop.Step(Dt);
 
             Tap(KeyCode.Keypad2);
             Assert.Equal(new[] { near.transform }, heard.Targets);
             Tap(KeyCode.Keypad3);
             Assert.Equal(new[] { near.transform, null }, heard.Targets);
+            Assert.Equal(heard.Targets, here.Targets);
         }
 
         // J198: Gallop debug HUD.

@@ -369,6 +369,8 @@ namespace Tests
                 ("searchInterval", 1f), ("closeEnoughDistance", 0.5f), ("constrainEndToNode", false));
             FlowScript.Connect(update, "Out", seek, "In");
             Graph(seeker.gameObject, update, seek);
+            EngineLoop.Step(Dt);
+            Near(new Vector3(0, 1, 10), (Vector3)Out(seek));
 
             EngineLoop.Run(3 * Dt);
             Near(new Vector3(-3.5f, 1, 4.25f), (Vector3)Out(seek));
@@ -423,6 +425,9 @@ namespace Tests
             territory.RegisterResident(wolf.gameObject);
             CharacterHitBox player = Outsider("Player");
             EngineLoop.Run(0.1f);
+            var graph = wolf.GetComponent<FlowScriptController>();
+            graph.enabled = false;
+            graph.enabled = true;
 
             player.transform.parent.position = new Vector3(3, 0, 0);
             EngineLoop.Run(0.1f);
@@ -497,6 +502,9 @@ namespace Tests
             EngineLoop.Run(0.3f);
             StrikeInfo Blow(int damage) =>
                 new StrikeInfo(player, CharacterFilter.Enemies, damage, Vector3.zero, Vector3.back, DamageType.GetDefaultType(), 0, 0);
+            var graph = enemy.GetComponentInParent<FlowScriptController>();
+            graph.enabled = false;
+            graph.enabled = true;
 
             Assert.True(enemy.Strike(Blow(10)));
             Assert.Equal(new object[] { player }, damaged.Heard);
@@ -571,6 +579,9 @@ namespace Tests
             var b = Sharer(new GameObject("Guard B"), camp, null);
             var elsewhere = Sharer(new GameObject("Guard Elsewhere"), new GameObject("Other Camp"), null);
             Probe reset = Trigger(a.node, "Reset");
+            var graph = (Behaviour)b.node.graph.agent;
+            graph.enabled = false;
+            graph.enabled = true;
 
             a.setter.Fire();
             Assert.Equal(new object[] { intruder }, a.value.Heard);

@@ -35,7 +35,7 @@ namespace Assets.Scripts.Developer {
 				// locked.
 				lockTarget = null;
 				previouslyActive = false;
-				EventManager.Trigger(new DeveloperLockTargetEvent(null));
+				EventManager.Trigger(new DeveloperLockTargetEvent(null), gameObject);
 			}
 
 			// When the locked target deactivates, the nearest active one is found again.

@@ -21,6 +21,7 @@ namespace Assets.Scripts.Flow
     private FlowOutput valueChanged;
     private T currentValue;
     private UnityEngine.GameObject sender;
+    private Action<Flow, object, UnityEngine.GameObject> share;
 
     /// <summary>
     /// The static maps are per closed generic type, so groups with different T never mix; entries
@@ -58,11 +59,18 @@ namespace Assets.Scripts.Flow
       {
         valueChanged.Call(new Flow(1));
       }
-      actions.Add((flow, v, s) => {
+      share = (flow, v, s) => {
         currentValue = (T) v;
         sender = s;
         valueChanged.Call(flow);
-      });
+      };
+      actions.Add(share);
+    }
+
+    public override void OnGraphStoped()
+    {
+      base.OnGraphStoped();
+      sharing[group.value].Remove(share);
     }
 
     private void Set(Flow flow)

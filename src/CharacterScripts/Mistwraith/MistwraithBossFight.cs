@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using Assets.Scripts.Application;
 using Assets.Scripts.CharacterScripts.Serpent;
 using Assets.Scripts.GameCharacter.Vitals;
 using Assets.Scripts.GameCharacter.Vitals.TeamDamage;
@@ -140,6 +141,7 @@ namespace CharacterScripts.Mistwraith
                 yield return null;
             }
 
+            orbiter.Target = GlobalRequirements.Instance.Player.transform;
             orbiter.enabled = true;
             EnableShooting = false;
             nodes.Amplitude = orbitNodeAmplitude;

@@ -65,6 +65,7 @@ namespace Assets.Scripts.CharacterScripts.Serpent {
             // would compound.
             cam.targetDistance *= cameraDistanceMultiplier;
             cam.antiCollideSpeed *= cameraDistanceSpeedMultipler;
+            StartCoroutine(EatenSequence());
         }
 
         private void Update(){

@@ -101,9 +101,7 @@ namespace CharacterScripts.TorTurret
             var deltaAngleY = Mathf.DeltaAngle(y, yAxis.localEulerAngles.x);
             velocity.y += deltaAngleY * Time.deltaTime * acceleration;
             velocity.y = Mathf.Clamp(velocity.y, -maxSpeed, maxSpeed);
-            // Unlike the yaw axis, pitch restarts from the transform's own angle each frame, so
-            // the recoil offset written last frame is carried into the next one.
-            current.y = yAxis.localEulerAngles.x - velocity.y * Time.deltaTime;
+            current.y -= velocity.y * Time.deltaTime;
             yAxis.localEulerAngles = new Vector3(current.y + recoilOffset, 0, 0);
             velocity.y = Mathf.Lerp(velocity.y, 0, damping * Time.deltaTime);
             // The gear follows the pitch angle scaled by gearRatio, read back after recoil was
@@ -126,6 +124,7 @@ namespace CharacterScripts.TorTurret
         public void SetFail()
         {
             SetTarget(null);
+            failTime = 0;
         }
 
         public void HandleEvent(RagdollEvent evt)

@@ -46,8 +46,7 @@ namespace Assets.Scripts.Flow.Character
       }
       if (path == null)
       {
-        // Until the first path arrives this returns goodTarget, which starts as Vector3.zero.
-        return goodTarget;
+        return target;
       }
       return FollowPath(current, closeEnoughDistance);
     }

@@ -27,9 +27,15 @@ namespace Assets.Scripts.Flow.Character.Territories
     public override void OnGraphStarted()
     {
       base.OnGraphStarted();
-      // These handlers are never unsubscribed, so each graph start adds another pair.
       target.value.OnTerritoryInvaded += Invaded;
       target.value.OnTerritoryExited += Exited;
+    }
+
+    public override void OnGraphStoped()
+    {
+      base.OnGraphStoped();
+      target.value.OnTerritoryInvaded -= Invaded;
+      target.value.OnTerritoryExited -= Exited;
     }
 
     private void Invaded(GameObject cause)

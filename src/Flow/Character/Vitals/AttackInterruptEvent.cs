@@ -20,8 +20,13 @@ namespace Assets.Scripts.Flow.Character.Vitals
     public override void OnGraphStarted()
     {
       base.OnGraphStarted();
-      // The listener is never removed, so restarting the graph adds another one.
       target.value.OnInterrupt.AddListener(Stunned);
+    }
+
+    public override void OnGraphStoped()
+    {
+      base.OnGraphStoped();
+      target.value.OnInterrupt.RemoveListener(Stunned);
     }
 
     void Stunned()

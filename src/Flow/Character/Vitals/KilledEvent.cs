@@ -26,8 +26,13 @@ namespace Assets.Scripts.Flow.Character.Vitals
     public override void OnGraphStarted()
     {
       base.OnGraphStarted();
-      // The listener is added each time the graph starts and is never removed.
       target.value.events.killedEvents.AddListener(Damaged);
+    }
+
+    public override void OnGraphStoped()
+    {
+      base.OnGraphStoped();
+      target.value.events.killedEvents.RemoveListener(Damaged);
     }
 
     void Damaged(StrikeInfo strike)

@@ -21,8 +21,13 @@ namespace Assets.Scripts.Flow.Character.Vitals
     public override void OnGraphStarted()
     {
       base.OnGraphStarted();
-      // The listener is never removed, so restarting the graph adds another one.
       target.value.OnStun.AddListener(Stunned);
+    }
+
+    public override void OnGraphStoped()
+    {
+      base.OnGraphStoped();
+      target.value.OnStun.RemoveListener(Stunned);
     }
 
     void Stunned()
