@@ -21,9 +21,9 @@ namespace Assets.Scripts.Application.Logging {
         }
 
         private void OnGUI(){
-            // A copy, since opening a clicked frame may log a new line while drawing.
-            foreach (Line line in lines.ToArray()){
-                line.Draw();
+            // By index, since opening a clicked frame may log a new line while drawing.
+            for (int i = 0; i < lines.Count; i++){
+                lines[i].Draw();
             }
         }
     }
