@@ -265,6 +265,10 @@ namespace Tests
             Assert.True(copy.bloom.enabled);
             Assert.False(asset.bloom.enabled);
             Assert.Equal(0, asset.bloom.settings.bloom.intensity);
+
+            UnityEngine.Application.isPlaying = false;
+            asset = PostCamera(out adapter);
+            Assert.Same(asset, adapter.GetComponent<PostProcessingBehaviour>().profile);
         }
 
         [Fact]

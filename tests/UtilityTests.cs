@@ -104,6 +104,11 @@ namespace Tests
             Collider[] kept = GameObjectUtilities.CullRedundantColliders(nearest);
             Assert.Equal(new[] { nearest[0], nearest[1] }, kept);
             Assert.False(marker.GetComponent<Collider>().enabled);
+
+            wall.center = new Vector3(0, 0, 1.5f);
+            wall.transform.localScale = new Vector3(1, 1, 3);
+            wall.transform.rotation = Quaternion.Euler(0, 90, 0);
+            Assert.Equal(2, wall.OverlapCollider(Vector3.zero, ~0, 1).Count(c => c.name == "Hit box"));
         }
 
         [Fact]

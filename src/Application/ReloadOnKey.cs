@@ -28,11 +28,11 @@ namespace Assets.Scripts.Application {
             if (devOnly && !DevKeys.KeysEnabled){
                 return;
             }
-            if (Input.GetKey(key)){
+            if (Input.GetKeyDown(key)){
                 ReloadScene();
             }
 
-            if (checkpointReloadKey != KeyCode.None && Input.GetKey(checkpointReloadKey)){
+            if (checkpointReloadKey != KeyCode.None && Input.GetKeyDown(checkpointReloadKey)){
                 // The checkpoint state is reset before the reload, so the scene restarts from the
                 // beginning rather than from the last checkpoint.
                 FindObjectOfType<CheckpointSystem>().Reset();

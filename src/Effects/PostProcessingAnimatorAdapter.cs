@@ -30,8 +30,10 @@ namespace Assets.Scripts.Effects
         {
             base.Awake();
             PostProcessingBehaviour behaviour = GetComponent<PostProcessingBehaviour>();
-            // A copy is made so animated changes do not write into the shared profile asset.
-            profile = Instantiate(behaviour.profile);
+            // In play mode a copy is made so animated changes do not write into the shared profile
+            // asset. In edit mode the scene keeps its asset, which Update drives only when
+            // enabledInEditor is set.
+            profile = UnityEngine.Application.isPlaying ? Instantiate(behaviour.profile) : behaviour.profile;
             behaviour.profile = profile;
         }
 
@@ -54,7 +56,8 @@ namespace Assets.Scripts.Effects
         [ContextMenu("Copy Current Settings")]
         private void CopyCurrentSettings()
         {
-            // This reads the profile on the behaviour, which after Awake is the instanced copy.
+            // This reads the profile on the behaviour, which after Awake in play mode is the instanced
+            // copy.
             PostProcessingProfile src = GetComponent<PostProcessingBehaviour>().profile;
             bloomEnabled = src.bloom.enabled;
             bloomSettings = src.bloom.settings;

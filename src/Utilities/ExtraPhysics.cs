@@ -75,15 +75,16 @@ namespace Assets.Scripts.Utilities
 			var boxCollider = collider as BoxCollider;
 			if (boxCollider != null)
 			{
-				return Physics.OverlapBox(boxCollider.transform.position + boxCollider.center + offset,
-				                          boxCollider.size * size / 2, boxCollider.transform.rotation, mask);
+				return Physics.OverlapBox(boxCollider.transform.TransformPoint(boxCollider.center) + offset,
+				                          Vector3.Scale(boxCollider.size, boxCollider.transform.lossyScale) * size / 2,
+				                          boxCollider.transform.rotation, mask);
 			}
 
 			var sphereCollider = collider as SphereCollider;
 			if (sphereCollider != null)
 			{
 				return Physics.OverlapSphere(
-					sphereCollider.transform.position + sphereCollider.center + offset,
+					sphereCollider.transform.TransformPoint(sphereCollider.center) + offset,
 					sphereCollider.radius * size, mask);
 			}
 

@@ -314,7 +314,7 @@ namespace Assets.Scripts.Utilities
 				r.x = (beta * p.x) - (alpha * p.y);
 				r.y = (beta * p.y) + (alpha * p.x);
 				r.z = (beta * p.z) - (alpha * p.w);
-				r.w = p.z;
+				r.w = (beta * p.w) + (alpha * p.z);
 			}
 
 			return r;

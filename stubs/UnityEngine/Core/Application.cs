@@ -20,7 +20,10 @@ namespace UnityEngine
 
         public static event Action quitting;
 
-        public static bool isPlaying => true;
+        static Application() => EngineLoop.Resetting += () => isPlaying = true;
+
+        // Play mode unless the host sets edit mode (false); play mode again on reset.
+        public static bool isPlaying { get; set; } = true;
 
         public static bool isEditor => false;
 
