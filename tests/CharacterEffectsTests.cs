@@ -61,6 +61,9 @@ namespace Tests
             EngineLoop.Run(3 / 60f);
             Near(Yaw(45), head.forward);
             Near(Yaw(75), eye.forward);
+            var still = Spawn<BoneEye>("Still Eye", e => (e.mountPoint, e.max, e.offset) = (e.transform, 30, new Vector3(0, 10, 0)));
+            EngineLoop.Run(3 / 60f);
+            Near(Vector3.forward, still.transform.forward); // no target: the eye holds its facing
 
             look.PushDisableStack();
             EngineLoop.Step(1 / 60f);
@@ -85,6 +88,9 @@ namespace Tests
             look.SetPositionTarget(head.position + new Vector3(2, 0, 0));
             EngineLoop.Step(1 / 60f);
             Near(head.position + new Vector3(10, 0, 0), bone.target);
+            look.SetTransformTarget(null); // cleared: looks ahead
+            EngineLoop.Step(1 / 60f);
+            Near(head.position + new Vector3(0, 0, 10), bone.target);
 
             // Below 0 or above 10, the stack logs.
             look.PopDisableStack();
@@ -199,7 +205,6 @@ namespace Tests
             tilt.SetActive(true);
             for (int frame = 0; frame < 30; frame++)
             {
-                model.localRotation = Quaternion.identity;
                 jumper.position += new Vector3(0, 5 / 60f, 0);
                 EngineLoop.Step(1 / 60f);
             }
@@ -274,6 +279,12 @@ namespace Tests
             Assert.Equal(Enumerable.Range(0, 8).Select(i => new Vector2(i % 4 / 4f, i / 4 / 2f)), tiles);
             EngineLoop.Step(1 / 8f);
             Assert.False(sheet.gameObject.activeSelf);
+
+            sheet.Play(true);
+            sheet.Play(true); // played again: one tile a frame, back to the first after the last
+            tiles.Clear();
+            for (int frame = 0; frame < 9; frame++, EngineLoop.Step(1 / 8f)) tiles.Add(material.mainTextureOffset);
+            Assert.Equal(Enumerable.Range(0, 9).Select(i => new Vector2(i % 4 / 4f, i % 8 / 4 / 2f)), tiles);
         }
 
         // J84: a blink drives the blend shape to 100 and back, again 2 to 6 s later.

@@ -161,6 +161,11 @@ namespace Tests
             spear.transform.position += new Vector3(0, 0, 0.2f);
             EngineLoop.Step(Frame); // stops short of the third, so it is not struck
             Assert.Equal(100f, Health(third));
+            CharacterHitBox far = Enemy("Far", new Vector3(0.6f, 0, 9));
+            EngineLoop.Run(0.3f);
+            spear.transform.position += new Vector3(0, 0, 3);
+            EngineLoop.Step(Frame); // crosses the third, then the far one: the nearer is struck
+            Assert.Equal((85f, 100f), (Health(third), Health(far)));
         }
 
         // A combo attack: strike window 0.1-0.3 s, 0.3 s freeze at 0.2.
@@ -329,6 +334,23 @@ namespace Tests
             Consume(animator, "SlashB");
             EngineLoop.Run(0.35f);
             Assert.Equal(60f, Health(grunt));
+
+            (melee.maxEnqueuedTime, melee.attackProperties[0].character.freezeDuration) = (1, 0.3f);
+            EngineLoop.Run(2);
+            melee.Attack();
+            Consume(animator, "SlashA");
+            EngineLoop.Run(0.15f);
+            melee.Attack(); // in A's freeze, long after the last end: B waits for A
+            EngineLoop.Run(0.2f);
+            Assert.True(animator.GetBool("SlashB"));
+        }
+
+        [Fact]
+        public void AForcedAttackStartsWithoutAnEarlierOne()
+        {
+            MeleeSystem melee = Knight(null, "A");
+            melee.StartAttackSequence(melee.attackProperties[0], true);
+            Assert.True(melee.animator.GetBool("SlashA"));
         }
 
         [Fact]

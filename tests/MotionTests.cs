@@ -136,6 +136,8 @@ namespace Tests
             Assert.True(midair.IsMidair);
             EngineLoop.Run(0.1f);
             Assert.False(midair.IsMidair);
+            midair.timeToBeConsideredMidair = 0; // standing still never reads as midair
+            for (int frame = 0; frame < 3; frame++, EngineLoop.Step(Dt)) Assert.False(midair.IsMidair);
         }
 
         // J69: a 20° ramp reads as a walkable slope, facing uphill, and the landing is announced.

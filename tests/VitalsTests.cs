@@ -89,6 +89,11 @@ namespace Tests
             Assert.Single(damaged);
             Assert.True(player.Dead);
             Assert.False(box.Strike(Hit(10)));
+            CharacterHitBox dummy = Woken("Dummy", c => c.invincible = c.constantHealth = true);
+            Owner(dummy).events.damagedEvents.AddListener(s => damaged.Add(s.Damage));
+            Assert.True(dummy.Strike(Hit(5))); // lives invincible, yet reports the hit
+            Assert.Equal(new[] { 10, 5 }, damaged);
+            Assert.Equal(100, Owner(dummy).Health.CurrentAmount);
         }
 
         [Fact]
@@ -226,6 +231,10 @@ namespace Tests
             EngineLoop.Run(1f, 0.1f);
             Assert.InRange(mage.GetSlot(mana).CurrentAmount, 85, 95);
             EngineLoop.Run(1f, 0.1f);
+            Assert.Equal(100, mage.GetSlot(mana).CurrentAmount);
+            mage.GetSlot(mana).startingAmountStat = Fixed(50);
+            mage.ForceReset(); // starting at half, it still refills to the maximum
+            EngineLoop.Run(3f, 0.1f);
             Assert.Equal(100, mage.GetSlot(mana).CurrentAmount);
         }
 

@@ -61,11 +61,11 @@ namespace Assets.Scripts.GameCharacter.Attacking
                 return;
             }
 
-            // No layer mask; hits are sorted farthest first using only their x/y distance, since
-            // Vector2 drops z.
-            foreach (var hit in Physics.SphereCastAll(sweepStart, sphereCastRadius, trueDisplacement, trueDisplacement.magnitude).OrderByDescending(
+            // No layer mask; hits are taken nearest first along the sweep, so the first contact is
+            // struck.
+            foreach (var hit in Physics.SphereCastAll(sweepStart, sphereCastRadius, trueDisplacement, trueDisplacement.magnitude).OrderBy(
                          h => 
-                             Vector2.SqrMagnitude(sweepStart - h.point)
+                             h.distance
                          )
                     )
             {

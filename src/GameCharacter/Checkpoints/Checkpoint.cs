@@ -63,7 +63,7 @@ namespace Assets.Scripts.GameCharacter.Checkpoints
             {
                 spawn = new GameObject("Spawn Position").transform;
                 spawn.SetParent(transform);
-                spawn.localPosition = transform.forward * 2f;
+                spawn.position = transform.position + transform.forward * 2f;
                 spawn.localRotation = Quaternion.identity;
             }
 

@@ -116,7 +116,7 @@ namespace Assets.Scripts.GameCharacter.Consumable
             }
 
             // Restore amount
-            if (CurrentAmount < (float)StartingAmount)
+            if (CurrentAmount < (float)MaxAmount)
             {
                 var delta = Time.deltaTime * (float)RegenerationSpeed;
 

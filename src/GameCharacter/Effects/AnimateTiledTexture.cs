@@ -50,9 +50,8 @@ namespace Assets.Scripts.GameCharacter.Effects
             {
                 if (index >= rows * columns)
                 {
-                    // Looping resets to the first frame; script mode uses -1 so a stopped sheet
-                    // does not hold a valid frame.
-                    index = scriptControl ? -1 : 0;
+                    // Looping resets to the first frame.
+                    index = 0;
 
                     // One-shot script playback hides the object after the last frame and ends the
                     // coroutine.
@@ -85,8 +84,8 @@ namespace Assets.Scripts.GameCharacter.Effects
             index = 0;
             gameObject.SetActive(true);
             loop = loopPlay;
-            // Each call starts another coroutine; calling while one still runs advances frames
-            // more than once per tick.
+            // A playback still running is stopped, so only one coroutine advances the frames.
+            StopAllCoroutines();
             StartCoroutine(UpdateTiling());
         }
     }

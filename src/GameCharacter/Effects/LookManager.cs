@@ -74,7 +74,7 @@ namespace Assets.Scripts.GameCharacter.Effects
             }
 
             mode = TargetMode.Transform;
-            // A null target is kept; CalculateTargetDirection will then throw in Transform mode.
+            // A null target is kept; CalculateTargetDirection then looks straight ahead.
             transformTarget = target;
         }
 
@@ -124,6 +124,8 @@ namespace Assets.Scripts.GameCharacter.Effects
                     target = positionTarget;
                     break;
                 case TargetMode.Transform:
+                    if (transformTarget == null)
+                        return transform.forward;
                     target = transformTarget.position;
                     break;
                 default:

@@ -28,9 +28,9 @@ namespace Assets.Scripts.GameCharacter.Effects
         private void Start()
         {
             animator = GetComponent<Animator>();
-            // Unity null checks are skipped by ??, so an unassigned serialized reference may not
-            // fall back here.
-            motion = motion ?? GetComponent<MotionAnalyzer>();
+            // Compared with Unity's ==, so an unassigned serialized reference (a fake null in the
+            // editor) also falls back here.
+            if (motion == null) motion = GetComponent<MotionAnalyzer>();
 
             UpdatePrevious();
         }

@@ -24,6 +24,7 @@ namespace Assets.Scripts.GameCharacter.Effects
         private float maxTilt;
 
         private float currentAngle;
+        private float baseAngle;
         private bool disabling;
 
         private void Start()
@@ -40,8 +41,8 @@ namespace Assets.Scripts.GameCharacter.Effects
             float targetAngle = verticalFall * factor;
             targetAngle = Mathf.Clamp(targetAngle, -maxTilt, maxTilt);
 
-            // Target is relative to the current yaw, which LerpAngle below then chases each frame.
-            float angle = transform.localEulerAngles.y + targetAngle;
+            // Target is relative to the yaw at activation, so the lean stays within maxTilt of it.
+            float angle = baseAngle + targetAngle;
             currentAngle = Mathf.LerpAngle(currentAngle, angle, factorLerp * Time.deltaTime);
             transform.localEulerAngles = transform.localEulerAngles.SetY(currentAngle);
             
@@ -56,7 +57,7 @@ namespace Assets.Scripts.GameCharacter.Effects
             if (active)
             {
                 // Starting from the current yaw avoids a snap on activation.
-                currentAngle = transform.localEulerAngles.y;
+                currentAngle = baseAngle = transform.localEulerAngles.y;
                 enabled = true;
                 disabling = false;
             }

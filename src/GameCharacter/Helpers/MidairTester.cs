@@ -48,7 +48,7 @@ namespace Assets.Scripts.GameCharacter.Helpers
             else
             {
                 wasMidairPrev = IsMidair;
-                if (!characterController.isGrounded || AirTime == 0)
+                if (!characterController.isGrounded)
                 {
                     AirTime += Time.deltaTime;
                     // With a 0.1 s delay at 60 fps, about seven airborne frames pass before

@@ -95,9 +95,9 @@ namespace Assets.Scripts.GameCharacter.Melee
 
         private void Start()
         {
-            // The ?? operator skips Unity's null check for destroyed objects, so only an
-            // unassigned field is filled here.
-            animator = animator ?? GetComponent<Animator>();
+            // Compared with Unity's ==, so an unassigned (a fake null in the editor) or destroyed
+            // animator also falls back here.
+            if (animator == null) animator = GetComponent<Animator>();
             weapon = weaponObject.GetComponent<MeleeWeapon>();
             if (weapon == null)
             {
@@ -206,7 +206,7 @@ namespace Assets.Scripts.GameCharacter.Melee
         {
             if (forceStart)
             {
-                if (this.Attacking)
+                if (current != null && !current.IsFinished)
                 {
                     current.Cancel();
                 }
@@ -214,10 +214,12 @@ namespace Assets.Scripts.GameCharacter.Melee
             else
             {
                 // The queued attack waits for the current one. It is dropped if it waits more than
-                // maxEnqueuedTime past the last attack's end.
+                // maxEnqueuedTime past the last attack's end, or past its own press when no attack
+                // has ended since.
+                float queuedTime = Time.time;
                 while (current != null && !current.IsFinished)
                 {
-                    if (Time.time > previousEndTime + maxEnqueuedTime)
+                    if (Time.time > Mathf.Max(previousEndTime, queuedTime) + maxEnqueuedTime)
                     {
                         yield break;
                     }

@@ -101,7 +101,7 @@ namespace Assets.Scripts.GameCharacter.Ragdoll
             {
                 SetVelocities(ragdollVelocity);
             });
-            sleeper?.WakeUp();
+            if (sleeper != null) sleeper.WakeUp();
         }
 
         /// <summary>

@@ -99,7 +99,7 @@ namespace Assets.Scripts.GameCharacter.Transformation
             {
                 // No ground within maxDistance: the tilt is kept and used as the start of the next
                 // blend.
-                curNormal = transform.up;
+                curNormal = transform.localRotation * Vector3.up;
             }
         }
     }

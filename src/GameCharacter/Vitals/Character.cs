@@ -133,7 +133,8 @@ namespace Assets.Scripts.GameCharacter.Vitals
         return false;
       }
 
-      if (invincible || Dead)
+      // An invincible character with constantHealth still takes the strike to report it.
+      if ((invincible && !constantHealth) || Dead)
       {
         return false;
       }

@@ -31,7 +31,7 @@ namespace Assets.Scripts.GameCharacter.Effects.EyeLookControllers
             // facing.
             if(target.magnitude < 0.01f)
             {
-                forward = transform.forward;
+                forward = transform.rotation * Quaternion.Inverse(Quaternion.Euler(offset)) * Vector3.forward;
             } else
             {
                 forward = (target - mountPoint.position).normalized;

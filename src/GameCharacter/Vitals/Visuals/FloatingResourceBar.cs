@@ -14,6 +14,7 @@ namespace Assets.Scripts.GameCharacter.Vitals.Visuals
         [SerializeField] CanvasGroup group = null;
 
         ResourceSlot resource;
+        Tweener fade;
         bool showing = false;
 
         /// <summary>
@@ -35,6 +36,12 @@ namespace Assets.Scripts.GameCharacter.Vitals.Visuals
             OnChange(resource == null ? 0f : resource.MaxAmount);
         }
 
+        void OnDestroy()
+        {
+            if (resource != null)
+                resource.OnChange -= OnChange;
+        }
+
         void OnChange(float current)
         {
             if (resource == null)
@@ -47,13 +54,15 @@ namespace Assets.Scripts.GameCharacter.Vitals.Visuals
             // Fades in only on the first drop below 99%, so no new tween starts every change.
             if (percentage < 0.99f && !showing)
             {
-                group.DOFade(1, duration: 0.5f);
+                fade = group.DOFade(1, duration: 0.5f);
                 showing = true;
             }
-            // Hides at once with no fade. A value of exactly 0.99 changes neither state.
+            // Hides at once, ending a fade-in still running. A value of exactly 0.99 changes
+            // neither state.
             if (percentage > 0.99 && showing)
             {
                 showing = false;
+                fade?.Kill();
                 group.alpha = 0;
             }
         }
