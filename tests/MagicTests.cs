@@ -251,6 +251,8 @@ namespace Tests
             Assert.Equal(("Fire", "Null"), (tuple.PrimaryElement.elementName, tuple.SecondaryElement.elementName));
             Assert.NotSame(elements[1], tuple.PrimaryElement);
             Assert.Same(elements[1].solo.subSpell, tuple.GetMainPrimary().subSpell);
+            profile.SetSpell(0, new SpellNameTuple("Fire", "Storm")); // no such element: logged and skipped
+            Assert.Equal(new[] { bindings[2] }, SpellDefinitions.LoadSelectDefinitions().Select(t => t.Binding));
 
             Spawn<SpellDefinitions>("Second Definitions");
             Assert.Contains(Log, line => line.Contains("You can't have multiple instances of SpellDefinition!"));

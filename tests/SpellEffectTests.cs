@@ -13,6 +13,7 @@ using Assets.Scripts.GameCharacter.Melee;
 using Assets.Scripts.GameCharacter.Transformation;
 using Assets.Scripts.GameCharacter.Vitals;
 using Assets.Scripts.GameCharacter.Vitals.TeamDamage;
+using Assets.Scripts.GameTime;
 using Assets.Scripts.Mechanics;
 using Assets.Scripts.Pools.Types;
 using Assets.Scripts.Spells;
@@ -491,6 +492,10 @@ namespace Tests
 
             magic.CastBeginDirection(binding, () => Vector3.forward);
             Assert.True(cast.slowSound.InstanceCache.isPlaying);
+            Pause.PauseGame(false); // the ease holds while paused
+            EngineLoop.Run(0.3f, 0.1f);
+            Assert.Equal(0, Time.timeScale);
+            Pause.ResumeGame();
             EngineLoop.Run(0.6f, 0.1f);
             Assert.Equal(0.3f, Time.timeScale, 2);
             magic.CastBeginDirection(binding, () => Vector3.forward);
@@ -500,6 +505,7 @@ namespace Tests
             Assert.Null(cast.fastSound.InstanceCache);
             EngineLoop.Run(0.6f, 0.1f);
             Assert.True(cast.fastSound.InstanceCache.isPlaying);
+            magic.CastBeginDirection(binding, () => Vector3.forward); // refused while time speeds up again
             EngineLoop.Run(0.6f, 0.1f);
             Assert.Equal(1, Time.timeScale, 2);
         }

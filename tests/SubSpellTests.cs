@@ -160,6 +160,7 @@ namespace Tests
             {
                 p.properties.autoAim = true;
                 p.properties.autoAimRadius = 15;
+                p.properties.maxContinuousTime = 1;
                 p.properties.damageOverDistance = AnimationCurve.Linear(0, 1, 20, 0);
             }));
             var strikes = new List<(StrikeInfo info, ICharacter entity)>();
@@ -176,6 +177,10 @@ namespace Tests
             float distance = (info.Point - new Vector3(0, 1, 1)).magnitude;
             Assert.Equal(Mathf.RoundToInt(10 * (1 - distance / 20)), info.Damage);
             Assert.Equal(100 - info.Damage, Health(grunt));
+            grunt.transform.parent.position = new Vector3(0, 1, 40); // out of reach: the next cast locks nothing
+            magic.CastBeginDirection(binding, () => Vector3.forward);
+            magic.CastContinuous(binding); // held, with no begin audio
+            Assert.Null(Get(magic.Spells.Single().Primary.subSpell, "currentAutoAimTarget"));
         }
 
         // J49: a spell of the null element begins without any effect.
@@ -352,6 +357,9 @@ namespace Tests
             Assert.All(children, c => Assert.Equal(1, c.direction.magnitude, 3));
             Assert.Equal("SHAKING", Get(shake, "shakeState").ToString());
             Assert.Equal(2, profile.colorGrading.settings.basic.postExposure, 3);
+            magic.DestroySpells();
+            EngineLoop.Step(1 / 60f);
+            Assert.Null(GameObject.Find("Cannon Shooting"));
         }
 
         // Steers toward enemies within 20 u and 60° ahead, at 90° a second.

@@ -38,8 +38,8 @@ namespace Assets.Scripts.Spells
         {
             var spellNames = PlayerProfileManager.Instance.CurrentProfile.Spells;
             var returnV = new List<SpellTuple>();
-            // The profile's spell list index doubles as the binding id; indexes with no binding
-            // are skipped, so the result can be shorter.
+            // The profile's spell list index doubles as the binding id; indexes with no binding or
+            // with an element that is not found are skipped, so the result can be shorter.
             for (var i = 0; i < spellNames.Count; i++)
             {
                 var spell = spellNames[i];
@@ -50,6 +50,8 @@ namespace Assets.Scripts.Spells
                     continue;
                 }
                 var tuple = new SpellTuple(LoadDefinition(spell.PrimaryElement), LoadDefinition(spell.SecondaryElement), spellBinding);
+                if (tuple.PrimaryElement == null || tuple.SecondaryElement == null)
+                    continue;
                 returnV.Add(tuple);
             }
             return returnV;
@@ -69,8 +71,8 @@ namespace Assets.Scripts.Spells
             if (fileEntry == null)
                 Logger.Error("No element of name '" + element + "' found! Did you forget to add it to the scene data?");
             // Returns a copy so per-spell changes do not touch the shared asset; a name with no
-            // match is only logged.
-            return Instantiate(fileEntry);
+            // match is only logged and gives null.
+            return fileEntry == null ? null : Instantiate(fileEntry);
         }
     }
 }

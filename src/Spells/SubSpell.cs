@@ -123,7 +123,7 @@ namespace Assets.Scripts.Spells
 		{
 			beginning = false;
 
-			if (beginAudio.isPlaying) beginAudio.transform.position = Position;
+			if (beginAudio && beginAudio.isPlaying) beginAudio.transform.position = Position;
 		}
 
 		public virtual void CastEnd()
@@ -207,6 +207,7 @@ namespace Assets.Scripts.Spells
 				currentAutoAimTarget = target.transform;
 				return (currentAutoAimTarget.position - position).normalized;
 			}
+			currentAutoAimTarget = null;
 			return direction;
 		}
 

@@ -108,10 +108,11 @@ namespace Assets.Scripts.Spells.Building
         /// </summary>
         public void ShowCooldown(SpellBinding binding, float cooldown)
         {
-            // Every slot shows the cooldown; the binding argument is not used to pick one.
+            // Only the slot of the given binding shows the cooldown.
             foreach(SpellBindingEntry entry in spellSlots)
             {
-                entry.Cooldown(cooldown);
+                if (entry.Binding == binding)
+                    entry.Cooldown(cooldown);
             }
         }
 

@@ -1,4 +1,5 @@
 using Assets.Scripts.GameAudio;
+using Assets.Scripts.GameTime;
 using System.Collections;
 using UnityEngine;
 
@@ -19,8 +20,8 @@ namespace Assets.Scripts.Spells.SubSpells
 		private bool currentlyScaling = false;
 
 		/// <summary>
-		/// Refuses a new cast while a slowdown is still running, so the saved scale is never the
-		/// already slowed one.
+		/// Refuses a new cast while a slowdown or its speed-up is still running, so the saved scale
+		/// is never a slowed one.
 		/// </summary>
 		protected override bool CastBegin()
 		{
@@ -49,15 +50,16 @@ namespace Assets.Scripts.Spells.SubSpells
 			for (float timer = length * timeScale; timer > 0; timer -= Time.deltaTime)
 				yield return 0;
 
-			Dependencies.CoroutineStarter.StartCoroutine(SetScale(initialScale, speedUpLerpSpeed));
+			var speedUp = Dependencies.CoroutineStarter.StartCoroutine(SetScale(initialScale, speedUpLerpSpeed));
 			fastSound.Use2D();
 
+			yield return speedUp;
 			currentlyScaling = false;
 		}
 
 		/// <summary>
 		/// Eases from the current scale by unscaled time, so the ease speed does not depend on the
-		/// scale being changed.
+		/// scale being changed; it holds while the game is paused, leaving the pause's zero scale.
 		/// </summary>
 		private IEnumerator SetScale(float targetScale, float speed)
 		{
@@ -67,6 +69,7 @@ namespace Assets.Scripts.Spells.SubSpells
 			while (Mathf.Abs(Time.timeScale - targetScale) > 0.01f)
 			{
 				yield return 0;
+				if (Pause.IsPaused) continue;
 				progress += Time.unscaledDeltaTime * speed;
 				Time.timeScale = Mathf.SmoothStep(initialScale, targetScale, progress);
 			}

@@ -40,10 +40,11 @@ namespace Assets.Scripts.Spells.SubSpells
 			Vector3 position, normal;
 	
 			//Determine the collision point and direction
+			Vector3 direction = Direction;
 			RaycastHit hitInfo;
 			// Casts twice the range so a hit just past range still gives a surface normal; the
 			// point is then clamped to range.
-			if (Physics.Raycast(Position, Direction, out hitInfo, properties.range * 2, (int)properties.layerMask))
+			if (Physics.Raycast(Position, direction, out hitInfo, properties.range * 2, (int)properties.layerMask))
 			{
 				// At range 10 a hit at 15 places the strike 10 along the hit direction while
 				// keeping the hit normal.
@@ -54,7 +55,7 @@ namespace Assets.Scripts.Spells.SubSpells
 			}
 			else //Clamp to maxlength and have the raycast effects face upwards
 			{
-				position = Position + Direction * properties.range;
+				position = Position + direction * properties.range;
 				normal = Vector3.up;
 			}
 	

@@ -215,13 +215,13 @@ namespace Assets.Scripts.Spells.SubSpells.Cannon
 
         protected override object GetEditorPropertyFilter()
         {
-            return (properties.poolSizeMultiplier, properties.poolUpdateTime, properties.speed, properties.damage,
-                properties.damageTypes, properties.layerMask, properties.strikeAudio, properties.knockback, properties.scale, properties.ricochets, properties.childCastCount);
+            return new { properties.poolSizeMultiplier, properties.poolUpdateTime, properties.speed, properties.damage,
+                properties.damageTypes, properties.layerMask, properties.strikeAudio, properties.knockback, properties.scale, properties.ricochets, properties.childCastCount };
         }
 
         protected override object GetPrimaryEditorPropertyFilter()
         {
-            return (properties.maxContinuousTime);
+            return new { properties.maxContinuousTime };
         }
 
         public override void Destroy()
@@ -230,6 +230,7 @@ namespace Assets.Scripts.Spells.SubSpells.Cannon
 
             ballPool.Destroy();
             explosionPool.Destroy();
+            if (ExpensiveEffects) shootEffectPool.Destroy();
         }
     }
 }

@@ -91,9 +91,9 @@ namespace Assets.Scripts.Spells.SubSpells.Projectile
 
         protected override object GetEditorPropertyFilter()
         {
-            return (properties.poolSizeMultiplier, properties.poolUpdateTime, properties.range, properties.speed, properties.damage,
+            return new { properties.poolSizeMultiplier, properties.poolUpdateTime, properties.range, properties.speed, properties.damage,
                 properties.damageOverDistance, properties.damageTypes, properties.layerMask, properties.strikeAudio,
-                properties.countPerCast, properties.knockback);
+                properties.countPerCast, properties.knockback };
         }
 
         public override void Destroy()

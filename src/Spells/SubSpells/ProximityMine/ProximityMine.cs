@@ -35,10 +35,11 @@ namespace Assets.Scripts.Spells.SubSpells.ProximityMine
         {
             base.CastBegin();
             Dependencies.Events.Flash();
-            // The mine is placed offset units along the cast direction; a zero Direction leaves it
-            // at the caster's position.
-            Vector3 position = Position + Direction.normalized * offset;
-            minePool.LoadActiveObject(position, Direction);
+            // The mine is placed offset units along the cast direction, read once so the position
+            // and facing share one random aim; a zero direction leaves it at the caster's position.
+            Vector3 direction = Direction;
+            Vector3 position = Position + direction.normalized * offset;
+            minePool.LoadActiveObject(position, direction);
             return true;
         }
 
@@ -60,7 +61,7 @@ namespace Assets.Scripts.Spells.SubSpells.ProximityMine
 
         protected override object GetEditorPropertyFilter()
         {
-            return (properties.poolSizeMultiplier, properties.poolUpdateTime, properties.range, properties.layerMask, properties.cooldown, properties.maxContinuousTime);
+            return new { properties.poolSizeMultiplier, properties.poolUpdateTime, properties.range, properties.layerMask, properties.cooldown, properties.maxContinuousTime };
         }
 
         /// <summary>

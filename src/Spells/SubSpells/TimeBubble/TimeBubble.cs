@@ -42,7 +42,7 @@ namespace Assets.Scripts.Spells.SubSpells.TimeBubble
 			// The facing is flattened so the bubble stays upright.
 			var bubbleController = bubblePool.LoadActiveObject(target, direction.SetY(0));
 			// Speed varies by a random factor; a randomness of 0.2 gives 0.8 to 1.2 times speed.
-			bubbleController.GetComponent<Rigidbody>().velocity = Direction.normalized * properties.Speed * UnityEngine.Random.Range(1-velocityRandomness, 1+velocityRandomness);
+			bubbleController.GetComponent<Rigidbody>().velocity = direction.normalized * properties.Speed * UnityEngine.Random.Range(1-velocityRandomness, 1+velocityRandomness);
 			return true;
 		}
 
