@@ -163,6 +163,8 @@ namespace Tests
             SplineResult half = path.Spline.Evaluate(0.5f);
             Near(new Vector3(1, 0, -0.125f), half.Position);
             Assert.True(Quaternion.Angle(Quaternion.Euler(0, 39.375f, 0), half.Rotation) < 0.1f);
+            Assert.True(Quaternion.Angle(Quaternion.identity, new Spliner(markers, true, MarkerOrientation.Marker, default).Evaluate(3).Rotation) < 0.1f);
+            Near(new Vector3(-1, 0, -1).normalized, new Spliner(markers, true, MarkerOrientation.FollowPath, default).Evaluate(3).Rotation * Vector3.forward);
 
             var arrivals = new List<string>();
             foreach (Marker marker in markers)
@@ -254,7 +256,7 @@ namespace Tests
             }, player.transform);
         }
 
-        // J152: a tap lever is selected, used, reselected and deselected.
+        // J152: a tap lever is selected, used, reselected and deselected; going on to a second, each aura fades alone.
         [Fact]
         public void TapObjectIsSelectedUsedReselectedAndDeselectedOnLeaving()
         {
@@ -297,6 +299,14 @@ namespace Tests
                 "onSelect Player", "select Lever", "onDeSelect Player", "deselect Lever" }, heard.Events);
             Assert.Equal(new[] { "select", "select", "deselect" },
                 GameObject.Find("2D Audio Player").GetComponents<AudioSource>().Select(s => s.clip.name));
+
+            UseableObject bell = UnityEngine.Object.Instantiate(lever, new Vector3(20, 0, 0), Quaternion.identity);
+            Walk(user.transform.parent, new Vector3(9, 0, 0));
+            EngineLoop.Run(0.3f);
+            Walk(user.transform.parent, new Vector3(15, 0, 0));
+            Walk(user.transform.parent, new Vector3(19, 0, 0));
+            EngineLoop.Run(0.3f);
+            Assert.Equal((Vector3.zero, Vector3.one), (lever.aura.localScale, bell.aura.localScale));
         }
 
         // J152: a bell without an aura completes its use; a crate carried away is dropped by the next interact.
@@ -367,12 +377,18 @@ namespace Tests
             return spawned;
         }
 
-        // J153: Spawn(P, D) activates a pooled enemy at P; its return is a kill.
+        // J153: Spawn(P, D) activates a pooled enemy at P (a destroyed pool falls back to the reference); its return is a kill.
         [Fact]
         public void SpawnActivatesAPooledEnemyWithItsEffectAndCountsItsReturnAsAKill()
         {
             Pool("Puff", 1);
-            Spawner spawner = Spawner("Goblin", 2, prefabMore: p =>
+            Spawner spawner = Spawner("Goblin", 2, s =>
+            {
+                var gone = s.gameObject.AddComponent<GameObjectPool>();
+                UnityEngine.Object.DestroyImmediate(gone);
+                Set(s, "centralPool", gone);
+                Set(s, "centralPoolReference", new SceneReference { objectName = "Goblin Pool" });
+            }, p =>
             {
                 var effect = p.AddComponent<SpawnEffect>();
                 effect.SpawnEffectPool = new SceneReference { objectName = "Puff Pool" };
@@ -631,10 +647,14 @@ namespace Tests
                 foreach ((string name, float radius) in new[] { ("alertBounder", 5f), ("forgetBounder", 10f) })
                 {
                     var bounder = Child(name, t.transform).gameObject.AddComponent<TerritoryBounder>();
-                    var bound = Child("Bound", bounder.transform).gameObject.AddComponent<SphereCollider>();
-                    bound.radius = radius;
-                    bound.isTrigger = true;
-                    Set(bound.gameObject.AddComponent<TerritoryBound>(), "filter", CharacterFilter.Player);
+                    foreach (float z in new[] { 0f, 5f })
+                    {
+                        var bound = Child("Bound", bounder.transform).gameObject.AddComponent<SphereCollider>();
+                        bound.transform.position = new Vector3(0, 0, z);
+                        bound.radius = radius;
+                        bound.isTrigger = true;
+                        Set(bound.gameObject.AddComponent<TerritoryBound>(), "filter", CharacterFilter.Player);
+                    }
                     Set(t, name, bounder);
                 }
             });
@@ -664,6 +684,8 @@ namespace Tests
             Walk(player, new Vector3(3, 0, 0));
             Walk(player, new Vector3(8, 0, 0));
             Assert.Equal(new[] { "Wolf invaded by Player", "Bear invaded by Player" }, alerts);
+            Walk(player, new Vector3(0, 0, 14));
+            Assert.True(((TerritoryBounder)Get(territory, "forgetBounder")).Contains(player.gameObject));
             Walk(player, new Vector3(30, 0, 0));
             Assert.Equal(new[] { "Wolf left by Player", "Bear left by Player" }, alerts.Skip(2));
         }

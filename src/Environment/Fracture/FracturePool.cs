@@ -1,6 +1,7 @@
 using Assets.Scripts.Utilities.Extensions;
 using Assets.Scripts.Utilities.Pool;
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace Assets.Scripts.Environment.Fracture
@@ -19,6 +20,8 @@ namespace Assets.Scripts.Environment.Fracture
         public float hideTime;
         //Objects not currently used
         private Pool<FracturedObject> pool;
+        //The pending hide timer of each object
+        private readonly Dictionary<FracturedObject, UnityEngine.Coroutine> hiding = new Dictionary<FracturedObject, UnityEngine.Coroutine>();
 
         //Instance a set of objects that will be reused
         private void Start()
@@ -45,8 +48,10 @@ namespace Assets.Scripts.Environment.Fracture
             fractured.GetTransform().rotation = rotation;
             fractured.ApplyForce(forcePoint, force);
             // Each call starts its own hide timer; a reused object that is loaded again before
-            // hideTime still gets the earlier timer's Hide.
-            StartCoroutine(HideFractured(fractured));
+            // hideTime drops the earlier timer.
+            if (hiding.TryGetValue(fractured, out UnityEngine.Coroutine hide))
+                StopCoroutine(hide);
+            hiding[fractured] = StartCoroutine(HideFractured(fractured));
 
             return fractured;
         }

@@ -44,8 +44,8 @@ namespace Assets.Scripts.Environment.MovementMarkers
                 Marker marker = points[0];
 
                 Quaternion rot = mode == MarkerOrientation.Marker 
-                    ? points[i - 1].transform.rotation
-                    : Quaternion.LookRotation(points[i - 1].transform.position - points[0].transform.position, points[i-1].transform.up);
+                    ? points[0].transform.rotation
+                    : Quaternion.LookRotation(points[0].transform.position - points[i - 1].transform.position, points[i-1].transform.up);
                 markers.Add(new MarkerData(marker, rot, t));
             }
 

@@ -86,6 +86,9 @@ namespace Assets.Scripts.Environment.ObjectUsage
 
             if(aura)
             {
+                // The user's curves are shared by every object, so they are bound to this aura
+                // before each step.
+                currentCurve.Constructor(aura, auraMaterials, shaderColours, normalAlphas);
                 currentCurve.Execute(currentTime);
             }
         }

@@ -24,7 +24,7 @@ namespace Assets.Scripts.Environment.Spawning {
                 if (pool == null) {
                     // The serialized pool takes priority, and the scene reference is used only
                     // when none is assigned. The result is cached after the first lookup.
-                    pool = centralPool ?? SceneReferenceManager.Get(centralPoolReference).GetComponent<GenericObjectPool>();
+                    pool = centralPool != null ? centralPool : SceneReferenceManager.Get(centralPoolReference).GetComponent<GenericObjectPool>();
                 }
                 return pool;
             }

@@ -26,9 +26,8 @@ namespace Assets.Scripts.Environment.Territories {
         }
 
         private void Enter(GameObject other) {
-            if (!occupants.Contains(other)) {
-                occupants.Add(other);
-            }
+            // One entry per contact, so an object stays an occupant until it leaves its last bound.
+            occupants.Add(other);
             // occupation counts contacts across all bounds and all objects. For example, two
             // overlapping bounds give 2 after one object touches both, and OnExit fires only when
             // that count drops from 1.

@@ -35,7 +35,7 @@ namespace Assets.Scripts.Environment.Interaction.Actions
         public void StartDamage(Character target)
         {
             // A character already being damaged keeps its one running coroutine.
-            if(!damages.ContainsKey(target))
+            if(target is not null && !damages.ContainsKey(target))
                 damages[target] = StartCoroutine(DamageSequence(target));
         }
 
@@ -47,7 +47,7 @@ namespace Assets.Scripts.Environment.Interaction.Actions
         public void EndDamage(Character target)
         {
             // The entry leaves the dictionary on stopping, so the character can be damaged again.
-            if(damages.Remove(target, out UnityEngine.Coroutine coroutine))
+            if(target is not null && damages.Remove(target, out UnityEngine.Coroutine coroutine))
                 StopCoroutine(coroutine);
         }
 
@@ -67,7 +67,7 @@ namespace Assets.Scripts.Environment.Interaction.Actions
             }
 
             Application.Logging.Logger.Error("Can't damage " + target);
-            // A null return passed on to StartDamage or EndDamage fails at the dictionary.
+            // A null return is skipped by StartDamage and EndDamage.
             return null;
         }
 

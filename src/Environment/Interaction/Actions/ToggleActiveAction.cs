@@ -17,9 +17,7 @@ namespace Assets.Scripts.Environment.Interaction.Actions
                 }
                 else 
                 {
-                    // This uses activeInHierarchy, so under an inactive parent it reads false, and
-                    // the call sets the object active.
-                    gameObject.SetActive(!gameObject.activeInHierarchy);
+                    gameObject.SetActive(!gameObject.activeSelf);
                 }
             });
         }

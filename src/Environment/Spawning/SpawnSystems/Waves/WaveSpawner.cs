@@ -75,7 +75,11 @@ namespace Assets.Scripts.Environment.Spawning.SpawnSystems.Waves {
         }
 
         public void ReplayWave() {
-            PlayWave(previous);
+            // As in AdvanceWave, only one wave runs at a time; nothing is replayed before a wave
+            // has finished.
+            if (current == null && previous != null) {
+                PlayWave(previous);
+            }
         }
 
         public void AdvanceWave() {
