@@ -201,6 +201,8 @@ namespace Tests
 
             PlayerProfileManager manager = PlayerProfileManager.Instance;
             manager.CreateNewProfile("Bo", "");
+            manager.CreateNewProfile("AC/DC", "");
+            Assert.True(File.Exists(Path.Combine(Saves, "2-AC_DC.gak")));
             manager.DeleteProfile(read);
             Assert.False(File.Exists(Path.Combine(Saves, "0-Ana.gak")));
             Assert.Equal(0, manager.CreateNewProfile("Di", "").ID);
@@ -250,12 +252,6 @@ namespace Tests
         public void ArrowsWalkTheCharactersAndEndOnTheEmptySlot()
         {
             var slots = new List<string>();
-            CharacterVisualPreview visual = Spawn<CharacterVisualPreview>("Preview", v =>
-            {
-                v.gameObject.AddComponent<Animator>();
-                v.character = Child("Character", v.transform).gameObject;
-                v.emptySlot = Child("Empty Slot", v.transform).gameObject;
-            });
             CharacterTextPreview card = Spawn<CharacterTextPreview>("Card", t =>
             {
                 t.nameText = Child("Name", t.transform).gameObject.AddComponent<Text>();
@@ -265,7 +261,6 @@ namespace Tests
             });
             CharacterSelectionWindow window = Spawn<CharacterSelectionWindow>("Selection", w =>
             {
-                w.visualPreview = visual;
                 w.textPreview = card;
                 w.selectLeftButton = Child("Left", w.transform).gameObject.AddComponent<Button>();
                 w.selectRightButton = Child("Right", w.transform).gameObject.AddComponent<Button>();
@@ -274,6 +269,13 @@ namespace Tests
                 w.defaultName = "Hero";
                 w.defaultDescription = "A new face";
             });
+            CharacterVisualPreview visual = Spawn<CharacterVisualPreview>("Preview", v =>
+            {
+                v.gameObject.AddComponent<Animator>();
+                v.character = Child("Character", v.transform).gameObject;
+                v.emptySlot = Child("Empty Slot", v.transform).gameObject;
+            });
+            window.visualPreview = visual; // the window starts first
             EngineLoop.Step(Frame);
             Assert.Equal("0 - Hero (A new face)", PlayerProfileManager.Instance.CurrentProfile.ToString());
             Play(window, "Remove");
@@ -322,6 +324,7 @@ namespace Tests
                 PlayerIdleLook idle = p.gameObject.AddComponent<PlayerIdleLook>();
                 Set(idle.GetComponent<MotionAnalyzer>(), "samplePeriod", 0.1f);
                 idle.timeStillToBeIdle = 0.5f;
+                idle.searchInterval = new MinMaxSlider(2, 2, 0, 10);
                 idle.layersOfInterest = 1 << Interest;
             });
             LookManager look = player.GetComponent<LookManager>();
@@ -352,6 +355,11 @@ namespace Tests
             Near(Vector3.back, look.directionTarget);
             EngineLoop.Run(0.6f);
             Near((camera.position - look.headPosition.position).normalized, look.directionTarget);
+            player.SetCameraLook(true);
+            player.SetCameraLook(false);
+            EngineLoop.Run(1.5f);
+            Near(lamp.position - look.transform.position, look.directionTarget);
+            Assert.Single((Queue<Collider>)Get(player.GetComponent<PlayerIdleLook>(), "recentColliders")); // one search loop after idling again
         }
 
         // J107: dust emission follows the speed between emissionMin and emissionMax.

@@ -398,6 +398,11 @@ namespace Tests
             Gameplay.SpellCast0.Press();
             magic.GetComponent<MagicUserInput>().enabled = false;
             Assert.Equal(2, first.Ends);
+            Gameplay.SpellCast0.Release(); // while disabled: re-enabled, nothing goes on casting and a press casts
+            magic.GetComponent<MagicUserInput>().enabled = true;
+            EngineLoop.Run(3 * Dt);
+            Gameplay.SpellCast0.Press();
+            Assert.Equal((3, 3), (first.Aims.Count, first.Continues));
         }
 
         // J96: stick up with the camera facing east turns the player east at 300°/s and runs it there at 7 u/s.
@@ -456,7 +461,7 @@ namespace Tests
         public void HighJumpFloatsWhileHeldThenFallsAndLands()
         {
             Level();
-            Jumps player = Horse(Vector3.zero);
+            Jumps player = Horse(Vector3.zero, j => UnityEngine.Object.DestroyImmediate(j.animator = Child("Lost Rig", j.transform).gameObject.AddComponent<Animator>()));
             var mover = player.GetComponent<CharacterMover>();
             Animator animator = player.GetComponent<Animator>();
 

@@ -43,6 +43,11 @@ namespace Assets.Scripts.NPC
 
     public void JumpTo(Vector3 target)
     {
+      if (jumping)
+      {
+        return;
+      }
+
       // Flattening the target to the NPC's height keeps the rotation level, so the character yaws
       // without pitching.
       Vector3 facingTarget = target.SetY(transform.position.y);

@@ -17,6 +17,7 @@ namespace Assets.Scripts.Player
         /// </summary>
         private void OnEnable()
         {
+            GetComponent<ICharacter>().OnDeath.RemoveListener(Death);
             GetComponent<ICharacter>().OnDeath.AddListener(Death);
 
             // Example: enabled at 10s and killed at 42.5s reports TimeAlive 32.5.

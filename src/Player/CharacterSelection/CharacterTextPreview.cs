@@ -49,7 +49,7 @@ namespace Assets.Scripts.Player.CharacterSelection
             while (time < totalTime)
             {
                 time += Time.deltaTime;
-                var progress = curve.Evaluate(time / totalTime);
+                var progress = curve.Evaluate(time);
                 SetProgress(progress, newProfile);
 
                 yield return null;

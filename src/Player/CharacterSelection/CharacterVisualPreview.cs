@@ -21,8 +21,9 @@ namespace Assets.Scripts.Player.CharacterSelection
 
         private Animator animator;
 
-        private void Start()
+        protected override void Awake()
         {
+            base.Awake();
             animator = GetComponent<Animator>();
         }
 

@@ -33,6 +33,7 @@ namespace Assets.Scripts.Player.Effects
         private bool idle;
         private Queue<Collider> recentColliders;
         private Vector2 previousLook;
+        private UnityEngine.Coroutine search;
         
         void Start()
         {
@@ -63,16 +64,17 @@ namespace Assets.Scripts.Player.Effects
             // deltaTime and is below the threshold.
             timeStill += UnityEngine.Time.deltaTime;
             
-            // Idle begins once, which starts one search coroutine; it ends when a reset brings the
-            // timer below the threshold again.
+            // Idle begins once, which starts one search coroutine; it ends, stopping that coroutine,
+            // when a reset brings the timer below the threshold again.
             if (!idle && timeStill > timeStillToBeIdle)
             {
                 idle = true;
-                StartCoroutine(IdleSearch());
+                search = StartCoroutine(IdleSearch());
             }
             else if (idle && timeStill < timeStillToBeIdle)
             {
                 idle = false;
+                StopCoroutine(search);
                 EventManager.Trigger<IdleLookEnded>(new IdleLookEnded(), gameObject);
                 // The recent list is cleared so the next idle period can pick the same targets
                 // again.
@@ -82,7 +84,7 @@ namespace Assets.Scripts.Player.Effects
 
         private IEnumerator IdleSearch()
         {
-            // The loop stops on its own at the next pass once idle turns false.
+            // Update stops the loop when idle turns false.
             while (idle)
             {
                 // Searches the largest radius; targets closer than the minimum radius are rejected

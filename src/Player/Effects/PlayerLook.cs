@@ -72,8 +72,8 @@ namespace Assets.Scripts.Player.Effects
         }
 
         /// <summary>
-        /// Turning off takes effect at once; turning on waits reEnableLookTime, and calling again
-        /// restarts that wait.
+        /// Turning off takes effect at once and cancels a pending turn on; turning on waits
+        /// reEnableLookTime, and calling again restarts that wait.
         /// </summary>
         public void SetCameraLook(bool looking)
         {
@@ -87,6 +87,11 @@ namespace Assets.Scripts.Player.Effects
             }
             else
             {
+                if (enableRoutine != null)
+                {
+                    StopCoroutine(enableRoutine);
+                    enableRoutine = null;
+                }
                 disableCameraLook = true;
             }
         }

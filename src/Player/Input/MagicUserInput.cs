@@ -132,12 +132,13 @@ namespace Assets.Scripts.Player.Input
 
         private void OnDisable()
         {
-            // Ends casts for every binding, since a held button would otherwise never deliver its
-            // cancel while disabled.
+            // Ends casts for every binding and lets go of the held one, since a held button would
+            // otherwise never deliver its cancel while disabled.
             foreach (var binding in spellBindings)
             {
                 magic.CastEnd(binding);
             }
+            heldBinding = null;
         }
     }
 }

@@ -82,7 +82,7 @@ namespace Assets.Scripts.Player.Movement
 		private void Start()
 		{
 			this.motionAnalyzer = this.GetComponent<MotionAnalyzer>();
-			this.animator = animator ?? this.GetComponent<Animator>();
+			this.animator = animator != null ? animator : this.GetComponent<Animator>();
 			this.pEffects = this.GetComponent<PhysicalEffects>();
 			this.characterController = this.GetComponent<CharacterController>();
 			this.flatGroundTester = this.GetComponent<FlatGroundTester>();

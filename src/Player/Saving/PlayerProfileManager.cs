@@ -93,9 +93,11 @@ namespace Assets.Scripts.Player.Saving
         }
         
         /// <summary>
-        /// The path combines ID and Name, so it matches a saved file only while both still hold the
-        /// values it was written under.
+        /// The path combines ID and Name, each character a file name cannot hold made '_' so the file
+        /// stays in the saves folder; it matches a saved file only while both still hold the values
+        /// it was written under.
         /// </summary>
-        private string GetPathOf(PlayerProfile profile) => SAVES_DIRECTORY + profile.ID + "-" + profile.Name + SAVES_SUFFIX;
+        private string GetPathOf(PlayerProfile profile) =>
+            SAVES_DIRECTORY + Path.GetInvalidFileNameChars().Aggregate(profile.ID + "-" + profile.Name, (file, c) => file.Replace(c, '_')) + SAVES_SUFFIX;
     }
 }
