@@ -43,6 +43,8 @@ namespace Assets.Scripts.NPC
 
     public void JumpTo(Vector3 target)
     {
+      // A second jump request during a jump is ignored, before turning, so two motion coroutines
+      // never stack.
       if (jumping)
       {
         return;
@@ -57,12 +59,6 @@ namespace Assets.Scripts.NPC
 
     private IEnumerator JumpSequence(Vector3 target)
     {
-      // A second jump request during a jump is ignored, so two motion coroutines never stack.
-      if (jumping)
-      {
-        yield break;
-      }
-
       onJump.Invoke();
       animator.SetTrigger(mecanimJump);
       // Gravity and AI are switched off so only JumpMotion moves the character until landing
