@@ -66,7 +66,7 @@ namespace Assets.Scripts.GameCharacter.Consumable
         /// <summary>
         /// MaxAmount of zero gives infinity or NaN here.
         /// </summary>
-        public float CurrentAmountNormalized { get { return CurrentAmount / (float)MaxAmount; } }
+        public float CurrentAmountNormalized { get { return CurrentAmount / MaxAmount; } }
 
         /// <summary>
         /// Invoked when resource's value changes.
@@ -97,7 +97,7 @@ namespace Assets.Scripts.GameCharacter.Consumable
             RegenerationDelay = stats.Get(regenerationDelayStat, silent: true);
             RegenerationSpeed = stats.Get(regenerationSpeedStat, silent: true);
             // Set through the field so loading does not raise OnChange.
-            currentAmount = (float)StartingAmount;
+            currentAmount = StartingAmount;
         }
 
         /// <summary>
@@ -110,15 +110,15 @@ namespace Assets.Scripts.GameCharacter.Consumable
                 return;
 
             // Still in delay
-            if ((Time.time - timeOfLastUse) < (float)RegenerationDelay)
+            if ((Time.time - timeOfLastUse) < RegenerationDelay)
             {
                 return;
             }
 
             // Restore amount
-            if (CurrentAmount < (float)MaxAmount)
+            if (CurrentAmount < MaxAmount)
             {
-                var delta = Time.deltaTime * (float)RegenerationSpeed;
+                var delta = Time.deltaTime * RegenerationSpeed;
 
                 // Watch waveSpawner for wave checking
                 if(!WaveSpawner.WaveActive && !Tutorial.InTutorial)
@@ -128,7 +128,7 @@ namespace Assets.Scripts.GameCharacter.Consumable
                     delta *= 10;
                 }
 
-                CurrentAmount = Mathf.MoveTowards(CurrentAmount, (float)MaxAmount, delta);
+                CurrentAmount = Mathf.MoveTowards(CurrentAmount, MaxAmount, delta);
             }
 
            
@@ -196,14 +196,14 @@ namespace Assets.Scripts.GameCharacter.Consumable
             // the full requested amount even if the clamp below keeps less.
             if(OnAdded != null && 
                 amount > 0.01f && 
-                Math.Abs(CurrentAmount - (float)MaxAmount) > 0.01f)
+                Math.Abs(CurrentAmount - MaxAmount) > 0.01f)
             {
                 OnAdded(amount);
             }
             CurrentAmount += amount;
             // Caps the total at MaxAmount; OnChange may fire twice, once for the raw sum and once
             // for the clamp.
-            CurrentAmount = Mathf.Min(CurrentAmount, (float)MaxAmount);
+            CurrentAmount = Mathf.Min(CurrentAmount, MaxAmount);
         }
 
         /// <summary>
@@ -219,7 +219,7 @@ namespace Assets.Scripts.GameCharacter.Consumable
         /// </summary>
         public void RestoreToMax()
         {
-            AddResource((float)MaxAmount);
+            AddResource(MaxAmount);
         }
     }
 }

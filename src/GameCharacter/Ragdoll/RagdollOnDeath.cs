@@ -93,7 +93,7 @@ namespace Assets.Scripts.GameCharacter.Ragdoll
             // For example, running at (4,0,0) and struck along (0,0,1) with the stat at 3 gives
             // (4,0,3).
             var ragdollVelocity = motionPredictor.World.AverageMovePerSecond;
-            ragdollVelocity += strike.Direction.normalized * (float)strikeDirectionEffect;
+            ragdollVelocity += strike.Direction.normalized * strikeDirectionEffect;
 
             // Velocities are set from a timer instead of right away, so the newly activated bodies
             // get them on a later tick.
