@@ -74,8 +74,8 @@ namespace Assets.Scripts.GameCharacter.Helpers
                     continue;
 
                 // Velocity in units per second; e.g. 0.5 units moved over 0.25 s gives 2.
-                Vector3 position3 = (position() - startPosition) / interval;
-                Vector2 position2 = new Vector2(position3.x, position3.z);
+                Vector3 velocity = (position() - startPosition) / interval;
+                Vector2 flatVelocity = new Vector2(velocity.x, velocity.z);
 
                 Quaternion diff = rotation() * Quaternion.Inverse(startRotation);
                 diff.ToAngleAxis(out float angle, out Vector3 axis);
@@ -85,8 +85,8 @@ namespace Assets.Scripts.GameCharacter.Helpers
                 if (angle > 180f)
                     angle -= 360f;
 
-                float roll = angle / interval % 360f;
-                onFrame.Invoke(new MotionFrame(position3, position2, axis, roll));
+                float rotatePerSecond = angle / interval % 360f;
+                onFrame.Invoke(new MotionFrame(velocity, flatVelocity, axis, rotatePerSecond));
                 // Set only after the first full window, so readers can tell the zeroed start frame
                 // from real data.
                 PredictionsReady = true;

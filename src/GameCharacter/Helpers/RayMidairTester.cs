@@ -25,13 +25,13 @@ namespace Assets.Scripts.GameCharacter.Helpers
 
         private void OnDrawGizmosSelected()
         {
-            Vector3 vector = transform.position - Vector3.up * upOffsetDistance;
-            Vector3 vector2 = vector + Vector3.down * raycastDistance;
+            Vector3 point1 = transform.position - Vector3.up * upOffsetDistance;
+            Vector3 point2 = point1 + Vector3.down * raycastDistance;
 
             Gizmos.color = Color.red;
-            Gizmos.DrawLine(vector, vector2);
-            Gizmos.DrawWireSphere(vector, characterRadius);
-            Gizmos.DrawWireSphere(vector2, characterRadius);
+            Gizmos.DrawLine(point1, point2);
+            Gizmos.DrawWireSphere(point1, characterRadius);
+            Gizmos.DrawWireSphere(point2, characterRadius);
         }
 
 
