@@ -107,7 +107,7 @@ namespace Assets.Scripts.GameCharacter.Melee
             soonestAttackTime = 0f;
         }
 
-        private void OnStrike(Vitals.StrikeInfo arg)
+        private void OnStrike(Vitals.StrikeInfo strike)
         {
             resources.AddResource(resourceOnStrike, resourceIncreaseOnStrike, true);
         }

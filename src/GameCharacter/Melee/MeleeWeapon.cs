@@ -74,37 +74,37 @@ namespace Assets.Scripts.GameCharacter.Melee {
 			// the strike window closes.
 			while (isActiveAndEnabled) {
 				foreach (MeleeCollision collision in _meleeCollider.GetCollisions()) {
-					CharacterHitBox character = collision.Hit.collider.GetComponent<CharacterHitBox>();
-					if (character == null || character.gameObject.HasHorseTag(neverStrikeTag) ||
-					    !character.MatchesFilter(offensiveFilter) || hitThisAttack.Contains(character)) {
+					CharacterHitBox hitBox = collision.Hit.collider.GetComponent<CharacterHitBox>();
+					if (hitBox == null || hitBox.gameObject.HasHorseTag(neverStrikeTag) ||
+					    !hitBox.MatchesFilter(offensiveFilter) || hitThisAttack.Contains(hitBox)) {
 						continue;
 					}
-					Debug.DrawLine(character.transform.position, causeCenter.position, Color.black, 5f);
+					Debug.DrawLine(hitBox.transform.position, causeCenter.position, Color.black, 5f);
 					RaycastHit obstacle;
 					// A target is skipped when any obstacleMask collider lies between the
 					// wielder's aim target and the hit box. The hit box is not added to
 					// hitThisAttack, so it can still be struck later in the same attack once the
 					// line is clear.
-					if (Physics.Linecast(causeCenter.position, character.transform.position, out obstacle, obstacleMask)) {
+					if (Physics.Linecast(causeCenter.position, hitBox.transform.position, out obstacle, obstacleMask)) {
                         continue;
 					}
 					// Hit boxes with no entity are tracked only by hitThisAttack, so each such box
 					// can be struck separately.
-					if(character.GetComponent<CharacterHitBox>() != null && character.GetComponent<CharacterHitBox>().GetEntity() != null) {
-						if (charactersHitThisAttack.Contains(character.GetComponent<CharacterHitBox>().GetEntity())) {
+					if(hitBox.GetComponent<CharacterHitBox>() != null && hitBox.GetComponent<CharacterHitBox>().GetEntity() != null) {
+						if (charactersHitThisAttack.Contains(hitBox.GetComponent<CharacterHitBox>().GetEntity())) {
 							continue;
 						}
-						charactersHitThisAttack.Add(character.GetComponent<CharacterHitBox>().GetEntity());
+						charactersHitThisAttack.Add(hitBox.GetComponent<CharacterHitBox>().GetEntity());
 					}
-					hitThisAttack.Add(character);
+					hitThisAttack.Add(hitBox);
 
 					StrikeInfo strikeInfo = new StrikeInfo(causeGameObject, offensiveFilter,
 						attack.character.damage, collision.Hit.point, collision.Direction, damageType,
 						attack.weapon.knockback, attack.weapon.stun);
 					// Events and onStrike fire only when Strike reports success. The target still
 					// counts as hit either way and will not be retried this attack.
-					if (character.Strike(strikeInfo)) {
-						EventManager.Trigger(new MeleeStrikeEvent(character, strikeInfo), gameObject);
+					if (hitBox.Strike(strikeInfo)) {
+						EventManager.Trigger(new MeleeStrikeEvent(hitBox, strikeInfo), gameObject);
 						onStrike.Invoke(strikeInfo);
 					}
 				}
