@@ -71,14 +71,14 @@ namespace Assets.Scripts.GameCharacter
       // Damage as a fraction of max health is mapped from the percentage range onto the chance
       // range; for example, 50 of 100 health with bounds 0.2 to 0.8 and chance 0.1 to 0.5 gives
       // 0.3.
-      float percentage = GameMath.Map(Mathf.Clamp01(strike.Damage/character.Health.MaxAmount),
+      float chance = GameMath.Map(Mathf.Clamp01(strike.Damage/character.Health.MaxAmount),
         stats.Get(minPercentage), stats.Get(maxPercentage),
         stats.Get(minChance), stats.Get(maxChance));
 
       // The mapping may extrapolate past its bounds, so the chance is clamped to a probability.
-      percentage = Mathf.Clamp01(percentage);
+      chance = Mathf.Clamp01(chance);
 
-      bool success = Random.value < percentage;
+      bool success = Random.value < chance;
 
       if (success)
       {
