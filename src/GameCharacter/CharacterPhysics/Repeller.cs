@@ -58,8 +58,7 @@ namespace Assets.Scripts.GameCharacter.CharacterPhysics
 
             // Per-axis scale by strength, then by frame time so the push is independent of frame
             // rate; a zero axis turns pushing off on that axis.
-            Vector3 vector = totalForce.MultiplyValues(strength) * Time.deltaTime;
-            transform.position += vector;
+            transform.position += totalForce.MultiplyValues(strength) * Time.deltaTime;
         }
 
         private void OnDrawGizmosSelected()

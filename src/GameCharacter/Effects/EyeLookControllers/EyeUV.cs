@@ -158,8 +158,7 @@ namespace Assets.Scripts.GameCharacter.Effects.EyeLookControllers
         Vector3 CalculateUp(Vector3 normal)
         {
             var horizontal = Vector3.Cross(normal, mount.right);
-            var up = Quaternion.AngleAxis(upDirection, normal) * horizontal;
-            return up;
+            return Quaternion.AngleAxis(upDirection, normal) * horizontal;
         }
 
         protected override void OnValidate()
