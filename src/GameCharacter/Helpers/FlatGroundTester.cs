@@ -79,7 +79,7 @@ namespace Assets.Scripts.GameCharacter.Helpers {
 		}
 
 		private void TestSlidable() {
-			Vector3 sum = new Vector3(0f, 0f, 0f);
+			Vector3 sum = Vector3.zero;
 			SlopeNormals = new Vector3[hits.Count];
 			for (int i = 0; i < hits.Count; i++) {
 				ControllerColliderHit hit = hits[i];
