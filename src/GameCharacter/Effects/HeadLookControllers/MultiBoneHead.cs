@@ -105,8 +105,8 @@ namespace Assets.Scripts.GameCharacter.Effects.HeadLookControllers
                     }
                 }
 
-                Quaternion nextRotation = seg.firstTransform.parent.rotation;
-                Quaternion invParentRot = Quaternion.Inverse(nextRotation);
+                Quaternion parentRot = seg.firstTransform.parent.rotation;
+                Quaternion invParentRot = Quaternion.Inverse(parentRot);
                 var dirTarget = (target - seg.lastTransform.position).normalized;
 
                 // Find the relative look direction (local to the head bone's axes)
@@ -166,8 +166,8 @@ namespace Assets.Scripts.GameCharacter.Effects.HeadLookControllers
                 seg.dirUp = Vector3.Slerp(seg.dirUp, referenceUpNew, Time.deltaTime * 5);
                 Vector3.OrthoNormalize(ref dirLocalHelper, ref seg.dirUp);
 
-                var pitchYawRollNew = nextRotation * Quaternion.LookRotation(dirLocalHelper, seg.dirUp) *
-                                      Quaternion.Inverse(nextRotation * Quaternion.LookRotation(
+                var pitchYawRollNew = parentRot * Quaternion.LookRotation(dirLocalHelper, seg.dirUp) *
+                                      Quaternion.Inverse(parentRot * Quaternion.LookRotation(
                                           seg.referenceLookDir,
                                           seg.referenceUpDir));
 
