@@ -39,12 +39,12 @@ namespace Assets.Scripts.GameCharacter.Melee.MeleeColliders {
 			foreach (Line line in lines) {
 				float distance = line.Direction.magnitude;
 				RaycastHit[] hits = Physics.SphereCastAll(line.Start, line.Radius, line.Direction, distance, layerMask);
-				Vector3 normal = line.Direction.normalized;
+				Vector3 direction = line.Direction.normalized;
 				// The hit direction is flattened to horizontal. A purely vertical line normalizes
 				// to zero.
-				normal = Vector3.ProjectOnPlane(normal, Vector3.up).normalized;
+				direction = Vector3.ProjectOnPlane(direction, Vector3.up).normalized;
 				foreach (RaycastHit hit in hits)
-					collisions.Add(new MeleeCollision(hit, normal));
+					collisions.Add(new MeleeCollision(hit, direction));
 				Debug.DrawRay(line.Start, line.Direction, Color.blue, 1f);
 			}
 
