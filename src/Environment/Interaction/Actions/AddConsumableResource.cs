@@ -14,8 +14,8 @@ namespace Assets.Scripts.Environment.Interaction.Actions
             {
                 // The target needs a ConsumableResourceManager; GetComponent returns null
                 // otherwise.
-                ConsumableResourceManager control = target.GetComponent<ConsumableResourceManager>();
-                control.AddResource(resource, amount, false);
+                ConsumableResourceManager resourceManager = target.GetComponent<ConsumableResourceManager>();
+                resourceManager.AddResource(resource, amount, false);
             });
         }
     }

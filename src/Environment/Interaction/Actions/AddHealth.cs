@@ -12,8 +12,8 @@ namespace Assets.Scripts.Environment.Interaction.Actions
             InvokeEvent(() =>
             {
                 // The target needs a Character component for Heal to be reached.
-                Character control = target.GetComponent<Character>();
-                control.Heal(amount);
+                Character character = target.GetComponent<Character>();
+                character.Heal(amount);
             });
         }
     }

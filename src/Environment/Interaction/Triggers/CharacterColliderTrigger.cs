@@ -39,8 +39,8 @@ namespace Assets.Scripts.Environment.Interaction.Triggers
                 return;
             }
 
-            Character hitBox = target.GetComponent<Character>();
-            if (hitBox && filter.Matches(hitBox))
+            Character character = target.GetComponent<Character>();
+            if (character && filter.Matches(character))
                 InvokeEvent(() => eventsGameObject.Invoke(target));
         }
 

@@ -22,15 +22,15 @@ namespace Assets.Scripts.Environment.Interaction.Triggers
             remove => airedEvents.RemoveListener(value);
         }
 
-        private MidairTester midairA;
-        private RayMidairTester midairB;
+        private MidairTester midairTester;
+        private RayMidairTester rayMidairTester;
 
         private bool previousAiredState;
 
         private void Start()
         {
-            midairA = GetComponent<MidairTester>();
-            midairB = GetComponent<RayMidairTester>();
+            midairTester = GetComponent<MidairTester>();
+            rayMidairTester = GetComponent<RayMidairTester>();
             // The starting state is recorded without firing, so events fire only on a later
             // change.
             previousAiredState = IsMidair();
@@ -59,8 +59,8 @@ namespace Assets.Scripts.Environment.Interaction.Triggers
         {
             // MidairTester wins when both exist. With neither, this throws on every call,
             // including from Start.
-            if (midairA) return midairA.IsMidair;
-            if (midairB) return midairB.IsMidair;
+            if (midairTester) return midairTester.IsMidair;
+            if (rayMidairTester) return rayMidairTester.IsMidair;
             throw new MissingComponentException("No midair tester!");
         }
     }
