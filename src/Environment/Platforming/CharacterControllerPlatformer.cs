@@ -24,8 +24,8 @@ namespace Assets.Scripts.Environment.Platforming
         /// </summary>
         private void OnControllerColliderHit(ControllerColliderHit hit)
         {
-            var vertexAngle = Vector3.Angle(hit.normal, Vector3.up);
-            if(vertexAngle > this.controller.slopeLimit)
+            var slopeAngle = Vector3.Angle(hit.normal, Vector3.up);
+            if(slopeAngle > this.controller.slopeLimit)
             {
                 return;
             }

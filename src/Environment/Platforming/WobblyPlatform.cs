@@ -146,11 +146,11 @@ namespace Assets.Scripts.Environment.Platforming
         /// </summary>
         private void AddRotationalForce(float force)
         {
-            var localPosition = this.platform.transform;
+            var platformTransform = this.platform.transform;
             // Rider's local position is read as if the rider is parented under the platform, which
             // Platform.Enter arranges through movingParent.
-            var horizontalOffset = this.current.localPosition.x / localPosition.localScale.x;
-            var depthOffset = this.current.localPosition.z / localPosition.localScale.z;
+            var horizontalOffset = this.current.localPosition.x / platformTransform.localScale.x;
+            var depthOffset = this.current.localPosition.z / platformTransform.localScale.z;
             this.rotationVelocity.x += depthOffset * force;
             this.rotationVelocity.z -= horizontalOffset * force;
         }
