@@ -49,8 +49,8 @@ namespace Assets.Scripts.Environment.ObjectUsage
                 {
                     string shaderColour = _shaderColours[s];
                     Color color = material.GetColor(shaderColour);
-                    float normalColour = normalMaterialAlphas[s];
-                    color.a = alpha * normalColour;
+                    float normalAlpha = normalMaterialAlphas[s];
+                    color.a = alpha * normalAlpha;
                     material.SetColor(shaderColour, color);
                 }
             }
