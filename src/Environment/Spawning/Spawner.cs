@@ -50,15 +50,15 @@ namespace Assets.Scripts.Environment.Spawning {
             GameObject spawned = SpawnNow(position, direction, true, extraConfigs);
 
             // Spawn effect
-            SpawnEffect event_delay = Prefab.GetComponent<SpawnEffect>();
-            if (event_delay != null) {
+            SpawnEffect effectSettings = Prefab.GetComponent<SpawnEffect>();
+            if (effectSettings != null) {
 
                 // Only prefabs that carry a SpawnEffect get an effect.
-                GameObject spawnEffect = SceneReferenceManager.Get(event_delay.SpawnEffectPool).GetComponent<GameObjectPool>()
-                    .LoadGameObject(spawned.transform.position + event_delay.Offset, true, transform.forward);
-                spawnEffect.transform.localScale = Vector3.one * event_delay.SpawnEffectScale;
+                GameObject spawnEffect = SceneReferenceManager.Get(effectSettings.SpawnEffectPool).GetComponent<GameObjectPool>()
+                    .LoadGameObject(spawned.transform.position + effectSettings.Offset, true, transform.forward);
+                spawnEffect.transform.localScale = Vector3.one * effectSettings.SpawnEffectScale;
 
-                yield return new WaitForSeconds(event_delay.SpawnEffectDelay);
+                yield return new WaitForSeconds(effectSettings.SpawnEffectDelay);
             }
         }
 

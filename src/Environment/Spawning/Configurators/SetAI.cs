@@ -51,8 +51,8 @@ namespace Assets.Scripts.Environment.Spawning.Configurators {
         private void CheckInstances(MacroNodeWrapper wrapper) {
             wrapper.CheckInstance();
             foreach (Node node in wrapper.macro.allNodes) {
-                if (node is MacroNodeWrapper child_wrapper) {
-                    CheckInstances(child_wrapper);
+                if (node is MacroNodeWrapper childWrapper) {
+                    CheckInstances(childWrapper);
                 }
             }
         }
