@@ -112,8 +112,8 @@ namespace Assets.Scripts.Environment.MovementMarkers
             Quaternion rot = GetSquad(idxFirst, inter);
             Vector3 scale = GetScale(idxFirst, inter);
             
-            int idxOFM = end ? markers.Count - 1 : idxFirst;
-            return new SplineResult(pos, rot, scale, markers[idxOFM].Marker, end);
+            int markerIdx = end ? markers.Count - 1 : idxFirst;
+            return new SplineResult(pos, rot, scale, markers[markerIdx].Marker, end);
         }
 
         private Quaternion GetSquad(int idxFirstPoint, float t)
