@@ -62,20 +62,12 @@ namespace Assets.Scripts.Environment.ObjectUsage
         /// </summary>
         public float GetMin()
         {
-            Keyframe scaleKey = scaleCurve[0];
-            Keyframe alphaKey = alphaCurve[0];
-            float scaleTime = scaleKey.time;
-            float alphaTime = alphaKey.time;
-            return Mathf.Min(scaleTime, alphaTime);
+            return Mathf.Min(scaleCurve[0].time, alphaCurve[0].time);
         }
 
         public float GetMax()
         {
-            Keyframe scaleKey = scaleCurve[scaleCurve.length - 1];
-            Keyframe alphaKey = alphaCurve[alphaCurve.length - 1];
-            float scaleTime = scaleKey.time;
-            float alphaTime = alphaKey.time;
-            return Mathf.Max(scaleTime, alphaTime);
+            return Mathf.Max(scaleCurve[scaleCurve.length - 1].time, alphaCurve[alphaCurve.length - 1].time);
         }
     }
 }
