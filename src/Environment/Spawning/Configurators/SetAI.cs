@@ -25,8 +25,7 @@ namespace Assets.Scripts.Environment.Spawning.Configurators {
 
             macroPool = new List<AIInstance>();
             for (int i = 0; i < aiPoolSize; i++) {
-                AIInstance instance = CreateAI();
-                macroPool.Add(instance);
+                macroPool.Add(CreateAI());
             }
         }
 

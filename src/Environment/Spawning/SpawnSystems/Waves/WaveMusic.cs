@@ -25,18 +25,15 @@ namespace Assets.Scripts.Environment.Spawning.SpawnSystems.Waves {
             spawner.OnWaveFinished.AddListener(CalmStart);
 
             // An entry with WaveStart 0 or lower is required, or GetMusic returns null here.
-            MusicMixer.Command command = GetMusic(0).CalmMusic;
-            mixer.SwitchTo(command);
+            mixer.SwitchTo(GetMusic(0).CalmMusic);
         }
 
         private void CalmStart(SpawnWave wave) {
-            MusicMixer.Command command = GetMusic(wave.Index).CalmMusic;
-            mixer.SwitchTo(command);
+            mixer.SwitchTo(GetMusic(wave.Index).CalmMusic);
         }
 
         private void FightStart(SpawnWave wave) {
-            MusicMixer.Command command = GetMusic(wave.Index).FightMusic;
-            mixer.SwitchTo(command);
+            mixer.SwitchTo(GetMusic(wave.Index).FightMusic);
         }
 
         private WaveIndexMusic GetMusic(int wave) {

@@ -121,12 +121,11 @@ namespace Assets.Scripts.Environment.Spawning.SpawnSystems.Waves {
             // Unsubscribing stops this wave from finishing twice if Deactivate runs again.
             current.OnDeactivate -= OnReadyToDeactivate;
 
-            string eventName = "WaveFinished";
             Dictionary<string, object> parameters = new Dictionary<string, object>();
             parameters.Add("Wave", "Wave" + wave.Index);
             // Seconds since PlayWave for this wave.
             parameters.Add("Duration", Time.time - waveStartTime);
-            Analytics.CustomEvent(eventName, parameters);
+            Analytics.CustomEvent("WaveFinished", parameters);
 
             PrepareNextWave();
         }
