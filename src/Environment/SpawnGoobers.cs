@@ -104,17 +104,17 @@ namespace Assets.Scripts.Environment
 				var spawned = spawner.SpawnNow(transform.position + UnityEngine.Random.insideUnitSphere * spawnRadius, spawner.transform.forward);
 				// The speed along the strike is force regardless of accuracy, plus an upward boost
 				// added separately.
-				var direction = (force * strike.Direction.RandomizeDirection(forceAccuracy).normalized) + transform.up * upForce;
+				var velocity = (force * strike.Direction.RandomizeDirection(forceAccuracy).normalized) + transform.up * upForce;
 				
 				var body = spawned.GetComponent<Rigidbody>();
 				if (body != null)
 				{
-					body.velocity = direction;
+					body.velocity = velocity;
 				}
 				
 				// Points the goober along its launch velocity; a zero velocity gives a zero
 				// forward vector.
-				spawned.transform.forward = direction;
+				spawned.transform.forward = velocity;
 
 				if (wait != null)
 				{
