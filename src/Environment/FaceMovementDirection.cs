@@ -17,7 +17,7 @@ namespace Assets.Scripts.Environment
 		{
 			// When the object has not moved, this is the zero vector and the lerp pulls the
 			// forward vector toward zero.
-			var direction = ((transform.position - previousPosition)).normalized;
+			var direction = (transform.position - previousPosition).normalized;
 			transform.forward = Vector3.Lerp(transform.forward, direction, Time.deltaTime * speed);
 			previousPosition = transform.position;
 		}
