@@ -44,7 +44,7 @@ namespace Assets.Scripts.Spells.SubSpells
 			RaycastHit hitInfo;
 			// Casts twice the range so a hit just past range still gives a surface normal; the
 			// point is then clamped to range.
-			if (Physics.Raycast(Position, direction, out hitInfo, properties.range * 2, (int)properties.layerMask))
+			if (Physics.Raycast(Position, direction, out hitInfo, properties.range * 2, properties.layerMask))
 			{
 				// At range 10 a hit at 15 places the strike 10 along the hit direction while
 				// keeping the hit normal.

@@ -162,7 +162,7 @@ namespace Assets.Scripts.Spells.SubSpells.Cannon
 
         private void Explode(Vector3 position, Vector3 direction)
         {
-            var cols = Physics.OverlapSphere(position, blastRadius, (int)properties.layerMask);
+            var cols = Physics.OverlapSphere(position, blastRadius, properties.layerMask);
 
             // Colliders belonging to one entity are reduced so each is damaged once, and only
             // those the spell can strike.

@@ -46,7 +46,7 @@ namespace Assets.Scripts.Spells.SubSpells.Cannon
 
         private Transform FindTarget()
         {
-            var overlaps = Physics.OverlapSphere(transform.position, findRadius, (int) LayerMask);
+            var overlaps = Physics.OverlapSphere(transform.position, findRadius, LayerMask);
             Collider closestCollider = null;
             // Starting from findDot means only targets whose direction exceeds that cosine can be
             // picked; with findDot 0.5, only those within 60 degrees of heading.

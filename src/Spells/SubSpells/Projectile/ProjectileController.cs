@@ -61,7 +61,7 @@ namespace Assets.Scripts.Spells.SubSpells.Projectile
             Debug.DrawRay(previousPos, dV, Color.red, 1);
             // A sphere sweep catches normal targets; a thin ray on thinMask is tested afterwards
             // for thin geometry.
-            if (Physics.SphereCast(previousPos, radius, dV, out RaycastHit hit, dV.magnitude, (int)Properties.layerMask))
+            if (Physics.SphereCast(previousPos, radius, dV, out RaycastHit hit, dV.magnitude, Properties.layerMask))
             {
                 // When no filter is set, every hit counts.
                 if (CanStrike == null || CanStrike(hit.collider))
@@ -71,7 +71,7 @@ namespace Assets.Scripts.Spells.SubSpells.Projectile
                 }                
             }
 
-            if (Physics.Raycast(previousPos, dV, out hit, dV.magnitude, (int) thinMask))
+            if (Physics.Raycast(previousPos, dV, out hit, dV.magnitude, thinMask))
             {
                 if (CanStrike == null || CanStrike(hit.collider))
                 {

@@ -34,7 +34,7 @@ namespace Assets.Scripts.Spells.SubSpells.ProximityMine {
                 // Stops scanning once the explode animation has begun, so no child spell is cast
                 // while the mine is dying.
                 if (disabling) yield break;
-                Collider hit = Physics.OverlapSphere(transform.position, Properties.range, (int)Properties.layerMask).
+                Collider hit = Physics.OverlapSphere(transform.position, Properties.range, Properties.layerMask).
                     FirstOrDefault(h => CanStrike(h));
                 if (hit != null) {
                     Hit(hit);

@@ -115,7 +115,7 @@ namespace Assets.Scripts.Spells.SubSpells.Shotgun
             }
 
             //Can the weapon see the entity
-            if (!Physics.Raycast(origin, deltaDirection, out RaycastHit hit, properties.range, (int)properties.layerMask))
+            if (!Physics.Raycast(origin, deltaDirection, out RaycastHit hit, properties.range, properties.layerMask))
             {
                 return false;
             }
@@ -155,7 +155,7 @@ namespace Assets.Scripts.Spells.SubSpells.Shotgun
         {
             var sprayVectors = new List<Vector3>();
 
-            Collider[] colliders = Physics.OverlapSphere(position, properties.range, (int)properties.layerMask);
+            Collider[] colliders = Physics.OverlapSphere(position, properties.range, properties.layerMask);
             colliders = GameObjectUtilities.CullRedundantColliders(colliders, ShotgunShouldHitCollider);
 
             foreach (Collider collider in colliders)
@@ -197,7 +197,7 @@ namespace Assets.Scripts.Spells.SubSpells.Shotgun
                 // they hit the effects layer.
                 float range = Random.Range(properties.range * 0.3f, properties.range * 1.0f);
 
-                if (Physics.Raycast(position, direction, out var hit, range, (int)effectsLayermask))
+                if (Physics.Raycast(position, direction, out var hit, range, effectsLayermask))
                 {
                     direction = hit.point - position;
                 }

@@ -163,7 +163,7 @@ namespace Assets.Scripts.Spells.SubSpells.Teleport
         {
             RaycastHit hit;
             Vector3 range;
-            if (Physics.Raycast(position, direction, out hit, properties.range, (int)properties.layerMask))
+            if (Physics.Raycast(position, direction, out hit, properties.range, properties.layerMask))
             {
                 if (Vector3.Dot(hit.normal, Vector3.up) > 0.5f)
                 {
@@ -190,7 +190,7 @@ namespace Assets.Scripts.Spells.SubSpells.Teleport
             for (int x = divisions; x > 0; x--)
             {
                 Vector3 point = Vector3.Lerp(origin, range, percent * x);
-                if (Physics.Raycast(point, Vector3.down, out hit, properties.range / 2f, (int)properties.layerMask))
+                if (Physics.Raycast(point, Vector3.down, out hit, properties.range / 2f, properties.layerMask))
                 {
                     // Ground far off the aim direction, above maxAngle, is skipped so steep drops
                     // or walls to the side are not chosen.

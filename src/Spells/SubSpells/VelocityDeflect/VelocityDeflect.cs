@@ -69,7 +69,7 @@ namespace Assets.Scripts.Spells.SubSpells.VelocityDeflect
 
 			// Several colliders can belong to one object; the set pushes each object only once.
 			HashSet<GameObject> alreadyDone = new HashSet<GameObject>();
-			Collider[] targets = Physics.OverlapSphere(Position, properties.range, (int)properties.layerMask);
+			Collider[] targets = Physics.OverlapSphere(Position, properties.range, properties.layerMask);
 			foreach (var target in targets)
 			{
 				if (!CanStrikeObject(target)) continue;

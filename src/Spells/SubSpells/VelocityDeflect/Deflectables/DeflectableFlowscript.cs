@@ -38,7 +38,7 @@ namespace Assets.Scripts.Spells.SubSpells.VelocityDeflect.Deflectables
 		{
 			// Duration is force magnitude times the stat; a push of 5 with a stat of 0.4 lasts 2
 			// seconds.
-			float duration = force.magnitude * (float)durationMultiplierStat;
+			float duration = force.magnitude * durationMultiplierStat;
 			StartCoroutine(Timer(duration));
 		}
 
