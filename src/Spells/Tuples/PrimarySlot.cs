@@ -19,12 +19,10 @@ namespace Assets.Scripts.Spells.Tuples
 		/// </summary>
 		public PrimarySlot Instantiate()
 		{
-			PrimarySlot primarySlot = new PrimarySlot
+			return new PrimarySlot
 			{
 				subSpell = Object.Instantiate(subSpell),
 			};
-
-			return primarySlot;
 		}
 	}
 }

@@ -22,14 +22,12 @@ namespace Assets.Scripts.Spells.Tuples
 		/// </summary>
 		public SecondarySlot Instantiate()
 		{
-			SecondarySlot slot = new SecondarySlot
+			return new SecondarySlot
 			{
 				subSpell = Object.Instantiate(subSpell),
 				caster = Object.Instantiate(caster),
 				userAimsSecondary = userAimsSecondary
 			};
-
-			return slot;
 		}
 	}
 }
