@@ -162,7 +162,7 @@ namespace Assets.Scripts.Spells.SubSpells.Teleport
         protected Vector3 AttemptGroundHit(Vector3 position, Vector3 direction, float heightRangeMultiplier, float maxAngle)
         {
             RaycastHit hit;
-            Vector3 range;
+            Vector3 endPoint;
             if (Physics.Raycast(position, direction, out hit, properties.range, properties.layerMask))
             {
                 if (Vector3.Dot(hit.normal, Vector3.up) > 0.5f)
@@ -171,11 +171,11 @@ namespace Assets.Scripts.Spells.SubSpells.Teleport
                     Debug.DrawLine(position, hit.point, Color.red, 10f);
                     return hit.point;
                 }
-                range = hit.point;
+                endPoint = hit.point;
             }
             else
             {
-                range = position + direction.normalized * properties.range;
+                endPoint = position + direction.normalized * properties.range;
             }
 
             Vector3 origin = position;
@@ -189,7 +189,7 @@ namespace Assets.Scripts.Spells.SubSpells.Teleport
 
             for (int x = divisions; x > 0; x--)
             {
-                Vector3 point = Vector3.Lerp(origin, range, percent * x);
+                Vector3 point = Vector3.Lerp(origin, endPoint, percent * x);
                 if (Physics.Raycast(point, Vector3.down, out hit, properties.range / 2f, properties.layerMask))
                 {
                     // Ground far off the aim direction, above maxAngle, is skipped so steep drops
@@ -210,7 +210,7 @@ namespace Assets.Scripts.Spells.SubSpells.Teleport
             }
 
             // If no sample hits ground, the end point is returned as is, with no height limit.
-            return range;
+            return endPoint;
         }
 
         /// <summary>
@@ -349,20 +349,20 @@ namespace Assets.Scripts.Spells.SubSpells.Teleport
 
             // Child spells fan out horizontally around the world up axis, starting from the aim
             // direction flattened on the character's up plane.
-            Vector3 base_ = Vector3.ProjectOnPlane(Direction, Dependencies.Character.transform.up).normalized;
+            Vector3 baseDirection = Vector3.ProjectOnPlane(Direction, Dependencies.Character.transform.up).normalized;
             position += direction * surfaceOffset;
 
             // childCastCount of 4 gives casts every 90 degrees.
-            float spherePercentage = 360f / properties.childCastCount;
+            float angleStep = 360f / properties.childCastCount;
             for (var i = 0; i < properties.childCastCount; i++)
             {
-                Vector3 sphereCastDirection = (Quaternion.AngleAxis(spherePercentage * i, Vector3.up) * base_);
+                Vector3 castDirection = (Quaternion.AngleAxis(angleStep * i, Vector3.up) * baseDirection);
 
                 //DEBUG:
-                Debug.DrawRay(position, sphereCastDirection, Color.blue, 5f);
+                Debug.DrawRay(position, castDirection, Color.blue, 5f);
 
 
-                CastChildSpell(position, sphereCastDirection);
+                CastChildSpell(position, castDirection);
             }
         }
 
