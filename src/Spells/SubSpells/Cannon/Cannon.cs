@@ -169,12 +169,12 @@ namespace Assets.Scripts.Spells.SubSpells.Cannon
             var culled = GameObjectUtilities.CullRedundantColliders(cols, CannonShouldHitCollider);
             foreach (var col in culled)
             {
-                Vector3 vector = col.ClosestPointOnBounds(position) - position;
+                Vector3 toCollider = col.ClosestPointOnBounds(position) - position;
                 // Distance is taken to the closest bounds point, so large targets take more
                 // damage; with the default linear curve, halfway to blastRadius deals 0.5.
-                float fraction = damageOverDistance.Evaluate(vector.magnitude / blastRadius);
+                float fraction = damageOverDistance.Evaluate(toCollider.magnitude / blastRadius);
 
-                SubSpellStrikeEntity(col, position, vector, fraction);
+                SubSpellStrikeEntity(col, position, toCollider, fraction);
             }
 
             explosionPool.LoadActiveObject(position, Vector3.forward);

@@ -168,9 +168,9 @@ namespace Assets.Scripts.Spells.SubSpells.Shotgun
 
                 // Distance is divided by range so the curve is read from 0 at the caster to 1 at
                 // full range.
-                float damage = damageOverDistance.Evaluate(delta.magnitude / properties.range);
+                float damageMultiplier = damageOverDistance.Evaluate(delta.magnitude / properties.range);
 
-                SubSpellStrikeEntity(collider, pointOnCollider, deltaDirection, damage);
+                SubSpellStrikeEntity(collider, pointOnCollider, deltaDirection, damageMultiplier);
 
                 sprayVectors.Add(delta);
             }

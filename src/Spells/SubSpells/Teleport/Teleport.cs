@@ -343,8 +343,8 @@ namespace Assets.Scripts.Spells.SubSpells.Teleport
                 Vector3 delta = collider.transform.position - position;
                 // Distance is divided by damageRadius so the curve reads 0 at the center and 1 at
                 // the edge; the default curve falls from 1 to 0.
-                float damage = damageOverDistance.Evaluate(delta.magnitude / damageRadius);
-                SubSpellStrikeEntity(collider, position, delta, damage);
+                float damageMultiplier = damageOverDistance.Evaluate(delta.magnitude / damageRadius);
+                SubSpellStrikeEntity(collider, position, delta, damageMultiplier);
             }
 
             // Child spells fan out horizontally around the world up axis, starting from the aim
