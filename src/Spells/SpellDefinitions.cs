@@ -37,7 +37,7 @@ namespace Assets.Scripts.Spells
         public static List<SpellTuple> LoadSelectDefinitions()
         {
             var spellNames = PlayerProfileManager.Instance.CurrentProfile.Spells;
-            var returnV = new List<SpellTuple>();
+            var definitions = new List<SpellTuple>();
             // The profile's spell list index doubles as the binding id; indexes with no binding or
             // with an element that is not found are skipped, so the result can be shorter.
             for (var i = 0; i < spellNames.Count; i++)
@@ -52,9 +52,9 @@ namespace Assets.Scripts.Spells
                 var tuple = new SpellTuple(LoadDefinition(spell.PrimaryElement), LoadDefinition(spell.SecondaryElement), spellBinding);
                 if (tuple.PrimaryElement == null || tuple.SecondaryElement == null)
                     continue;
-                returnV.Add(tuple);
+                definitions.Add(tuple);
             }
-            return returnV;
+            return definitions;
         }
 
         public static IEnumerable<Element> LoadSelectElements(IEnumerable<string> elementStrings)
