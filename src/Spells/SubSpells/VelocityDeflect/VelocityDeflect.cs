@@ -113,9 +113,9 @@ namespace Assets.Scripts.Spells.SubSpells.VelocityDeflect
 			// A zap appears only if at least one component took the push.
 			if (!hit) return;
 
-			PoolableGameObject targetBall = zapPool.LoadActiveObject(target.transform.position, force);
+			PoolableGameObject zap = zapPool.LoadActiveObject(target.transform.position, force);
 			// The link follows the live caster position and the target for as long as it is shown.
-			targetBall.GetComponent<LineLinker>().Link(PositionGet, () => target.transform.position);
+			zap.GetComponent<LineLinker>().Link(PositionGet, () => target.transform.position);
 		}
 
 		#region Editor

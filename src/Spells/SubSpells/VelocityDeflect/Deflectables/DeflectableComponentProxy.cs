@@ -16,10 +16,10 @@ namespace Assets.Scripts.Spells.SubSpells.VelocityDeflect.Deflectables
 		/// </summary>
 		public void Deflect(Vector3 force)
 		{
-			Deflectable[] deflectable = target.GetComponents<Deflectable>();
-			foreach (var deflect in deflectable)
+			Deflectable[] deflectables = target.GetComponents<Deflectable>();
+			foreach (var deflectable in deflectables)
 			{
-				deflect.Deflect(force);
+				deflectable.Deflect(force);
 			}
 		}
 	}
