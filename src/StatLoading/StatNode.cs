@@ -11,7 +11,7 @@ namespace Assets.Scripts.StatLoading {
 
 		public override float Invoke (Stat stat) {
             if (stats == null)
-                stats = Body.GetComponent<Stats>();
+                stats = graphAgent.GetComponent<Stats>();
 			return stats.Get(stat);
 		}
 	}

@@ -100,9 +100,6 @@ namespace FlowCanvas
         private Dictionary<string, Port> inputs;
         private Dictionary<string, Port> outputs;
 
-        // The object the graph runs on.
-        public GameObject Body => graph?.agent?.gameObject;
-
         protected abstract void RegisterPorts();
 
         internal override void Init()

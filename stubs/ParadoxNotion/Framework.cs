@@ -16,6 +16,9 @@ namespace NodeCanvas.Framework
     {
         public Graph graph { get; internal set; }
 
+        // The component the graph runs on.
+        public Component graphAgent => graph?.agent;
+
         public virtual void OnGraphStarted()
         {
         }
