@@ -29,7 +29,7 @@ namespace Assets.Scripts.UGUI.PlayerHUD
         // OnChange passes the new amount before the slot stores it.
         private void Show(float amount)
         {
-            fill.fillAmount = slot.MaxAmount == null ? 0 : amount / (float)slot.MaxAmount;
+            fill.fillAmount = slot.MaxAmount == null ? 0 : amount / slot.MaxAmount;
         }
 
         private void Release()
