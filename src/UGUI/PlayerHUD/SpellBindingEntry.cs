@@ -86,13 +86,13 @@ namespace Assets.Scripts.UGUI.PlayerHUD
         {
             // With no matching binding, FirstOrDefault returns a default struct whose groups are
             // null, and the empty check below skips it.
-            var map = evt.action.bindings.FirstOrDefault(b => InputControlPath.Matches(b.path, evt.control)).groups;
-            if (!string.IsNullOrEmpty(map))
+            var group = evt.action.bindings.FirstOrDefault(b => InputControlPath.Matches(b.path, evt.control)).groups;
+            if (!string.IsNullOrEmpty(group))
             {
                 // Only rebuilds the display when the group actually changes, not on every move
                 // event.
-                if (map != currentlyDisplayingControlGroup)
-                    UpdateButtonDisplay(map);
+                if (group != currentlyDisplayingControlGroup)
+                    UpdateButtonDisplay(group);
             }
         }
 
@@ -102,17 +102,17 @@ namespace Assets.Scripts.UGUI.PlayerHUD
             currentlyDisplayingControlGroup = group;
             // Binding is a struct, so a failed lookup gives a default value with a null path, not
             // a null reference.
-            var binding = Binding.GetAction().bindings.FirstOrDefault(b => b.groups.Contains(group));
-            if (binding.path == null)
+            var inputBinding = Binding.GetAction().bindings.FirstOrDefault(b => b.groups.Contains(group));
+            if (inputBinding.path == null)
             {
                 Debug.LogError("Unable to find map for binding " + Binding.name);
                 return;
             }
             // Matches against the effective path so user rebinding overrides are honoured.
-            var control = Binding.GetAction().controls.FirstOrDefault(c => InputControlPath.Matches(binding.effectivePath, c));
+            var control = Binding.GetAction().controls.FirstOrDefault(c => InputControlPath.Matches(inputBinding.effectivePath, c));
             if (control == null)
             {
-                Debug.LogError("Unable to find control for binding path " + binding.effectivePath);
+                Debug.LogError("Unable to find control for binding path " + inputBinding.effectivePath);
                 return;
             }
             var (text, sprite) = MainControlsHolder.Displays.GetDisplay(control);
