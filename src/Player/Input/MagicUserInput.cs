@@ -110,13 +110,13 @@ namespace Assets.Scripts.Player.Input
             {
                 var nearest = hits.Where(h => !cullColliders.Contains(h.collider)).MinBy(h => h.distance);
 
-                var dist = (nearest.point - castPosition.position).normalized;
+                var hitDirection = (nearest.point - castPosition.position).normalized;
 
                 // A hit behind the cast point relative to the camera's view is rejected, so aim
                 // never points backward toward the camera.
-                if (Vector3.Dot(dist, direction) > 0f)
+                if (Vector3.Dot(hitDirection, direction) > 0f)
                 {
-                    return dist;
+                    return hitDirection;
                 }
             }
 

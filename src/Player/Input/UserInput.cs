@@ -51,12 +51,12 @@ namespace Assets.Scripts.Player.Input
             actions.Interact.performed += InteractPerformed;
         }
 
-        private void InteractPerformed(InputAction.CallbackContext obj)
+        private void InteractPerformed(InputAction.CallbackContext context)
         {
             objectUser.Use();
         }
 
-        private void GallopOnPerformed(InputAction.CallbackContext obj)
+        private void GallopOnPerformed(InputAction.CallbackContext context)
         {
             // Input callbacks fire even while this component is disabled, so each handler checks
             // isActiveAndEnabled itself.
@@ -66,7 +66,7 @@ namespace Assets.Scripts.Player.Input
             }
         }
         
-        private void GallopOnCanceled(InputAction.CallbackContext obj)
+        private void GallopOnCanceled(InputAction.CallbackContext context)
         {
             if (isActiveAndEnabled)
             {
