@@ -203,12 +203,12 @@ namespace Assets.Scripts.Player.Movement
 
             currentAim = -comboRot * Mathf.Rad2Deg + 180;
 
-            var rotateSpeedRad = rotateSpeed * rotateSpeedMultiplier * Time.deltaTime * rotateMultiplier;
+            var rotateStep = rotateSpeed * rotateSpeedMultiplier * Time.deltaTime * rotateMultiplier;
 
             // MoveTowardsAngle takes the shorter way around through 0/360, and the step is
-            // measured in degrees per second even though the variable name says radians.
+            // measured in degrees.
             var newAngle =
-                Mathf.MoveTowardsAngle(transform.eulerAngles.y, currentAim, rotateSpeedRad);
+                Mathf.MoveTowardsAngle(transform.eulerAngles.y, currentAim, rotateStep);
 
             var eulerAngles = transform.eulerAngles;
             var newEulers = new Vector3(eulerAngles.x, newAngle, eulerAngles.z);
