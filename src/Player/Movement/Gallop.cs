@@ -79,10 +79,9 @@ namespace Assets.Scripts.Player.Movement
 
 		private void OnControllerColliderHit(ControllerColliderHit hit)
 		{
-			Vector3 hitAngle = hit.moveDirection;
 			// Ignores hits whose direction is closer to vertical than the walkable slope limit, so
 			// floors and ceilings don't count as wall collisions.
-			if (Mathf.Abs(Mathf.Rad2Deg * Mathf.Acos(hitAngle.y) - 90) > mover.MaximumSlopeAngle)
+			if (Mathf.Abs(Mathf.Rad2Deg * Mathf.Acos(hit.moveDirection.y) - 90) > mover.MaximumSlopeAngle)
 			{
 				return;
 			}

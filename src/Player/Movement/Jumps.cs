@@ -201,7 +201,6 @@ namespace Assets.Scripts.Player.Movement
 				yield return 0;
 				jumpTime += Time.deltaTime;
 
-				Vector3 velocity = this.characterMover.Velocity;
 				// minimumTime keeps the ground test from ending the jump on its first frames,
 				// before the player has left the ground.
 				if (jumpTime > action.minimumTime && this.flatGroundTester.OnWalkable)

@@ -211,9 +211,7 @@ namespace Assets.Scripts.Player.Movement
                 Mathf.MoveTowardsAngle(transform.eulerAngles.y, currentAim, rotateStep);
 
             var eulerAngles = transform.eulerAngles;
-            var newEulers = new Vector3(eulerAngles.x, newAngle, eulerAngles.z);
-
-            transform.eulerAngles = newEulers;
+            transform.eulerAngles = new Vector3(eulerAngles.x, newAngle, eulerAngles.z);
         }
 
         /// <summary>
