@@ -28,10 +28,10 @@ namespace Assets.Scripts.Player.Effects
             maxTime = flareCurve.MaxTime();
         }
         
-        private void OnResourceChange(float f)
+        private void OnResourceChange(float amount)
         {
             // Only an increase starts the glow; a zero or negative change does not.
-            if (f > 0)
+            if (amount > 0)
             {
                 Glow();
             }
