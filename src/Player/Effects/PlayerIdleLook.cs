@@ -118,8 +118,7 @@ namespace Assets.Scripts.Player.Effects
                     EventManager.Trigger<IdleLookBegun>(new IdleLookBegun(best.transform.position), gameObject);
                 }
 
-                var wait = Random.Range(searchInterval.minValue, searchInterval.maxValue);
-                yield return new WaitForSeconds(wait);
+                yield return new WaitForSeconds(Random.Range(searchInterval.minValue, searchInterval.maxValue));
             }
         }
         

@@ -53,8 +53,7 @@ namespace Assets.Scripts.Player.Effects
                 return;
             }
 
-            var brightness = flareCurve.Evaluate(time);
-            flare.brightness = brightness;
+            flare.brightness = flareCurve.Evaluate(time);
 
             // The curve is evaluated before time advances, so the first frame uses the curve value
             // at 0.
