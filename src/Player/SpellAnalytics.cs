@@ -62,38 +62,38 @@ namespace Assets.Scripts.Player
 
             // One callback serves both the spell's and this component's destruction; Fired stops a
             // second report.
-            void Event()
+            void Report()
             {
                 LogSpellAnalytic(analytic);
             }
 
-            OnDestroyed += Event;
-            spell.OnDestroy += Event;
+            OnDestroyed += Report;
+            spell.OnDestroy += Report;
         }
 
-        void LogSpellAnalytic(SpellAnalytic spell)
+        void LogSpellAnalytic(SpellAnalytic analytic)
         {
             // Spells never cast produce no event.
-            if (spell.Uses == 0 || spell.Fired)
+            if (analytic.Uses == 0 || analytic.Fired)
                 return;
 
             WaveSpawner waves = FindObjectOfType<WaveSpawner>();
 
             // Set before sending, so a reentrant or later call returns early.
-            spell.Fired = true;
+            analytic.Fired = true;
 
             string eventName = "SpellUsage";
 
             Dictionary<string, object> dimensions = new Dictionary<string, object>()
             {
-                { "Primary", spell.Primary },
-                { "Secondary", spell.Secondary },
-                { "Uses", spell.Uses },
-                { "TimeUsed", Time.time - spell.StartTime },
-                { "DamageDealt", spell.DamageDealt },
-                { "UniqueEnemiesHit", spell.UniqueEnemiesHit.Count },
-                { "DamagePerEnemy", spell.UniqueEnemiesHit.Count > 0 ? spell.DamageDealt / spell.UniqueEnemiesHit.Count : 0 },
-                { "WaveCreated", spell.StartWave },
+                { "Primary", analytic.Primary },
+                { "Secondary", analytic.Secondary },
+                { "Uses", analytic.Uses },
+                { "TimeUsed", Time.time - analytic.StartTime },
+                { "DamageDealt", analytic.DamageDealt },
+                { "UniqueEnemiesHit", analytic.UniqueEnemiesHit.Count },
+                { "DamagePerEnemy", analytic.UniqueEnemiesHit.Count > 0 ? analytic.DamageDealt / analytic.UniqueEnemiesHit.Count : 0 },
+                { "WaveCreated", analytic.StartWave },
                 { "WaveDestroyed", waves == null ? 0 : waves.LatestIndex },
             };
 
