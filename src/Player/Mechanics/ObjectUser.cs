@@ -76,8 +76,7 @@ namespace Assets.Scripts.Player.Mechanics
                 return;
             }
 
-            var finalText = "Press F " + useable.useVerb;
-            usageText.text = finalText;
+            usageText.text = "Press F " + useable.useVerb;
 
             // The line endpoints are read through lambdas so the link follows both transforms as
             // they move.
