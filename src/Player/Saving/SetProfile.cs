@@ -38,9 +38,9 @@ namespace Assets.Scripts.Player.Saving
 			}
 
 			playerProfile.AcquiredElements.Clear();
-			foreach (Element a in acquired)
+			foreach (Element element in acquired)
 			{
-				playerProfile.AcquiredElements.Add(a.elementName);
+				playerProfile.AcquiredElements.Add(element.elementName);
 			}
 
 			// Clears a spell slot when either of its elements is no longer acquired; a "Null"
