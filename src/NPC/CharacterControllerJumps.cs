@@ -104,7 +104,7 @@ namespace Assets.Scripts.NPC
       float height = dist * heightFactor;
       // Chooses the parabola y = -k(x - t)x so that it peaks at height when x = t/2; with height 3
       // and t 2, k is 3.
-      float x2YIntercept = height / Mathf.Pow(time / 2, 2);
+      float k = height / Mathf.Pow(time / 2, 2);
       float x = 0;
       float y = 0;
 
@@ -114,7 +114,7 @@ namespace Assets.Scripts.NPC
       {
         Vector3 vel = Vector3.zero;
         vel += transform.forward * jumpSpeed * Time.deltaTime;
-        float newY = -x2YIntercept * (x - time) * x;
+        float newY = -k * (x - time) * x;
         // Only the per-frame change in height is applied, because AddMove takes a displacement and
         // not a position.
         float deltaY = newY - y;
