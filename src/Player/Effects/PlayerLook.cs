@@ -112,8 +112,8 @@ namespace Assets.Scripts.Player.Effects
             
             var selfies = MainControlsHolder.Controls.gameplay.Selfie;
             // A held Selfie button forces looking at the camera unless camera look is disabled.
-            var selfiesActive = selfies.activeControl as UnityEngine.InputSystem.Controls.ButtonControl;
-            if (selfiesActive != null && selfiesActive.isPressed)
+            var selfieButton = selfies.activeControl as UnityEngine.InputSystem.Controls.ButtonControl;
+            if (selfieButton != null && selfieButton.isPressed)
             {
                 return true;
             }
