@@ -56,8 +56,8 @@ namespace Assets.Scripts.GameTime
     /// </summary>
     private void OnDestroy()
     {
-      EventManager.UnregisterListener<GamePaused>((EventListener<GamePaused>) this);
-      EventManager.UnregisterListener<GameResumed>((EventListener<GameResumed>) this);
+      EventManager.UnregisterListener<GamePaused>(this);
+      EventManager.UnregisterListener<GameResumed>(this);
     }
   }
 }

@@ -19,7 +19,7 @@ namespace Assets.Scripts.GameTime
 
     private void Start()
     {
-      EventManager.RegisterListener((EventListener<GameResumed>) this);
+      EventManager.RegisterListener(this);
     }
 
     /// <summary>
