@@ -38,7 +38,7 @@ namespace Assets.Scripts.GameTime
       }
       else
       {
-        GUIScene scene = GetSceneWhere(foo => foo.ReadyToOpen());
+        GUIScene scene = GetSceneWhere(candidate => candidate.ReadyToOpen());
 
         if (scene != null)
         {
