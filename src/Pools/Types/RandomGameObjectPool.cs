@@ -27,9 +27,7 @@ namespace Assets.Scripts.Pools.Types
         {
             // Weights are relative: entries weighted 3 and 1 give roughly 75% and 25% of
             // instances.
-            PoolableGameObject obj = prefabs.Random(p => p.weight).prefab.CreateInstance<PoolableGameObject>();
-
-            return obj;
+            return prefabs.Random(p => p.weight).prefab.CreateInstance<PoolableGameObject>();
         }
 
         protected override GameObject LoadAsGameObject(PoolableGameObject obj)
