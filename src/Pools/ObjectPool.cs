@@ -35,7 +35,7 @@ namespace Assets.Scripts.Pools
         /// <summary>
         /// Setup the underlying pool
         /// </summary>
-        protected void SetupPool(string poolName, Func<T> InstantiateObject)
+        protected void SetupPool(string poolName, Func<T> instantiateObject)
         {
             // Name combines the given pool name and this object's name, so several pools of one
             // kind can be told apart.
@@ -45,7 +45,7 @@ namespace Assets.Scripts.Pools
             for (int i = 0; i < poolSize; i++)
             {
                 // The factory is called exactly poolSize times.
-                pool.AddObject(InstantiateObject.Invoke());
+                pool.AddObject(instantiateObject.Invoke());
             }
         }
 
