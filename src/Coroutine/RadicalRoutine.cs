@@ -22,9 +22,9 @@ namespace Assets.Scripts.Coroutine
 		}
 
 		public static RadicalRoutine Create(IEnumerator extendedCoRoutine) {
-			RadicalRoutine concurrent = new RadicalRoutine();
-			concurrent.enumerator = concurrent.Execute(extendedCoRoutine);
-			return concurrent;
+			RadicalRoutine routine = new RadicalRoutine();
+			routine.enumerator = routine.Execute(extendedCoRoutine);
+			return routine;
 		}
 
 		private IEnumerator Execute(IEnumerator extendedCoRoutine) {
