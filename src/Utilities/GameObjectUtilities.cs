@@ -45,8 +45,7 @@ namespace Assets.Scripts.Utilities
 							{
 								var list = CullColidersNotFromCharacter(colliders, character);
 								list.Sort(extraSortRules);
-								var count = list.Count;
-								cols.Add(list[count - 1]);
+								cols.Add(list[list.Count - 1]);
 								ids.Add(character);
 							}
 							else
