@@ -48,8 +48,8 @@ namespace Assets.Scripts.Utilities
 
 		public static IOrderedEnumerable<Collider> FindClosest(Vector3 position, float radius, LayerMask layerMask)
 		{
-			Collider[] nearbyUsables = Physics.OverlapSphere(position, radius, layerMask);
-			return nearbyUsables.OrderBy(c => (c.ClosestPointOnBounds(position) - position).sqrMagnitude);
+			Collider[] nearby = Physics.OverlapSphere(position, radius, layerMask);
+			return nearby.OrderBy(c => (c.ClosestPointOnBounds(position) - position).sqrMagnitude);
 		}
 
 		private static Vector3 CreateRay(Vector3 start, Vector3 end)
