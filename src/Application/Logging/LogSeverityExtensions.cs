@@ -9,7 +9,7 @@ namespace Assets.Scripts.Application.Logging {
         /// <summary>
         /// Gets the associated colour of this severity.
         /// </summary>
-        /// <param name="severity">The escerity to get the colour of.</param>
+        /// <param name="severity">The severity to get the colour of.</param>
         /// <returns>The colour of the severity level.</returns>
         public static Color GetColor(this LogSeverity severity){
             // Only INFO, WARNING and ERROR have colours; any other severity throws.
