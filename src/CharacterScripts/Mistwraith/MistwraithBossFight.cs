@@ -47,7 +47,7 @@ namespace CharacterScripts.Mistwraith
             nodes.Amplitude = normalNodeAmplitude;
         }
 
-        private void Death(StrikeInfo arg0)
+        private void Death(StrikeInfo strike)
         {
             Analytics.CustomEvent("BossKilled", new Dictionary<string, object>()
             {
@@ -75,14 +75,14 @@ namespace CharacterScripts.Mistwraith
             orbiter.enabled = false;
             popups.enabled = false;
             FindObjectOfType<SpellBuilder>().gameObject.SetActive(false);
-            foreach (var allCharacter in FindObjectsOfType<Character>().Where(c => c.DeffensiveTeams.Contains(CharacterTeam.AI_ENEMY)))
+            foreach (var enemy in FindObjectsOfType<Character>().Where(c => c.DeffensiveTeams.Contains(CharacterTeam.AI_ENEMY)))
             {
-                allCharacter.KillSelf();
+                enemy.KillSelf();
             }
 
-            foreach (var c in FindObjectsOfType<ProjectileController>())
+            foreach (var projectile in FindObjectsOfType<ProjectileController>())
             {
-                c.Deactivate();
+                projectile.Deactivate();
             }
 
             foreach (var waypoint in deathWaypoints)

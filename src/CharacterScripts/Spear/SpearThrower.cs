@@ -62,11 +62,11 @@ namespace Assets.Scripts.CharacterScripts.Spear {
                 return;
             }
 
-            Vector3 vec = handler.Target.transform.position - heldSpear.position;
+            Vector3 direction = handler.Target.transform.position - heldSpear.position;
             // The direction is flattened onto the ground plane before tilting, so throwAngle is
             // always measured from the horizontal whatever the height difference.
-            vec = Vector3.ProjectOnPlane(vec.normalized, Vector3.up);
-            Vector3 forward = Vector3.RotateTowards(vec.normalized, Vector3.up, throwAngle * Mathf.Deg2Rad, 0f);
+            direction = Vector3.ProjectOnPlane(direction.normalized, Vector3.up);
+            Vector3 forward = Vector3.RotateTowards(direction.normalized, Vector3.up, throwAngle * Mathf.Deg2Rad, 0f);
             heldSpear.forward = forward;
         }
 

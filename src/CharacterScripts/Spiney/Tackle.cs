@@ -57,9 +57,9 @@ namespace Assets.Scripts.CharacterScripts.Spiney {
 		private Vector3 PredictPosition(GameObject target) {
 			// This value acts as seconds of flight. 12 units over a multiplier of 6 plus a 0.5
 			// start delay gives 2.5.
-			float distance = Vector3.Distance(target.transform.position, transform.position) / jumpMotion.distance.multiplier + jumpMotion.startDelay;
+			float flightTime = Vector3.Distance(target.transform.position, transform.position) / jumpMotion.distance.multiplier + jumpMotion.startDelay;
 			// The target needs a MotionAnalyzer component.
-			Vector3 prediction = target.GetComponent<GameCharacter.Helpers.MotionAnalyzer>().World.AverageMovePerSecond * distance;
+			Vector3 prediction = target.GetComponent<GameCharacter.Helpers.MotionAnalyzer>().World.AverageMovePerSecond * flightTime;
 			Vector3 predictedPosition = target.transform.position + prediction;
 			// predictionAmount 0 aims at the current position and 1 at the full prediction.
 			return Vector3.Lerp(target.transform.position, predictedPosition, predictionAmount);

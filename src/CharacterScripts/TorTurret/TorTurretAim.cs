@@ -36,13 +36,13 @@ namespace CharacterScripts.TorTurret
 
         public void SetTarget(Transform newTarget)
         {
-            var newTargetCache = newTarget?.GetComponentInChildren<AimTarget>();
-            if (newTargetCache == null)
+            var aimTarget = newTarget?.GetComponentInChildren<AimTarget>();
+            if (aimTarget == null)
             {
                 target = newTarget;
                 return;
             }
-            target = newTargetCache.transform;
+            target = aimTarget.transform;
         }
 
         protected override void Awake()
