@@ -11,27 +11,27 @@ namespace Assets.Scripts.Flow.Character.Vitals
   [Category("Character/Vitals")]
   public class AttackInterruptEvent : EventNode<AttackInterrupts>
   {
-    private FlowOutput o;
+    private FlowOutput output;
     protected override void RegisterPorts()
     {
-      o = AddFlowOutput("Out");
+      output = AddFlowOutput("Out");
     }
 
     public override void OnGraphStarted()
     {
       base.OnGraphStarted();
-      target.value.OnInterrupt.AddListener(Stunned);
+      target.value.OnInterrupt.AddListener(Interrupted);
     }
 
     public override void OnGraphStoped()
     {
       base.OnGraphStoped();
-      target.value.OnInterrupt.RemoveListener(Stunned);
+      target.value.OnInterrupt.RemoveListener(Interrupted);
     }
 
-    void Stunned()
+    void Interrupted()
     {
-      o.Call(new FlowCanvas.Flow(1));
+      output.Call(new FlowCanvas.Flow(1));
     }
   }
 }

@@ -14,12 +14,12 @@ namespace Assets.Scripts.Flow.Character.Vitals
   [Category("Character/Vitals")]
   public class DamagedEvent : EventNode<Character>
   {
-    private FlowOutput o;
+    private FlowOutput output;
     private GameObject strikeCause;
     
     protected override void RegisterPorts()
     {
-      o = AddFlowOutput("Out");
+      output = AddFlowOutput("Out");
       AddValueOutput("Cause", () => strikeCause);
     }
 
@@ -38,7 +38,7 @@ namespace Assets.Scripts.Flow.Character.Vitals
     void Damaged(StrikeInfo strike)
     {
       strikeCause = strike.Cause;
-      o.Call(new FlowCanvas.Flow(1));
+      output.Call(new FlowCanvas.Flow(1));
     }
   }
 }

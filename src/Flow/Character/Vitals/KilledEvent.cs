@@ -14,31 +14,31 @@ namespace Assets.Scripts.Flow.Character.Vitals
   [Category("Character/Vitals")]
   public class KilledEvent : EventNode<Character>
   {
-    private FlowOutput o;
+    private FlowOutput output;
     private GameObject strikeCause;
     
     protected override void RegisterPorts()
     {
-      o = AddFlowOutput("Out");
+      output = AddFlowOutput("Out");
       AddValueOutput("Cause", () => strikeCause);
     }
 
     public override void OnGraphStarted()
     {
       base.OnGraphStarted();
-      target.value.events.killedEvents.AddListener(Damaged);
+      target.value.events.killedEvents.AddListener(Killed);
     }
 
     public override void OnGraphStoped()
     {
       base.OnGraphStoped();
-      target.value.events.killedEvents.RemoveListener(Damaged);
+      target.value.events.killedEvents.RemoveListener(Killed);
     }
 
-    void Damaged(StrikeInfo strike)
+    void Killed(StrikeInfo strike)
     {
       strikeCause = strike.Cause;
-      o.Call(new FlowCanvas.Flow(1));
+      output.Call(new FlowCanvas.Flow(1));
     }
   }
 }

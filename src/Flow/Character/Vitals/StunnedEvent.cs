@@ -11,11 +11,11 @@ namespace Assets.Scripts.Flow.Character.Vitals
   [Category("Character/Vitals")]
   public class StunnedEvent : EventNode<Stunning>
   {
-    private FlowOutput o;
+    private FlowOutput output;
     
     protected override void RegisterPorts()
     {
-      o = AddFlowOutput("Out");
+      output = AddFlowOutput("Out");
     }
 
     public override void OnGraphStarted()
@@ -32,7 +32,7 @@ namespace Assets.Scripts.Flow.Character.Vitals
 
     void Stunned()
     {
-      o.Call(new FlowCanvas.Flow(1));
+      output.Call(new FlowCanvas.Flow(1));
     }
   }
 }
