@@ -60,13 +60,13 @@ namespace Assets.Scripts.GameAudio
 
 			foreach (KeyValuePair<GameObject, AudioSource> pair in sources)
 			{
-				GameObject o = pair.Key;
-				AudioSource s = pair.Value;
+				GameObject bind = pair.Key;
+				AudioSource source = pair.Value;
 
-				if (s == null || !s.isPlaying)
+				if (source == null || !source.isPlaying)
 				{
 					remove.AddLast(pair);
-					clipManager.AddFreeAudioSource(o, s);
+					clipManager.AddFreeAudioSource(bind, source);
 				}
 			}
 
