@@ -174,9 +174,8 @@ namespace Assets.Scripts.GameAudio
 			}
 			else
 			{
-				AudioSource other = freeAudioSources[bind][0];
+				source = freeAudioSources[bind][0];
 				freeAudioSources[bind].RemoveAt(0);
-				source = other;
 			}
 			return source;
 		}
