@@ -15,7 +15,7 @@ namespace Assets.Scripts.Developer
 			keyTrigger.performed += OnKeyPressed;
 		}
 		
-		private void OnKeyPressed(InputAction.CallbackContext obj) {
+		private void OnKeyPressed(InputAction.CallbackContext context) {
 			// With enableForPlayers off, firing needs a debug build and dev keys switched on.
 			if (!enableForPlayers && !DevKeys.KeysEnabled) {
 				return;
