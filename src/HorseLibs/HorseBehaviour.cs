@@ -64,21 +64,21 @@ namespace Assets.Scripts.HorseLibs
       return radical;
     }
 
-    protected void LogInfo(object info, GameObject obj = null)
+    protected void LogInfo(object info, GameObject context = null)
     {
       // Uses this object as the log context when none is given, so clicking the log entry selects
       // it.
-      Debug.Log(info, obj ?? gameObject);
+      Debug.Log(info, context ?? gameObject);
     }
 
-    protected void LogWarning(object info, GameObject obj = null)
+    protected void LogWarning(object info, GameObject context = null)
     {
-      Debug.LogWarning(info, obj ?? gameObject);
+      Debug.LogWarning(info, context ?? gameObject);
     }
 
-    protected void LogError(object info, GameObject obj = null)
+    protected void LogError(object info, GameObject context = null)
     {
-      Debug.LogError(info, obj ?? gameObject);
+      Debug.LogError(info, context ?? gameObject);
     }
   }
 }
