@@ -13,14 +13,14 @@ namespace Assets.Scripts.Effects
         private float fadeTimer;
         public AnimationCurve curve;
 
-		private Image texture;
+		private Image image;
 
         public void Start()
         {
             fadeTimer = .0f;
-            if (texture == null)
+            if (image == null)
             {
-                texture = GetComponent<Image>();
+                image = GetComponent<Image>();
             }
         }
 
@@ -29,7 +29,7 @@ namespace Assets.Scripts.Effects
             // The timer runs from Start or the last reset, so curve keys are in seconds.
             fadeTimer += Time.deltaTime;
             
-            Color color = texture.color;
+            Color color = image.color;
             
             // The alpha checked is the one written last frame, so the object disables one frame
             // after the curve reaches zero or below.
@@ -39,17 +39,17 @@ namespace Assets.Scripts.Effects
             }
             
             color.a = curve.Evaluate(fadeTimer) * intensityMultiplier;
-            texture.color = color;
+            image.color = color;
         }
 
         public void resetTransparancy()
         {
             fadeTimer = .0f;
-            Color color = texture.color;
+            Color color = image.color;
             // Colour alpha is 0..1, so this is far above full; Update overwrites it from the curve
             // on the next frame.
             color.a = 255f;
-            texture.color = color;
+            image.color = color;
         }
     }
 }
